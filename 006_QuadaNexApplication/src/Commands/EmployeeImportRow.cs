@@ -1,0 +1,46 @@
+using QuadaNex.Domain.Enums;
+
+namespace QuadaNex.Application.Commands;
+
+/// <summary>Une ligne lue du fichier d'import salarié.</summary>
+public sealed record EmployeeImportRow(
+    int Line,
+    string? Number,
+    string? LastName,
+    string? FirstName,
+    Sex? Sex,
+    DateTime? BirthDate,
+    MaritalStatus? MaritalStatus,
+    int? Children,
+    int? Dependants,
+    string? JobTitle,
+    string? Department,
+    DateTime? HireDate,
+    ContractType? Contract,
+    decimal? BaseSalary,
+    string? NationalId,
+    string? CnssNumber,
+    string? TaxId,
+    string? PprNumber,
+    string? AddressLine,
+    string? ZipCode,
+    string? City,
+    string? Municipality,
+    string? Rib,
+    string? BankName,
+    PaymentMethod? Payment,
+    string? Phone,
+    string? Email,
+    PaymentFrequency? Frequency = null,
+    EmployeeSituation? Situation = null,
+    DateTime? TerminationDate = null,
+    string? ResidencePermit = null,
+    string? ProfileName = null,
+    string? CimrNumber = null,
+    int? CimrCategory = null,
+    decimal? CimrRate = null,
+    DateTime? CimrAffiliationDate = null,
+    bool? CimrSplit = null,
+    // Date de fin de contrat.
+    DateTime? ContractEndDate = null,
+    bool? HourlyPay = null);

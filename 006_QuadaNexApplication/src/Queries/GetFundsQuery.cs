@@ -1,0 +1,6 @@
+namespace QuadaNex.Application.Queries;
+
+/// <summary>
+/// Lists the funds — optionally only the active ones.
+/// </summary>
+public sealed record GetFundsQuery(bool ActiveOnly = false);

@@ -1,0 +1,6 @@
+namespace QuadaNex.Application.Queries;
+
+/// <summary>
+/// Null leaves the dashboard unrestricted by fiscal year.
+/// </summary>
+public sealed record GetPayrollDashboardQuery(Guid? ExerciceId = null);

@@ -1,0 +1,3 @@
+namespace QuadaNex.Application.Queries;
+
+public sealed record GetPayslipsQuery(Guid PeriodId, int? Fortnight = null, string? Tag = null);

@@ -1,0 +1,4 @@
+namespace QuadaNex.Application.Queries;
+
+/// <summary>Lists all payroll profiles.</summary>
+public sealed record GetProfilesQuery;
