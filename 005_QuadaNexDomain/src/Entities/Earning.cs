@@ -150,7 +150,7 @@ public sealed class Earning : CompanyScopedAggregateRoot
             Cnss,
             CnssExemptCap,
             InSeniorityBase,
-            IsTaxableGross: Kind != EarningKind.BenefitInKind);
+            InNetPay: Kind != EarningKind.BenefitInKind);
     }
 
     private void Apply(

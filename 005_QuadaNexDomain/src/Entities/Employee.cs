@@ -1,4 +1,3 @@
-using QuadaNex.Domain.Common;
 using QuadaNex.Domain.Enums;
 using QuadaNex.Domain.Exceptions;
 using QuadaNex.Domain.ValueObjects;

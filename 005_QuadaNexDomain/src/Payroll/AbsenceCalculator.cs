@@ -29,7 +29,7 @@ public static class AbsenceCalculator
                 _ => 0m
             };
 
-            if (absence.HalfDay != TimePeriod.FullDay)
+            if (absence.HalfDay != HalfDay.None)
                 dayDecimal = Math.Min(dayDecimal, 0.5m);
 
             days += dayDecimal;

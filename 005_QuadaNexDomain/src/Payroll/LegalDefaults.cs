@@ -16,18 +16,18 @@ public static class LegalDefaults
     /// gives zero tax at exactly 40,000.
     /// </summary>
     private static readonly SocialRates Social = new(
-        CnssSalaryCeiling: 6000,
-        WorkerCnssRate: 0.33m,
-        EmployerCnssRate: 3.96m,
-        CnssAllowanceRate: 0.19m,
-        Amo797Worker: 0.67m,
-        Amo797Employer: 7.93m,
-        WorkerAmoMuturalite: 0.38m,
-        EmployerAmoMuturalite: 6.40m,
-        EmployerAmoGestionRate: 1.60m,
-        EmployerFormationProfessionnelle: 2.26m,
-        EmployerPromotionLogement: 2.26m,
-        EmployerTaxFormation: 1.85m);
+        MonthlyCeiling: 6000,
+        ShortTermEmployee: 0.33m,
+        LongTermEmployee: 3.96m,
+        JobLossEmployee: 0.19m,
+        ShortTermEmployer: 0.67m,
+        LongTermEmployer: 7.93m,
+        JobLossEmployer: 0.38m,
+        FamilyAllowances: 6.40m,
+        Training: 1.60m,
+        AmoEmployee: 2.26m,
+        AmoEmployer: 2.26m,
+        AmoSolidarity: 1.85m);
 
     /// <summary>
     /// Both entries carry the same key. The first has a bound and the second has none, so the
@@ -53,9 +53,9 @@ public static class LegalDefaults
     /// </summary>
     private static readonly SeveranceRule Severance = new(
         [new(5, 96m), new(10, 144m), new(15, 192m), new(null, 240m)],
-        FirstPeriodRate: 1.5m,
-        PeriodLengthDays: 36,
-        MaximumClaimantContribution: 0.5m);
+        DamagesMonthsPerYear: 1.5m,
+        DamagesCapMonths: 36,
+        MinimumYears: 0.5m);
 
     /// <summary>
     /// Every ContractType used in payroll needs an entry here, or LegalContent.RuleOf throws. With
@@ -94,7 +94,7 @@ public static class LegalDefaults
             new(180000m, 34m, 22000m),
             new(null, 37m, 27400m),
         ],
-        FamilyDeduction: new FamilyDeductionRule(AmountPerDependant: 500m, MaximumDependants: 6),
+        FamilyDeduction: new FamilyDeductionRule(AnnualPerDependant: 500m, MaxDependants: 6),
         ProfessionalExpenses: Expenses,
         Social: Social,
         Css: null,
@@ -103,13 +103,13 @@ public static class LegalDefaults
         Severance: Severance,
         Contracts: Contracts,
         HomeLoanDeductionRate: 10m,
-        Smig: new SmigRule(HourlyRate: 17.10m, HoursPerMonth: 191m));
+        Smig: new SmigRule(HourlyRate: 17.10m, MonthlyHours: 191m));
 
     /// <summary>Legal content valid from 1 January 2026 (SMIG 17.92 dh/h, family allowance 600 dh).</summary>
     public static LegalContent Scale2026 { get; } = Scale2025 with
     {
-        FamilyDeduction = new FamilyDeductionRule(AmountPerDependant: 600m, MaximumDependants: 6),
-        Smig = new SmigRule(HourlyRate: 17.92m, HoursPerMonth: 191m),
+        FamilyDeduction = new FamilyDeductionRule(AnnualPerDependant: 600m, MaxDependants: 6),
+        Smig = new SmigRule(HourlyRate: 17.92m, MonthlyHours: 191m),
     };
 
     /// <summary>Legal content for 2023 to 2024 (SMIG 16.29 dh/h, family 360 dh).</summary>
@@ -124,7 +124,7 @@ public static class LegalDefaults
             new(180000m, 34m, 17200m),
             new(null, 38m, 24400m),
         ],
-        FamilyDeduction = new FamilyDeductionRule(AmountPerDependant: 360m, MaximumDependants: 6),
-        Smig = new SmigRule(HourlyRate: 16.29m, HoursPerMonth: 191m),
+        FamilyDeduction = new FamilyDeductionRule(AnnualPerDependant: 360m, MaxDependants: 6),
+        Smig = new SmigRule(HourlyRate: 16.29m, MonthlyHours: 191m),
     };
 }

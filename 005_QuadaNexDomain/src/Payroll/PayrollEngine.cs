@@ -556,7 +556,7 @@ public static class PayrollEngine
 
         // Regular mode at the exercise's last pay:
         // one bracket application to the cumulated base, its tax less what previous pays paid.
-        if (input.Profile.Regularization == Enums.RegularizationMode.Regular &&
+        if (input.Profile.Regularization == Enums.RegularizationMode.Annual &&
             input.Period.IsLastOfExercice &&
             ytd.Payslips > 0)
         {
