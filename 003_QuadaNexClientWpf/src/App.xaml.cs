@@ -1,5 +1,5 @@
-using Mitenia.Sdk.Licensing;
-using Mitenia.Sdk.Licensing.Wpf;
+using Smartmill.Sdk.Licensing;
+using Smartmill.Sdk.Licensing.Wpf;
 using QuadaNex.Client.Wpf.Coordinators;
 using QuadaNex.Client.Wpf.Services;
 using QuadaNex.Client.Wpf.Services.Diagnostics;
@@ -55,7 +55,7 @@ public partial class App : System.Windows.Application
     /// Built once per process and kept across sign-outs, so StartSession never asks for the licence
     /// again.
     /// </summary>
-    private Mitenia.Sdk.Licensing.LicenseManager? _license;
+    private Smartmill.Sdk.Licensing.LicenseManager? _license;
     private LicenseCoordinator? _licenseCoordinator;
 
     /// <summary>
@@ -174,7 +174,7 @@ public partial class App : System.Windows.Application
             .SetBasePath(AppContext.BaseDirectory)
             .AddJsonFile("appsettings.json", optional: true)
             .Build();
-        var options = new Mitenia.Sdk.Licensing.LicenseOptions
+        var options = new Smartmill.Sdk.Licensing.LicenseOptions
         {
             LicenseEndpoint = configurationRoot["Licensing:LicenseEndpoint"] ?? string.Empty,
             LegacyAppFolderNames = Array.Empty<string>(),
@@ -182,11 +182,11 @@ public partial class App : System.Windows.Application
         };
         // CloseSplash runs before the activator and lock, so any dialog they open is not hidden
         // behind the splash.
-        _license = new Mitenia.Sdk.Licensing.LicenseManager(options);
+        _license = new Smartmill.Sdk.Licensing.LicenseManager(options);
         // Le splash s'efface ici pour que la fenêtre de licence apparaisse immédiatement.
         CloseSplash();
-        var activator = new Mitenia.Sdk.Licensing.LicenseActivator(options, _license);
-        _licenseCoordinator = new LicenseCoordinator(activator, new Mitenia.Sdk.Licensing.LicenseStorage(options));
+        var activator = new Smartmill.Sdk.Licensing.LicenseActivator(options, _license);
+        _licenseCoordinator = new LicenseCoordinator(activator, new Smartmill.Sdk.Licensing.LicenseStorage(options));
 
         // Le verrou fichier couvre toute la vérification de licence.
         using var licenseLock = await LicenseFileLock.AcquireAsync(TimeSpan.FromSeconds(60));

@@ -13,7 +13,7 @@ using QuadaNex.Client.Wpf.Services.Remote;
 using QuadaNex.Client.Wpf.Services.Updates;
 using QuadaNex.Client.Wpf.ViewModels;
 using QuadaNex.Infrastructure.Security;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf;
 

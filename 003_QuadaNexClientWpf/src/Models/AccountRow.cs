@@ -1,7 +1,5 @@
-using QuadaNex.Application.CommunicationParsing;
 using QuadaNex.Application.Commands;
 using QuadaNex.Application.Dto;
-using QuadaNex.Application.Export;
 using QuadaNex.Client.Wpf.ViewModels;
 using QuadaNex.Domain.Entities;
 using QuadaNex.Domain.Enums;

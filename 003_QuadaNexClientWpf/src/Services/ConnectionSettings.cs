@@ -4,16 +4,6 @@ using Microsoft.Win32;
 namespace QuadaNex.Client.Wpf.Services;
 
 /// <summary>
-/// Mode de fonctionnement du poste : <see cref="Local"/> travaille sur une base locale,
-/// <see cref="Remote"/> délègue tout à un serveur HTTP.
-/// </summary>
-public enum ClientMode
-{
-    Local,
-    Remote,
-}
-
-/// <summary>
 /// Choix de mode propre à ce poste : ce réglage décide de la chaîne de connexion à utiliser.
 /// <para>
 /// Stocké dans le Registre de l'utilisateur Windows (HKCU), comme la dernière société de travail :

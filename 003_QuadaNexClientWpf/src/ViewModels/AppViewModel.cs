@@ -1036,7 +1036,7 @@ public class AppViewModel : ViewModelBase
     /// </summary>
     private async Task NewCompanyAsync()
     {
-        var request = CompanyDialogs.NewCompany(allowChart: false, Owner);
+        var request = CompanyDialogs.NewCompany(isFirstCompany: false, Owner);
         if (request is null)
         {
             return;

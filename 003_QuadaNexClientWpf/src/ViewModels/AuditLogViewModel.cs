@@ -5,7 +5,7 @@ using System.Windows.Input;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.Services.Notifications;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

@@ -3,7 +3,7 @@ using System.Windows.Input;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services;
 using QuadaNex.Client.Wpf.Services.Interfaces;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

@@ -8,7 +8,7 @@ using QuadaNex.Application.Commands;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Infrastructure.Communes;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

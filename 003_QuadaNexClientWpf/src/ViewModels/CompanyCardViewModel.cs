@@ -9,7 +9,7 @@ using QuadaNex.Application.Dto;
 using QuadaNex.Application.Security;
 using QuadaNex.Domain.Enums;
 using QuadaNex.Domain.ValueObjects;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

@@ -7,7 +7,6 @@ using QuadaNex.Application.Commands;
 using QuadaNex.Application.Dto;
 using QuadaNex.Application.Queries;
 using QuadaNex.Application.Security;
-using QuadaNex.Application.Services;
 using QuadaNex.Client.Wpf.Coordinators;
 using QuadaNex.Client.Wpf.Models;
 using QuadaNex.Client.Wpf.Services;
@@ -17,7 +16,7 @@ using QuadaNex.Client.Wpf.Services.Printing;
 using QuadaNex.Domain.Enums;
 using QuadaNex.Domain.Payroll;
 using QuadaNex.Domain.ValueObjects;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 
@@ -107,7 +106,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
     public bool CanTerminate => IsExisting && IsActive;
 
     public string NumberBadge => _id is null ? "Nouveau" : Number;
-    public string ContractBadge => CurrentContract is { } c ? c.Type.Label() : string.Empty;
+    public string ContractBadge => CurrentContract is { } c ? Texts.Label(c.Type) : string.Empty;
 
     public string SeniorityText
     {

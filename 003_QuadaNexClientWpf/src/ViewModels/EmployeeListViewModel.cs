@@ -4,7 +4,7 @@ using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.Services.Notifications;
 using QuadaNex.Application.Dto;
 using QuadaNex.Application.Security;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Windows.Input;

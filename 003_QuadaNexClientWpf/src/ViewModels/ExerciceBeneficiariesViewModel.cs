@@ -13,7 +13,7 @@ using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.Services.Notifications;
 
 // Mitenia SDK
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 /// <summary>
 /// The savings-plan and stock-option grants of one exercise, entered here because no

@@ -11,9 +11,8 @@ using QuadaNex.Client.Wpf.Models;
 using QuadaNex.Client.Wpf.Services;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.Services.Notifications;
-using QuadaNex.Client.Wpf.Utils;
 using QuadaNex.Domain.Enums;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

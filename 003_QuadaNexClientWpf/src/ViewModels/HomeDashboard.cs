@@ -8,7 +8,7 @@ using QuadaNex.Application.Security;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.ViewModels.DashboardCharts;
 using QuadaNex.Domain.Enums;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.Services.Spreadsheets;

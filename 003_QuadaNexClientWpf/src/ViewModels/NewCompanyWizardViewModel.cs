@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using QuadaNex.Application.Dto;
-using QuadaNex.Client.Wpf.Commands;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Domain.Entities;
 

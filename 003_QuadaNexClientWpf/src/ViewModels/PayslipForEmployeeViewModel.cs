@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using QuadaNex.Client.Wpf.Services.Interfaces;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels;
 

@@ -18,26 +18,24 @@ public static class AccountingDefaults
         kind == EarningKind.Bonus ? BonusAccount : IndemnityAccount;
 
     /// <summary>
-    /// Several keys share one account on purpose of the standard chart: base pay, allowances and
-    /// overtime post together, as do employer allowances and contributions, and retirement with
-    /// employer contribution payables. Keys absent from this map get no default.
+    /// Several keys share one account on purpose of the standard chart: base pay, leave payout and
+    /// overtime post together, as do the CNSS and AMO employer charges. Keys absent from this map
+    /// get no default (retirement and other funds carry their own accounts).
     /// </summary>
     public static IReadOnlyDictionary<AccountKey, string> Accounts { get; } = new Dictionary<AccountKey, string>
     {
-        [AccountKey.BaseSalary] = "61711",
-        [AccountKey.EarningBonus] = BonusAccount,
-        [AccountKey.EarningAllowance] = "61711",
-        [AccountKey.EarningIndemnity] = IndemnityAccount,
-        [AccountKey.EarningOvertime] = "61711",
-        [AccountKey.EarningCompensation] = IndemnityAccount,
-        [AccountKey.Benefit] = IndemnityAccount,
-        [AccountKey.EmployerAllowance] = "61741",
-        [AccountKey.EmployerContribution] = "61741",
+        [AccountKey.GrossSalary] = "61711",
+        [AccountKey.Seniority] = BonusAccount,
+        [AccountKey.LeavePayout] = "61711",
+        [AccountKey.Notice] = IndemnityAccount,
+        [AccountKey.Overtime] = "61711",
+        [AccountKey.Severance] = IndemnityAccount,
+        [AccountKey.BenefitCounterpart] = IndemnityAccount,
+        [AccountKey.CnssEmployerCharge] = "61741",
+        [AccountKey.AmoEmployerCharge] = "61741",
         [AccountKey.CnssPayable] = "4432",
         [AccountKey.AmoPayable] = "3431",
-        [AccountKey.RetirementPayable] = "4441",
-        [AccountKey.EmployerContributionPayable] = "4441",
-        [AccountKey.IrPayable] = "44525",
-        [AccountKey.NetPayable] = "44526",
+        [AccountKey.IncomeTax] = "44525",
+        [AccountKey.NetPay] = "44526",
     };
 }

@@ -36,11 +36,11 @@ public static class PayrollJournalBuilder
             var result = payslip.Result;
 
             // Le brut : salaire de base, prime d'ancienneté et heures supplémentaires.
-            Add(accounts.GetValueOrDefault(AccountKey.SalaireBase), Label(AccountKey.SalaireBase), debit: result.BaseSalary);
+            Add(accounts.GetValueOrDefault(AccountKey.GrossSalary), Label(AccountKey.GrossSalary), debit: result.BaseSalary);
             // Add skips zero amounts, so an employee with no seniority or overtime adds no empty
             // line.
-            Add(accounts.GetValueOrDefault(AccountKey.PrimeAnciennete), Label(AccountKey.PrimeAnciennete), debit: result.SeniorityAmount);
-            Add(accounts.GetValueOrDefault(AccountKey.HeuresSupplementaires), Label(AccountKey.HeuresSupplementaires), debit: result.OvertimeAmount);
+            Add(accounts.GetValueOrDefault(AccountKey.Seniority), Label(AccountKey.Seniority), debit: result.SeniorityAmount);
+            Add(accounts.GetValueOrDefault(AccountKey.Overtime), Label(AccountKey.Overtime), debit: result.OvertimeAmount);
 
             // Les lignes : chacune va au compte de sa rubrique, du fonds ou de l'organisme qu'elle
             // désigne — dans l'ordre du bulletin.
@@ -51,28 +51,28 @@ public static class PayrollJournalBuilder
                     // way falls through to the prefix checks, and if no prefix matches the line is
                     // dropped.
                     case "NOTICE":
-                        Add(accounts.GetValueOrDefault(AccountKey.IndemnitePreavis), Label(AccountKey.IndemnitePreavis), debit: line.EmployeeAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.Notice), Label(AccountKey.Notice), debit: line.EmployeeAmount);
                         break;
                     case "LEAVE_PAYOUT":
-                        Add(accounts.GetValueOrDefault(AccountKey.CongesPayes), Label(AccountKey.CongesPayes), debit: line.EmployeeAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.LeavePayout), Label(AccountKey.LeavePayout), debit: line.EmployeeAmount);
                         break;
                     case "SEVERANCE":
-                        Add(accounts.GetValueOrDefault(AccountKey.IndemniteLicenciement), Label(AccountKey.IndemniteLicenciement), debit: line.EmployeeAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.Severance), Label(AccountKey.Severance), debit: line.EmployeeAmount);
                         break;
                     case "DAMAGES":
-                        Add(accounts.GetValueOrDefault(AccountKey.DommagesInterets), Label(AccountKey.DommagesInterets), debit: line.EmployeeAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.Damages), Label(AccountKey.Damages), debit: line.EmployeeAmount);
                         break;
                     // The employer share is an expense. The amount owed to the body is both shares
                     // together. For example, employee 100 and employer 200 give a debit of 200 and
                     // a credit of 300. The employee 100 is already in the gross and leaves the
                     // net.
                     case "CNSS":
-                        Add(accounts.GetValueOrDefault(AccountKey.ChargesPatronalesCnss), Label(AccountKey.ChargesPatronalesCnss), debit: line.EmployerAmount);
-                        Add(accounts.GetValueOrDefault(AccountKey.CnssAPayer), Label(AccountKey.CnssAPayer), credit: line.EmployeeAmount + line.EmployerAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.CnssEmployerCharge), Label(AccountKey.CnssEmployerCharge), debit: line.EmployerAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.CnssPayable), Label(AccountKey.CnssPayable), credit: line.EmployeeAmount + line.EmployerAmount);
                         break;
                     case "AMO":
-                        Add(accounts.GetValueOrDefault(AccountKey.ChargesPatronalesAmo), Label(AccountKey.ChargesPatronalesAmo), debit: line.EmployerAmount);
-                        Add(accounts.GetValueOrDefault(AccountKey.AmoAPayer), Label(AccountKey.AmoAPayer), credit: line.EmployeeAmount + line.EmployerAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.AmoEmployerCharge), Label(AccountKey.AmoEmployerCharge), debit: line.EmployerAmount);
+                        Add(accounts.GetValueOrDefault(AccountKey.AmoPayable), Label(AccountKey.AmoPayable), credit: line.EmployeeAmount + line.EmployerAmount);
                         break;
                     default:
                         // Codes that fit no case and carry neither prefix add nothing to the
@@ -87,8 +87,8 @@ public static class PayrollJournalBuilder
                                 Add(earning.AccountingAccount, earning.Label, debit: line.EmployeeAmount);
                                 // Avantage en nature : il entre dans la base imposable sans être versé —
                                 // sa contrepartie va au crédit.
-                                if (earning.Kind == EarningKind.PaieAccessoireConstitutive)
-                                    Add(accounts.GetValueOrDefault(AccountKey.RevenusNatureImposablesApres), Label(AccountKey.RevenusNatureImposablesApres), credit: line.EmployeeAmount);
+                                if (earning.Kind == EarningKind.BenefitInKind)
+                                    Add(accounts.GetValueOrDefault(AccountKey.BenefitCounterpart), Label(AccountKey.BenefitCounterpart), credit: line.EmployeeAmount);
                             }
                             else
                                 // Rubrique introuvable dans les paramètres : gardée telle quelle, compte à renseigner.
@@ -120,14 +120,14 @@ public static class PayrollJournalBuilder
             // Le net dû au personnel ; les avances réellement déduites ; l'impôt et la CSS de l'employé
             // — dus à l'État ; et l'arrondi du net à payer, s'il y en a un (une charge s'il est positif,
             // un revenu s'il est négatif).
-            Add(accounts.GetValueOrDefault(AccountKey.RemunerationsDuesPersonnel), Label(AccountKey.RemunerationsDuesPersonnel), credit: result.NetSalary);
+            Add(accounts.GetValueOrDefault(AccountKey.NetPay), Label(AccountKey.NetPay), credit: result.NetSalary);
             // Only the advance actually deducted on the payslip is credited here.
-            Add(accounts.GetValueOrDefault(AccountKey.AvancesPersonnel), Label(AccountKey.AvancesPersonnel), credit: result.Advance);
-            Add(accounts.GetValueOrDefault(AccountKey.EtatImpots), Label(AccountKey.EtatImpots), credit: result.IncomeTax);
-            Add(accounts.GetValueOrDefault(AccountKey.ContributionSociale), Label(AccountKey.ContributionSociale), credit: result.Css);
+            Add(accounts.GetValueOrDefault(AccountKey.Advance), Label(AccountKey.Advance), credit: result.Advance);
+            Add(accounts.GetValueOrDefault(AccountKey.IncomeTax), Label(AccountKey.IncomeTax), credit: result.IncomeTax);
+            Add(accounts.GetValueOrDefault(AccountKey.Css), Label(AccountKey.Css), credit: result.Css);
             // A positive rounding, such as 0.40, is a debit of 0.40. A negative one, such as
             // -0.40, is a credit of 0.40. Zero adds no line.
-            Add(accounts.GetValueOrDefault(AccountKey.RevenusDivers), Label(AccountKey.RevenusDivers), debit: Math.Max(result.Rounding, 0), credit: Math.Max(-result.Rounding, 0));
+            Add(accounts.GetValueOrDefault(AccountKey.RoundingGain), Label(AccountKey.RoundingGain), debit: Math.Max(result.Rounding, 0), credit: Math.Max(-result.Rounding, 0));
         }
 
         // Missing accounts are reported only after every payslip is read, so each label appears
@@ -180,23 +180,23 @@ public static class PayrollJournalBuilder
     /// <summary>Libellé par défaut d'un rôle comptable — le nom de la clé quand il n'a pas de libellé.</summary>
     public static string Label(AccountKey key) => key switch
     {
-        AccountKey.SalaireBase => "Salaires de base",
-        AccountKey.PrimeAnciennete => "Primes d'ancienneté",
-        AccountKey.HeuresSupplementaires => "Heures supplémentaires",
-        AccountKey.IndemnitePreavis => "Indemnités de préavis",
-        AccountKey.CongesPayes => "Congés payés soldés",
-        AccountKey.IndemniteLicenciement => "Indemnités de licenciement",
-        AccountKey.DommagesInterets => "Dommages et intérêts",
-        AccountKey.ChargesPatronalesCnss => "Charges patronales CNSS",
-        AccountKey.ChargesPatronalesAmo => "Charges patronales AMO",
-        AccountKey.RevenusDivers => "Arrondi du net à payer",
-        AccountKey.RemunerationsDuesPersonnel => "Rémunérations dues au personnel",
-        AccountKey.AvancesPersonnel => "Avances et prêts au personnel",
-        AccountKey.CnssAPayer => "CNSS à payer",
-        AccountKey.AmoAPayer => "AMO à payer",
-        AccountKey.EtatImpots => "État, impôt sur le revenu (IR)",
-        AccountKey.ContributionSociale => "Contribution sociale de solidarité (CSS)",
-        AccountKey.RevenusNatureImposablesApres => "Contrepartie des avantages en nature",
+        AccountKey.GrossSalary => "Salaires de base",
+        AccountKey.Seniority => "Primes d'ancienneté",
+        AccountKey.Overtime => "Heures supplémentaires",
+        AccountKey.Notice => "Indemnités de préavis",
+        AccountKey.LeavePayout => "Congés payés soldés",
+        AccountKey.Severance => "Indemnités de licenciement",
+        AccountKey.Damages => "Dommages et intérêts",
+        AccountKey.CnssEmployerCharge => "Charges patronales CNSS",
+        AccountKey.AmoEmployerCharge => "Charges patronales AMO",
+        AccountKey.RoundingGain => "Arrondi du net à payer",
+        AccountKey.NetPay => "Rémunérations dues au personnel",
+        AccountKey.Advance => "Avances et prêts au personnel",
+        AccountKey.CnssPayable => "CNSS à payer",
+        AccountKey.AmoPayable => "AMO à payer",
+        AccountKey.IncomeTax => "État, impôt sur le revenu (IR)",
+        AccountKey.Css => "Contribution sociale de solidarité (CSS)",
+        AccountKey.BenefitCounterpart => "Contrepartie des avantages en nature",
         _ => key.ToString(),
     };
 }

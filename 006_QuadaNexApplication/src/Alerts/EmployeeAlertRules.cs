@@ -260,7 +260,7 @@ public static class EmployeeAlertRules
     private static void EmployeeBankAccount(List<EmployeeAlertDto> alerts, Employee employee)
     {
         // Only staff paid by transfer need a RIB; a missing account gives "RIB manquant".
-        if (employee.PaymentMethod != PaymentMethod.BankTransfer)
+        if (employee.PaymentMethod != PaymentMethod.Transfer)
             return;
         var problem = BankAccountProblem(employee.BankAccount?.AccountNumber);
         if (problem != null)

@@ -1,8 +1,6 @@
 using QuadaNex.Application.Dto;
-using QuadaNex.Application.Extensions;
 using QuadaNex.Application.Ports;
 using QuadaNex.Domain.Exceptions;
-using QuadaNex.Domain.Services;
 
 namespace QuadaNex.Application.Commands;
 

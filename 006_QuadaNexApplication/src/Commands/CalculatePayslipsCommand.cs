@@ -1,5 +1,4 @@
 using QuadaNex.Application.Dto;
-using QuadaNex.Application.Extensions;
 using QuadaNex.Application.Ports;
 using QuadaNex.Domain.Entities;
 using QuadaNex.Domain.Exceptions;
@@ -51,7 +50,7 @@ public sealed class CalculatePayslipsCommandHandler(
         // le lot ne relit plus la legislation, les cotisations, etc. pour chaque bulletin.
         var lookups = new PayslipLookups(
             profiles, legal, earnings, funds, periods, absences, holidays,
-            loans, homeLoans, payslips, backfillRepayments: true);
+            loans, homeLoans, payslips, batch: true);
 
         var calculated = 0;
         var skipped = 0;

@@ -1,5 +1,4 @@
 using QuadaNex.Application.Dto;
-using QuadaNex.Application.Extensions;
 using QuadaNex.Application.Ports;
 using QuadaNex.Domain.Entities;
 using QuadaNex.Domain.Enums;
@@ -48,10 +47,10 @@ public sealed class ChangePayslipStatusCommandHandler(
         payslip.Apply(command.Action, companyScope.CurrentUserId);
         await payslips.SaveAsync(payslip, cancellationToken);
         // Repayments are dated at the period end and tied to the payslip id, which is what lets
-        // Unlock remove them all in one call.
+        // BackToCalculated remove them all in one call.
         if (command.Action == PayslipAction.Validate)
             await loans.AddRepaymentsAsync(due.Select(x => new LoanRepayment(Guid.NewGuid(), x.Loan.Id, payslip.Id, period.EndDate, x.Amount)), cancellationToken);
-        else if (command.Action == PayslipAction.Unlock)
+        else if (command.Action == PayslipAction.BackToCalculated)
             await loans.RemoveRepaymentsAsync(payslip.Id, cancellationToken);  // déverrouillage : plus de créance constatée
         var saved = await payslips.GetByIdAsync(payslip.Id, cancellationToken) ?? payslip;
         return PayslipDto.FromEntity(saved, employee, period);

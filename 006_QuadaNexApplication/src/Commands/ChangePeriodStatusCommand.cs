@@ -1,5 +1,4 @@
 using QuadaNex.Application.Dto;
-using QuadaNex.Application.Extensions;
 using QuadaNex.Application.Ports;
 using QuadaNex.Domain.Enums;
 using QuadaNex.Domain.Exceptions;

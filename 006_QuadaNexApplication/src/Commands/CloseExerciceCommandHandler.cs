@@ -34,6 +34,6 @@ public sealed class CloseExerciceCommandHandler(
 
         await repository.SaveAsync(exercice, cancellationToken);
         // The first value is null because closing changes only this exercice.
-        return new ExerciceChangeDto(null, ExerciceDto.FromEntity(exercice));
+        return new ExerciceChangeDto(null, ExerciceDto.FromEntity(exercice), 0);
     }
 }

@@ -10,10 +10,10 @@ namespace QuadaNex.Application.Commands;
 /// A new company receives the entire current set; an existing one receives the additions.</remarks>
 public static class EarningSupport
 {
-    /// <summary>Treatment of one base for one component. <see cref="Cap"/> is only read for <c>Upto</c>.</summary>
+    /// <summary>Treatment of one base for one component. <see cref="Cap"/> is only read for <c>Partial</c>.</summary>
     private sealed record Treatment(TaxRegime Regime, decimal Cap)
     {
-        public static Treatment Upto(decimal cap) => new(TaxRegime.Upto, cap);
+        public static Treatment Upto(decimal cap) => new(TaxRegime.Partial, cap);
         public static readonly Treatment Taxable = new(TaxRegime.Taxable, 0);
         public static readonly Treatment Exempt = new(TaxRegime.Exempt, 0);
     }
@@ -28,28 +28,28 @@ public static class EarningSupport
 
     private static readonly Template[] Defaults =
     [
-        T("PRIME_AID_ADHA", "Prime Aid Al Adha", EarningKind.Gratification, Treatment.Upto(2_500), Treatment.Upto(5_000), "NAT_ELEM_EXO_14"),
-        Same("PRIME_OUTILLAGE", "Prime d'outillage", EarningKind.Gratification, Treatment.Upto(100), "NAT_ELEM_EXO_11"),
+        T("PRIME_AID_ADHA", "Prime Aid Al Adha", EarningKind.Bonus, Treatment.Upto(2_500), Treatment.Upto(5_000), "NAT_ELEM_EXO_14"),
+        Same("PRIME_OUTILLAGE", "Prime d'outillage", EarningKind.Bonus, Treatment.Upto(100), "NAT_ELEM_EXO_11"),
         T("IND_RENTREE_SCOLAIRE", "Indem. rentr\u00e9e scolaire", EarningKind.Indemnity, Treatment.Upto(2_500), Treatment.Upto(5_000), "NAT_ELEM_EXO_25"),
         Same("IND_DEMENAGEMENT", "Indemnit\u00e9 de d\u00e9m\u00e9nagement", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_20"),
         Same("IND_NOURRITURE_MARINS", "Nourriture accord\u00e9e aux officiers marins", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_15"),
         Same("IND_KILOMETRIQUE", "Indem. kilom\u00e9trique", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_4"),
-        Same("COMMISSIONS", "Commissions", EarningKind.Gratification, Treatment.Taxable, "NAT_ELEM_EXO_25"),
+        Same("COMMISSIONS", "Commissions", EarningKind.Bonus, Treatment.Taxable, "NAT_ELEM_EXO_25"),
         Same("IND_DEPLACEMENT_REGULIER", "Indem. de d\u00e9placement forfaitaire r\u00e9guliers", EarningKind.Indemnity, Treatment.Upto(5_000), "NAT_ELEM_EXO_3"),
-        Same("PRIME_PANIER", "Prime de panier", EarningKind.Gratification, Treatment.Exempt, "NAT_ELEM_EXO_14"),
-        Same("PRIME_RENDEMENT", "Pr. de rendement", EarningKind.Gratification, Treatment.Taxable, "NAT_ELEM_EXO_25"),
-        Same("PRIME_TOURNEE", "Prime de tourn\u00e9e", EarningKind.Gratification, Treatment.Upto(1_500), "NAT_ELEM_EXO_7"),
+        Same("PRIME_PANIER", "Prime de panier", EarningKind.Bonus, Treatment.Exempt, "NAT_ELEM_EXO_14"),
+        Same("PRIME_RENDEMENT", "Pr. de rendement", EarningKind.Bonus, Treatment.Taxable, "NAT_ELEM_EXO_25"),
+        Same("PRIME_TOURNEE", "Prime de tourn\u00e9e", EarningKind.Bonus, Treatment.Upto(1_500), "NAT_ELEM_EXO_7"),
         Same("IND_PIECES_JUSTIFICATIVES", "Indem. deplacement pi\u00e8ces justificatives", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_1"),
         Same("IND_REPRESENTATION", "Indem. representation", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_9"),
         Same("IND_DEPLACEMENT_PONCTUEL", "Indem. de d\u00e9placement forfaitaire ponctuels", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_2"),
-        Same("TREIZIEME_MOIS", "13e mois", EarningKind.Gratification, Treatment.Taxable, "NAT_ELEM_EXO_25"),
+        Same("TREIZIEME_MOIS", "13e mois", EarningKind.Bonus, Treatment.Taxable, "NAT_ELEM_EXO_25"),
         Same("IND_MALADIE", "Indem. maladie", EarningKind.Indemnity, Treatment.Taxable, "NAT_ELEM_EXO_23"),
         T("GRATIF_EVENEMENT_FAMILIAL", "Gratifications sociales \u00e9v\u00e8nement familial", EarningKind.Indemnity, Treatment.Upto(2_500), Treatment.Upto(5_000), "NAT_ELEM_EXO_17"),
         Same("IND_LAIT", "Indem. de lait", EarningKind.Indemnity, Treatment.Upto(150), "NAT_ELEM_EXO_13"),
-        Same("PRIME_PRODUCTION", "Prime de production", EarningKind.Gratification, Treatment.Taxable, "NAT_ELEM_EXO_25"),
-        Same("PRIME_SALISSURE", "Prime de salissure", EarningKind.Gratification, Treatment.Upto(210), "NAT_ELEM_EXO_12"),
+        Same("PRIME_PRODUCTION", "Prime de production", EarningKind.Bonus, Treatment.Taxable, "NAT_ELEM_EXO_25"),
+        Same("PRIME_SALISSURE", "Prime de salissure", EarningKind.Bonus, Treatment.Upto(210), "NAT_ELEM_EXO_12"),
         Same("VOYAGE_MECQUE", "Voyage \u00e0 la Mecque pour le p\u00e8lerinage", EarningKind.Indemnity, Treatment.Exempt, "NAT_ELEM_EXO_19"),
-        Same("PRIMES_DIVERSES", "Primes diverses", EarningKind.Gratification, Treatment.Taxable, "NAT_ELEM_EXO_25"),
+        Same("PRIMES_DIVERSES", "Primes diverses", EarningKind.Bonus, Treatment.Taxable, "NAT_ELEM_EXO_25"),
         Same("IND_TRANSPORT_HORS_URBAIN", "Indem. de transport hors p\u00e9rim\u00e8tre urbain", EarningKind.Indemnity, Treatment.Upto(750), "NAT_ELEM_EXO_6"),
         Same("IND_TRANSPORT_URBAIN", "Indem. de transport p\u00e9rim\u00e8tre urbain", EarningKind.Indemnity, Treatment.Upto(500), "NAT_ELEM_EXO_5"),
     ];
@@ -84,15 +84,15 @@ public static class EarningSupport
                 code: template.Code,
                 label: template.Label,
                 kind: template.Kind,
-                value: null,
-                valueFixed: 0,
-                percentage: false,
-                incomeTaxRegime: template.IncomeTax.Regime,
-                incomeTaxCap: template.IncomeTax.Cap,
-                cnssRegime: template.Cnss.Regime,
-                cnssCap: template.Cnss.Cap,
-                mergeOnBulletin: false,
-                account: AccountingDefaults.AccountOf(template.Kind),
+                percentOfBase: null,
+                defaultAmount: 0,
+                prorata: false,
+                incomeTax: template.IncomeTax.Regime,
+                incomeTaxExemptCap: template.IncomeTax.Cap,
+                cnss: template.Cnss.Regime,
+                cnssExemptCap: template.Cnss.Cap,
+                inSeniorityBase: false,
+                accountingAccount: AccountingDefaults.AccountOf(template.Kind),
                 ediCode: template.EdiCode,
                 isActive: true);
 

@@ -42,7 +42,7 @@ public sealed class ImportEmployeesCommandHandler(
             .Select(e => e.NationalId)
             .Where(n => !string.IsNullOrWhiteSpace(n))
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
-        var referenceItems = (await references.ListAsync(cancellationToken: cancellationToken)).ToList();
+        var referenceItems = (await references.ListAsync(null, cancellationToken)).ToList();
 
         var municipalities = referenceItems.Where(i => i.Kind == ReferenceKind.Municipality).ToList();
         var cityReferences = referenceItems.Where(i => i.Kind == ReferenceKind.City)
@@ -114,7 +114,7 @@ public sealed class ImportEmployeesCommandHandler(
                 // What role is worth keeping: the things that are constantly re-typed and whose
                 // spelling has to match the file exports. Doing it here removes the "create the
                 // reference data first" precondition, which the import page had to explain.
-                await RememberAsync(referenceItems, row.JobTitle, ReferenceKind.JobTitle, cancellationToken);
+                await RememberAsync(referenceItems, row.JobTitle, ReferenceKind.JobFunction, cancellationToken);
                 await RememberAsync(referenceItems, row.Department, ReferenceKind.Department, cancellationToken);
                 // The city remembered is the one actually used for the address, which may come
                 // from the commune rather than the file's column.
@@ -224,7 +224,7 @@ public sealed class ImportEmployeesCommandHandler(
             ? null
             : new Address(Guid.NewGuid(), "Domicile",
                 row.AddressLine?.Trim() ?? string.Empty, null, city ?? string.Empty,
-                row.ZipCode?.Trim(), "Maroc", AddressType.Residential, municipalityId);
+                row.ZipCode?.Trim(), "Maroc", AddressType.Home, municipalityId);
 
         // The bank name is not required: a RIB alone yields an account with an empty bank name.
         var bank = string.IsNullOrWhiteSpace(row.Rib)
@@ -236,19 +236,19 @@ public sealed class ImportEmployeesCommandHandler(
             FirstName: row.FirstName, LastName: row.LastName,
             BirthDate: row.BirthDate, Sex: row.Sex,
             Nationality: "Marocaine",
-            NationalId: row.NationalId, SocialSecurityNumber: row.CnssNumber,
-            OccupationalHealthNumber: row.PprNumber, TaxId: row.TaxId,
+            NationalId: row.NationalId, CnssNumber: row.CnssNumber,
+            PprNumber: row.PprNumber, TaxId: row.TaxId,
             ResidencePermit: row.ResidencePermit, Address: address,
             Phone: row.Phone, Email: row.Email,
-            Department: row.Department, JobTitle: row.JobTitle, Bank: bank,
-            Hired: hired, Situation: row.Situation ?? EmployeeSituation.OnHold,
+            Department: row.Department, JobTitle: row.JobTitle, BankAccount: bank,
+            HireDate: hired, Situation: row.Situation,
             Contracts: [new Contract(Guid.Empty, row.Contract ?? ContractType.Permanent, hired, row.ContractEndDate?.Date,
-                       profile.Id, row.Frequency ?? PaymentFrequency.Monthly, "DEFAULT", null, row.HourlyPay ?? 0m)],
-            SalaryHistory: [new SalaryRevision(Guid.Empty, hired, row.BaseSalary!.Value, "Import")],
+                       profile.Id, row.Frequency ?? PaymentFrequency.Monthly, "DEFAULT", null, row.HourlyPay ?? false)],
+            Salaries: [new SalaryRevision(Guid.Empty, hired, row.BaseSalary!.Value, "Import")],
             Families: [new FamilySituation(Guid.Empty, hired, marital, children, dependants)],
-            Photo: null, Payment: row.Payment,
+            PaymentMethod: row.Payment,
             OtherIdentifiers: null, Cimr: cimr is null ? null : new CimrChange(cimr),
-            Bases: null, LeaveOpening: null);
+            LeaveOpening: null);
     }
 
     /// <summary>

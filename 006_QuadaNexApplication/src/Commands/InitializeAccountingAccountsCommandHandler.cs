@@ -54,7 +54,7 @@ public sealed class InitializeEarningsCommandHandler(IEarningRepository earnings
 {
     /// <summary>Les rubriques déjà présentes sont gardées telles quelles. Renvoie le nombre de rubriques ajoutées.</summary>
     public Task<int> HandleAsync(InitializeEarningsCommand command, CancellationToken cancellationToken = default) =>
-        EarningSupport.AddDefaultsAsync(earnings, companyScope.CurrentCompanyId, includeAttendanceAllowances: false, cancellationToken);
+        EarningSupport.AddDefaultsAsync(earnings, companyScope.CurrentCompanyId, newCompany: false, cancellationToken);
 }
 
 /// <summary>Charge le calendrier des jours fériés légaux pour un exercice.</summary>

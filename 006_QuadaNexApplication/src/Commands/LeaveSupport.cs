@@ -48,7 +48,7 @@ internal static class LeaveSupport
     public static decimal Taken(
         IEnumerable<Absence> absences, IReadOnlyList<DayStatus> week,
         IReadOnlyList<PublicHoliday> holidays, DateTime from, DateTime to)
-        => absences.Where(a => a.Type == AbsenceType.Leave)
+        => absences.Where(a => a.Type == AbsenceType.PaidLeave)
                    .Sum(a => AbsenceCalculator.Days(a, week, holidays, from, to));
 
     /// <summary>

@@ -1,6 +1,3 @@
-using QuadaNex.Application.Ports;
-using QuadaNex.Domain.Exceptions;
-
 namespace QuadaNex.Application.Commands;
 
 /// <summary>

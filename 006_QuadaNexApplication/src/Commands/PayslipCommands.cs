@@ -18,7 +18,7 @@ public sealed record PayslipVariableRow(
     decimal? HoursWorked = null,
     IReadOnlyDictionary<string, decimal?>? Earnings = null);
 
-/// <summary>Recomputation of the work stoppages.</summary>
-public sealed record RefreshWorkStoppagesCommand(DateTime? Today = null);
+/// <summary>Variables du mois importées (Excel) sur les bulletins d'une période et d'une quinzaine.</summary>
+public sealed record ImportPayslipVariablesCommand(Guid PeriodId, IReadOnlyList<PayslipVariableRow> Rows, int Fortnight = 0);
 
 #endregion

@@ -44,7 +44,7 @@ internal static class PayslipSupport
         // Without shared lookups each call builds its own, with no prefetch, so every lookup hits
         // its repository.
         lookups ??= new PayslipLookups(profiles, legal, earnings, funds, periods, absences, holidays,
-            loans, homeLoans, payslips, prefetch: false);
+            loans, homeLoans, payslips, batch: false);
         // The contract in force at the end of the period wins; the start date is only a fallback
         // for an employee who left during the period.
         var contract = employee.ContractOn(period.EndDate) ?? employee.ContractOn(period.StartDate)
@@ -57,7 +57,7 @@ internal static class PayslipSupport
 
         // For this frequency the unpaid days come from the absences of the period; without hourly
         // pay the days outside employment are added to them.
-        var autoUnpaid = contract.Frequency == PaymentFrequency.Hourly
+        var autoUnpaid = contract.Frequency == Domain.Enums.PaymentFrequency.Monthly
             ? AbsenceCalculator.UnpaidDays(
                 await lookups.AbsencesAsync(employee.Id, period.StartDate, period.EndDate, cancellationToken),
                 profile.WorkingWeek, await lookups.HolidaysAsync(period.StartDate, period.EndDate, cancellationToken),
@@ -65,7 +65,7 @@ internal static class PayslipSupport
 
         // Days outside employment are added only for this frequency without hourly pay; with
         // hourly pay the hours worked already reflect them.
-        if (contract.Frequency == PaymentFrequency.Hourly && !contract.HourlyPay)
+        if (contract.Frequency == Domain.Enums.PaymentFrequency.Monthly && !contract.HourlyPay)
         {
             autoUnpaid += AbsenceCalculator.DaysOutsideEmployment(profile.WorkingWeek, employee.HireDate,
                 employee.TerminationDate, period.StartDate, period.EndDate);
@@ -126,7 +126,7 @@ internal static class PayslipSupport
                 contract.Type, contract.Frequency, employee.HireDate, family?.Dependants ?? 0,
                 contract.Regime, null),
             Profile: profile.ToData(hourlyPay: contract.HourlyPay), Legal: parameters.Content,
-            BaseSalary: salary.BaseSalary,
+            Salary: salary.BaseSalary,
             UnpaidDays: inputs.UnpaidDays + autoUnpaid,
             WorkedHolidays: inputs.WorkedHolidays, DaysWorked: inputs.DaysWorked,
             Overtime: inputs.Overtime.Select(o => new OvertimeInput(o.Rate, o.Hours)).ToList(),
@@ -135,7 +135,7 @@ internal static class PayslipSupport
             HomeLoan: homeLoanData,
             Termination: inputs.Termination is null ? null : TerminationOf(inputs.Termination, employee, period,
                 salary.BaseSalary, profile, contract.HourlyPay, parameters.Content.Severance),
-            PreviousYear: ytd,
+            YearToDate: ytd,
             HoursWorked: inputs.HoursWorked));
 
         // The profile and parameter ids and status are kept on the payslip to record what it was
@@ -176,7 +176,7 @@ internal static class PayslipSupport
             .Where(x => x.instalment is not null).ToList();
 
         return due.Count == 0 ? null : new HomeLoanData(
-            due.Sum(x => x.l.Type == Domain.Enums.HomeLoanType.Annuity
+            due.Sum(x => x.l.Type == Domain.Enums.HomeLoanType.Social
                 ? x.instalment!.Principal + x.instalment.Interest : x.instalment!.Interest), 0m, false);
     }
 }

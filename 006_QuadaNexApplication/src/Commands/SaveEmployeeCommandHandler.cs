@@ -51,7 +51,7 @@ public sealed class SaveEmployeeCommandHandler : IHandler<SaveEmployeeCommand, E
             var number = string.IsNullOrWhiteSpace(c.Number)
                 ? await NumberingSupport.ReserveAsync(_policies, _companyScope, NumberingType.Employee, "MAT", cancellationToken)
                 : c.Number.Trim();
-            if (await _employees.NumberExistsAsync(number, cancellationToken: cancellationToken))
+            if (await _employees.NumberExistsAsync(number, null, cancellationToken))
                 throw new DomainException($"The number {number} is already used by another employee.");
             employee = new Employee(_companyScope.CurrentCompanyId, number, c.FirstName, c.LastName, c.HireDate);
         }

@@ -29,7 +29,7 @@ public sealed class SaveFundCommandHandler(IFundRepository repository, ICompanyS
 
         // Only active funds of the current company are listed, so an inactive fund's code is not
         // checked and can be reused here.
-        var fundsOfTheCompany = await repository.ListAsync(includeInactive: false, cancellationToken);
+        var fundsOfTheCompany = await repository.ListAsync(activeOnly: true, cancellationToken);
         // The fund's own Id is skipped so an update keeps its code; a new fund's Id differs from
         // every stored one, so any match rejects it.
         if (fundsOfTheCompany.Any(f => f.Id != fund.Id && f.Code == fund.Code))

@@ -48,7 +48,7 @@ public sealed class SaveLoanCommandHandler(
             // Un prêt traîne un solde non remboursé dans les bulletins déjà
             // validés : le réduire ou changer l'échéancier désynchroniserait
             // la fiche PRÊTS du bulletin déjà sorti du solde vivant du prêt.
-            repaid = (await loans.RepaidAsync([id], cancellationToken: cancellationToken)).GetValueOrDefault(id);
+            repaid = (await loans.RepaidAsync([id], null, cancellationToken)).GetValueOrDefault(id);
             // Comparaison à l'arrondi près de la monnaie : l'entité quantifie
             // déjà le montant, la comparaison brute confondrait 1500.01 et
             // 1500.005 à l'intérieur du même centime.

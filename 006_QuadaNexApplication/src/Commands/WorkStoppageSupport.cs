@@ -21,17 +21,17 @@ public static class WorkStoppageSupport
         var types = absences.Where(a => a.StartDate.Date <= day.Date && a.EndDate.Date >= day.Date).Select(a => a.Type).ToList();
         // Checks run in priority order: occupational leave wins over sickness, and sickness over
         // maternity, when several absences overlap the day.
-        if (types.Contains(AbsenceType.Occupational))
+        if (types.Contains(AbsenceType.WorkAccident))
         {
-            return EmployeeSituation.OnOccupationalLeave;
+            return EmployeeSituation.WorkAccident;
         }
-        if (types.Contains(AbsenceType.Sick))
+        if (types.Contains(AbsenceType.Sickness))
         {
-            return EmployeeSituation.Sick;
+            return EmployeeSituation.Sickness;
         }
         if (types.Contains(AbsenceType.Maternity))
         {
-            return EmployeeSituation.OnMaternityLeave;
+            return EmployeeSituation.Maternity;
         }
         return null;
     }

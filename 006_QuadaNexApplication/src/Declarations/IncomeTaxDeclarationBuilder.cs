@@ -69,9 +69,9 @@ public static class IncomeTaxDeclarationBuilder
             switch (y.Contract)
             {
                 case ContractType.Permanent:
-                case ContractType.Temporary:
-                case ContractType.Freelance:
-                    // A permanent, temporary or freelance employee with nothing in the net
+                case ContractType.IncomeTaxExempt:
+                case ContractType.Exempt:
+                    // A permanent or exempt employee with nothing in the net
                     // taxable, the taxable gross or the base salary is left out entirely. That
                     // means no row, no count in the header and no missing-data errors. The other
                     // contract types are always declared, even when every amount is zero.
@@ -82,20 +82,20 @@ public static class IncomeTaxDeclarationBuilder
                 case ContractType.Intern:
                     t.listStagiaires.Add(Intern(y, errors));
                     break;
-                case ContractType.PerDiem:
-                case ContractType.HonoraryInvoice:
+                case ContractType.Occasional:
+                case ContractType.TemporaryTeacher:
                     t.listPersonnelOccasionnel.Add(Occasional(y, errors));
                     break;
-                case ContractType.Researcher:
+                case ContractType.PhdStudent:
                     t.listDoctorants.Add(Doctoral(y, errors));
                     break;
-                case ContractType.Hafiz:
+                case ContractType.Tahfiz:
                     t.listPersonnelExonere.Add(Tahfiz(y, errors));
                     break;
                 case ContractType.AnapecI:
                 case ContractType.AnapecII:
                 case ContractType.AnapecIII:
-                case ContractType.Timeris:
+                case ContractType.Idmaj:
                     t.listPersonnelExonere5725.Add(Anapec(y, errors));
                     break;
             }

@@ -2,7 +2,7 @@ namespace QuadaNex.Application.Dto;
 
 /// <summary>BDS declaration generation result with the XML content.</summary>
 public sealed record DamancomBdsDto(
-    string Content,
+    string? Content,
     string FileName,
     string Period,
     IReadOnlyList<DeclarationErrorDto> Errors,

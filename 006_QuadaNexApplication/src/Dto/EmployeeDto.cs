@@ -35,7 +35,7 @@ public sealed record EmployeeDto(
     IReadOnlyList<SalaryRevision> Salaries,
     IReadOnlyList<FamilySituation> Families,
     string? Etag,
-    PaymentMethod PaymentMethod = PaymentMethod.BankTransfer,
+    PaymentMethod PaymentMethod = PaymentMethod.Transfer,
     IReadOnlyList<OtherIdentifier>? OtherIdentifiers = null,
     CimrAffiliation? Cimr = null,
     IReadOnlyList<string>? Tags = null,

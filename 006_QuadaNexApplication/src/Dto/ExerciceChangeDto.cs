@@ -7,6 +7,6 @@ namespace QuadaNex.Application.Dto;
 /// cas échéant et le nombre de périodes créées.
 /// </summary>
 public sealed record ExerciceChangeDto(
-    ExerciceDto Opened,
+    ExerciceDto? Opened,
     ExerciceDto? Closed,
     int PeriodsCreated);

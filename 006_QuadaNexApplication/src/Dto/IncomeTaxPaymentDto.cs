@@ -15,7 +15,7 @@ public sealed record IncomeTaxPaymentDto(
     decimal Principal,
     decimal Penalty,
     decimal Surcharge,
-    PaymentMethod Method,
+    PaymentMethod? Method,
     string? ReceiptNumber)
 {
     /// <summary>

@@ -30,9 +30,9 @@ public sealed class GetAccountingJournalQueryHandler : IHandler<GetAccountingJou
     {
         var period = await PayslipSupport.GetPeriodAsync(periods, query.PeriodId, companyScope.CurrentCompanyId, cancellationToken);
         var all = await payslips.ListByPeriodAsync(period.Id, null, cancellationToken);
-        // Only validated or exported payslips that carry a computed result feed the journal.
+        // Only validated or paid payslips that carry a computed result feed the journal.
         // Drafts and payslips without a result are dropped.
-        var payslipList = all.Where(p => p.Status is Domain.Enums.PayslipStatus.Validated or Domain.Enums.PayslipStatus.Exported && p.Result is not null).ToList();
+        var payslipList = all.Where(p => p.Status is Domain.Enums.PayslipStatus.Validated or Domain.Enums.PayslipStatus.Paid && p.Result is not null).ToList();
 
         // Étiquette d'analyse : le journal ne compte que les salariés qui la portent.
         var tag = query.Tag?.Trim();

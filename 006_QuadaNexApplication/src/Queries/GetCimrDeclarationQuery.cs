@@ -46,11 +46,11 @@ public sealed class GetCimrDeclarationQueryHandler(
             // bound is skipped.
             foreach (var period in periodList.Where(p => p.StartDate >= start && p.EndDate <= end))
             {
-                foreach (var payslip in await payslips.ListByPeriodAsync(period.Id, cancellationToken: cancellationToken))
+                foreach (var payslip in await payslips.ListByPeriodAsync(period.Id, null, cancellationToken))
                 {
-                    // Payslips count only when issued or closed and carrying a computed result.
-                    if (payslip.Status is QuadaNex.Domain.Enums.PayslipStatus.Issued
-                        or QuadaNex.Domain.Enums.PayslipStatus.Closed
+                    // Payslips count only when validated or paid and carrying a computed result.
+                    if (payslip.Status is QuadaNex.Domain.Enums.PayslipStatus.Validated
+                        or QuadaNex.Domain.Enums.PayslipStatus.Paid
                         && payslip.Result is not null)
                     {
                         // A missing entry defaults to (0, 0), so two payslips of 8000 and 9000
@@ -63,7 +63,7 @@ public sealed class GetCimrDeclarationQueryHandler(
         }
 
         // Les salariés affiliés à la CIMR.
-        var staff = (await employees.ListAsync(includeInactive: false, cancellationToken: cancellationToken))
+        var staff = (await employees.ListAsync(activeOnly: true, null, cancellationToken))
             .Where(e => e.Cimr is not null)
             .ToList();
 

@@ -59,7 +59,7 @@ public sealed class GetDamancomBdsQueryHandler
         if (period is null)
             throw new DomainException($"No period {pre.Month:00}/{pre.Year} in this company: create the exercice of that month first.");
 
-        var payslips = await _payslips.ListByPeriodAsync(period.Id, cancellationToken: cancellationToken);
+        var payslips = await _payslips.ListByPeriodAsync(period.Id, null, cancellationToken);
         // Only validated or paid payslips that carry a result are declared; drafts never reach the
         // file.
         var slips = payslips
@@ -77,12 +77,10 @@ public sealed class GetDamancomBdsQueryHandler
                 && g.Any(p => p.Result!.Lines.Any(l => l.Code == "CNSS")))
             .Select(g => new DamancomEmployee(
                 staff[g.Key],
-                paidDays: g.Sum(p => p.Result!.PaidDays),
-                cnssBase: g.Sum(p => p.Result!.CnssBase),
-                cnssCeilinged: g.Sum(p => p.Result!.CnssCeilinged)))
-            .Where(l => l.RealSalary > 0
-                // 5e groupe : hors CNSS, jamais déclaré aux salaires prédéterminés.
-                && staff[l.Employee.Id].ContractOn(period.EndDate)?.Type != ContractType.HorsCnss)
+                PaidDays: g.Sum(p => p.Result!.PaidDays),
+                RealSalary: g.Sum(p => p.Result!.CnssBase),
+                CeilingedSalary: g.Sum(p => p.Result!.CnssCeilinged)))
+            .Where(l => l.RealSalary > 0)
             .ToList();
 
         var bds = DamancomBdsBuilder.Build(pre, company.CnssNumber!, lines);
@@ -97,14 +95,14 @@ public sealed class GetDamancomBdsQueryHandler
         // Content is withheld whenever any error exists, but file name, warnings and totals are
         // still returned for display.
         return new DamancomBdsDto(
-            SourceContent: errors.Count == 0 ? string.Join("\r\n", bds.Lines) + "\r\n" : null,
+            Content: errors.Count == 0 ? string.Join("\r\n", bds.Lines) + "\r\n" : null,
             FileName: DamancomBdsBuilder.FileName(pre),
             Period: pre.Period,
             Errors: errors,
             Warnings: bds.Warnings,
             Present: bds.Present,
             Entrants: bds.Entrants,
-            TotalRealSalary: lines.Sum(l => l.RealSalary),
-            TotalCeilingedSalary: lines.Sum(l => l.CeilingedSalary));
+            RealSalary: lines.Sum(l => l.RealSalary),
+            CeilingedSalary: lines.Sum(l => l.CeilingedSalary));
     }
 }

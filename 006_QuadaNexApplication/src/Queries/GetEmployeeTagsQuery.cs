@@ -22,7 +22,7 @@ public sealed class GetEmployeeTagsQueryHandler(
     {
         // Catalogue entries appear even when no employee carries them yet, and tags in use appear
         // even when absent from the catalogue.
-        var items = await references.ListAsync(ReferenceKind.EmployeeTag, cancellationToken);
+        var items = await references.ListAsync(ReferenceKind.Tag, cancellationToken);
         var catalogue = items.Select(i => i.Label);
         var used = await employees.ListTagsAsync(cancellationToken);
         // Catalogue labels come first, so when two tags differ only by case, the catalogue

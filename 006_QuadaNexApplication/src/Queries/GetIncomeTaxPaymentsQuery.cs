@@ -47,17 +47,17 @@ public sealed class GetIncomeTaxPaymentsQueryHandler : IHandler<GetIncomeTaxPaym
         var periods = await _periods.ListByExerciceAsync(exercice.Id, cancellationToken);
         foreach (var period in periods.OrderBy(p => p.Sequence))
         {
-            // Only Completed or Paid payslips that carry a result are counted, so drafts add
+            // Only Validated or Paid payslips that carry a result are counted, so drafts add
             // nothing. A period with none of these yields 0.
             var computed = (await _payslips.ListByPeriodAsync(period.Id, null, cancellationToken))
-                .Where(p => p.Status is PayslipStatus.Completed or PayslipStatus.Paid && p.Result is not null)
+                .Where(p => p.Status is PayslipStatus.Validated or PayslipStatus.Paid && p.Result is not null)
                 .Sum(p => p.Result!.IncomeTax);
             // A month with no recorded payment still gets a row, with a null id, zero amounts and
-            // PaymentMethod.None, so the grid always has one slot per period.
+            // no payment method, so the grid always has one slot per period.
             rows.Add(saved.TryGetValue(period.Month, out var p)
                 ? new IncomeTaxPaymentDto(p.Id, exercice.Id, period.Month, period.Year, computed, p.PaymentDate,
                     p.Principal, p.Penalty, p.Surcharge, p.Method, p.ReceiptNumber)
-                : new IncomeTaxPaymentDto(null, exercice.Id, period.Month, period.Year, computed, null, 0m, 0m, 0m, PaymentMethod.None, null));
+                : new IncomeTaxPaymentDto(null, exercice.Id, period.Month, period.Year, computed, null, 0m, 0m, 0m, null, null));
         }
 
         return rows;

@@ -55,7 +55,7 @@ public sealed class GetLeaveBalancesQueryHandler : IHandler<GetLeaveBalancesQuer
         }
 
         // Rows come out ordered by employee number, ignoring case.
-        var staff = (await _employees.ListAsync(includeInactive: false, cancellationToken: cancellationToken)).OrderBy(e => e.Number, StringComparer.OrdinalIgnoreCase).ToList();
+        var staff = (await _employees.ListAsync(activeOnly: true, null, cancellationToken)).OrderBy(e => e.Number, StringComparer.OrdinalIgnoreCase).ToList();
         var loadedProfiles = await _profiles.ListAsync(cancellationToken);
         var profileMap = loadedProfiles.ToDictionary(p => p.Id);
         // With no default profile, the first loaded profile is used instead. With no profiles at
@@ -77,12 +77,12 @@ public sealed class GetLeaveBalancesQueryHandler : IHandler<GetLeaveBalancesQuer
             var worked = new Dictionary<Guid, List<Period>>();
             foreach (var period in periods)
             {
-                var payslips = await _payslips.ListByPeriodAsync(period.Id, cancellationToken: cancellationToken);
+                var payslips = await _payslips.ListByPeriodAsync(period.Id, null, cancellationToken);
                 foreach (var slip in payslips)
                 {
                     // Only finished payslips make a period count as worked, matching the tax
                     // grid's filter.
-                    if (slip.Status is not (PayslipStatus.Completed or PayslipStatus.Paid))
+                    if (slip.Status is not (PayslipStatus.Validated or PayslipStatus.Paid))
                     {
                         continue;
                     }

@@ -11,7 +11,7 @@ public sealed class GetLoansQueryHandler(ILoanRepository loans, IEmployeeReposit
         GetLoansQuery query, CancellationToken cancellationToken = default)
     {
         var list = await loans.ListAsync(query.EmployeeId, cancellationToken);
-        var repaid = await loans.RepaidAsync(list.Select(l => l.Id), cancellationToken: cancellationToken);
+        var repaid = await loans.RepaidAsync(list.Select(l => l.Id), null, cancellationToken);
         // ToDictionary throws if the employee repository returns the same id twice.
         var names = (await employees.ListByIdsAsync(list.Select(l => l.EmployeeId), cancellationToken))
             .ToDictionary(e => e.Id, e => e.FullName);

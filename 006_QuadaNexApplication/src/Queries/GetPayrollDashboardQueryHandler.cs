@@ -43,7 +43,7 @@ public sealed class GetPayrollDashboardQueryHandler : IHandler<GetPayrollDashboa
         // Fiscal years are sorted by start date, so this is the closest one that starts earlier.
         var previous = exercices.LastOrDefault(e => e.StartDate < selected.StartDate);
 
-        var staff = (await _employees.ListAsync(cancellationToken: cancellationToken)).ToDictionary(e => e.Id);
+        var staff = (await _employees.ListAsync(false, null, cancellationToken)).ToDictionary(e => e.Id);
 
         var current = await MonthsAsync(selected, staff, cancellationToken);
         var before = previous is null ? default((IReadOnlyList<Domain.Entities.Period> Periods, IReadOnlyList<PayrollMonthFigures> Months, IReadOnlyList<PayrollGroupDto> ByDepartment)?)
@@ -101,10 +101,10 @@ public sealed class GetPayrollDashboardQueryHandler : IHandler<GetPayrollDashboa
         foreach (var period in periods)
         {
             var figures = PayrollMonthFigures.Empty(period.Year, period.Month);
-            var payslips = await _payslips.ListByPeriodAsync(period.Id, cancellationToken: cancellationToken);
-            // Only generated or validated payslips that carry a result are counted; every other
+            var payslips = await _payslips.ListByPeriodAsync(period.Id, null, cancellationToken);
+            // Only calculated or validated payslips that carry a result are counted; every other
             // payslip adds nothing to the totals or the count.
-            foreach (var payslip in payslips.Where(p => p.Status is PayslipStatus.Generated or PayslipStatus.Validated && p.Result is not null))
+            foreach (var payslip in payslips.Where(p => p.Status is PayslipStatus.Calculated or PayslipStatus.Validated && p.Result is not null))
             {
                 var r = payslip.Result!;
                 figures += new PayrollMonthFigures(period.Year, period.Month,
@@ -114,7 +114,7 @@ public sealed class GetPayrollDashboardQueryHandler : IHandler<GetPayrollDashboa
                 var department = staff.TryGetValue(payslip.EmployeeId, out var employee) && !string.IsNullOrWhiteSpace(employee.Department)
                     ? employee.Department!
                     : "Sans service";
-                var entry = byDepartment.GetValueOrDefault(department, (decimal.Zero, new HashSet<Guid>()));
+                var entry = byDepartment.GetValueOrDefault(department, (Gross: decimal.Zero, Staff: new HashSet<Guid>()));
                 entry.Staff.Add(payslip.EmployeeId);
                 byDepartment[department] = (entry.Gross + r.GrossSalary, entry.Staff);
             }

@@ -3,11 +3,6 @@ using QuadaNex.Application.Ports;
 
 namespace QuadaNex.Application.Queries;
 
-/// <summary>
-/// Lists the payslips of a period and fortnight, optionally narrowed to a tag.
-/// </summary>
-public sealed record GetPayslipsQuery(Guid PeriodId, int Fortnight, string? Tag = null);
-
 /// <summary>Handles <see cref="GetPayslipsQuery"/>.</summary>
 public sealed class GetPayslipsQueryHandler : IHandler<GetPayslipsQuery, IReadOnlyList<PayslipSummaryDto>>
 {

@@ -23,7 +23,7 @@ public sealed class GetStaffOverviewQueryHandler : IHandler<GetStaffOverviewQuer
     {
         DateTime today = DateTime.Today;
         IReadOnlyList<Domain.Entities.Employee> employees = await _employees
-            .ListAsync(onlyActive: true, null, cancellationToken);
+            .ListAsync(activeOnly: true, null, cancellationToken);
 
         // A salary in force today wins; otherwise the earliest recorded salary is used, even if it
         // only starts later. An employee with no salaries gives null.
@@ -31,11 +31,11 @@ public sealed class GetStaffOverviewQueryHandler : IHandler<GetStaffOverviewQuer
             e.SalaryOn(today)?.BaseSalary
             ?? e.Salaries.OrderBy(s => s.EffectiveFrom).FirstOrDefault()?.BaseSalary).ToList();
 
-        // With two staff at 2000 and null, headcount is 2, payroll 2000 and AtZero 1, since null
-        // counts as zero in the sum and in AtZero.
+        // With two staff at 2000 and null, headcount is 2, payroll 2000 and WithoutSalary 1, since null
+        // counts as zero in the sum and in WithoutSalary.
         return new StaffOverviewDto(
-            ActiveCount: salaries.Count,
-            MonthlyPayroll: salaries.Sum(s => s ?? 0m),
-            AtZero: salaries.Count(s => s is null or 0m));
+            ActiveEmployees: salaries.Count,
+            BaseSalaryMass: salaries.Sum(s => s ?? 0m),
+            WithoutSalary: salaries.Count(s => s is null or 0m));
     }
 }

@@ -66,7 +66,7 @@ public sealed class SimulateSalaryQueryHandler(
             .ToList();
         // Funds not found are left out without error, unlike earnings.
         var fundInputs = (await funds.ListByIdsAsync(q.FundIds, cancellationToken))
-            .Select(f => f.ToInput()).ToList();
+            .Select(f => f.ToInput(0m, 0m)).ToList();
 
         var data = profile.ToData(q.HourlyPay);
         var employee = new EmployeeData(q.Contract, q.Frequency, q.HireDate, q.Dependants,

@@ -8,6 +8,6 @@ public sealed class SecuritySession
     /// <summary>
     /// Both properties start out null until the client fills them after a login.
     /// </summary>
-    public string Token { get; set; }
-    public AccountDto Account { get; set; }
+    public string? Token { get; set; }
+    public AccountDto? Account { get; set; }
 }

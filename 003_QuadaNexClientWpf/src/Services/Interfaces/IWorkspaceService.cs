@@ -23,6 +23,12 @@ public interface IWorkspaceService
     /// Creates the company and its first fiscal year, and only then makes it current.
     /// </summary>
     Task<CompanyDto> CreateAsync(NewCompanyRequest request, CancellationToken cancellationToken = default);
+
+    /// <summary>Crée une société vierge.</summary>
+    /// <param name="name">Le nom de la société.</param>
+    /// <param name="cancellationToken">Le jeton d'annulation.</param>
+    /// <returns>La société créée.</returns>
+    Task<CompanyDto> CreateEmptyAsync(string name, CancellationToken cancellationToken = default);
 }
 
 /// <summary>Dossier société minimal pour l'écran de bienvenue.</summary>

@@ -8,19 +8,3 @@ public sealed record MailSettings(
     string UserName,
     string SenderAddress,
     string? SenderName);
-
-/// <summary>Comment la connexion au serveur est chiffrée.</summary>
-public enum MailSecurity
-{
-    /// <summary>Négociée : chiffrement démarré dès que le serveur le propose.</summary>
-    Automatic,
-
-    /// <summary>STARTTLS, imposé.</summary>
-    StartTls,
-
-    /// <summary>Chiffrement dès la connexion (SSL/TLS implicite, port 465 le plus souvent).</summary>
-    SslOnConnect,
-
-    /// <summary>Sans chiffrement : réseau local de confiance seulement.</summary>
-    None,
-}

@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Microsoft.Extensions.DependencyInjection;
-using QuadaNex.Client.Wpf.Services.Dialogs;
 using QuadaNex.Client.Wpf.Services.Navigation;
 
 namespace QuadaNex.Client.Wpf.Services.Notifications;

@@ -1,7 +1,6 @@
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Coordinators;
 using QuadaNex.Client.Wpf.Services.Interfaces;
-using QuadaNex.Client.Wpf.Services.Reporting;
 using QuadaNex.Domain.Enums;
 
 namespace QuadaNex.Client.Wpf.Services.Printing;

@@ -1,6 +1,6 @@
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using Mitenia.Sdk.Reporting.Html;
+using Smartmill.Sdk.Reporting.Html;
 using System.IO;
 using System.Windows;
 using System.Windows.Interop;

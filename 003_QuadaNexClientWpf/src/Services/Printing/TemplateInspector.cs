@@ -267,14 +267,6 @@ public static partial class TemplateInspector
     }
 }
 
-public enum TemplateIssueSeverity
-{
-    /// <summary>Un champ que le document ne reconnaît pas : il sera imprimé tel quel ou restera vide.</summary>
-    Error,
-    /// <summary>Une syntaxe que QuadaNex ignore : le document sort mais pas comme prévu.</summary>
-    Warning,
-}
-
 /// <summary>
 /// Placeholder holds the text as typed, or for mixed rows the list names joined by " + ".
 /// </summary>

@@ -15,8 +15,8 @@ public interface IUpdateService
 
     /// <summary>Consulte le manifeste publié.</summary>
     /// <param name="cancellationToken">Le jeton d'annulation.</param>
-    /// <returns>Le manifeste.</returns>
-    Task<UpdateManifest> CheckAsync(CancellationToken cancellationToken = default);
+    /// <returns>Le manifeste, ou null si aucune version plus récente n'est publiée.</returns>
+    Task<UpdateManifest?> CheckAsync(CancellationToken cancellationToken = default);
 
     /// <summary>Télécharge l'installateur annoncé.</summary>
     /// <param name="manifest">Le manifeste consulté.</param>

@@ -4,8 +4,8 @@ using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services.Interfaces;
-using Mitenia.Sdk.Wpf.Mvvm;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Mvvm;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels.DashboardCharts;
 

@@ -4,7 +4,7 @@ using QuadaNex.Application.Commands;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services;
 using QuadaNex.Domain.Payroll;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels.Parameters;
 

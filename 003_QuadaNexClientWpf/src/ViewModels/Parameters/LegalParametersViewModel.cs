@@ -18,9 +18,6 @@ using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels.Parameters;
 
-/// <summary>Une ligne de figures légales : une valeur avec son libellé et son détail.</summary>
-public sealed record LegalFigureRow(string Label, string Value, string? Threshold, string? Note);
-
 /// <summary>Un bloc de figures légales, présenté en tableau avec ses couleurs.</summary>
 public sealed class LegalSection(
     string title,

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Data;
 using System.Windows.Input;
-using Mitenia.Sdk.Wpf.Utils;
+using Smartmill.Sdk.Wpf.Utils;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Models;
 using QuadaNex.Client.Wpf.Services;
@@ -319,6 +319,3 @@ public sealed class HolidayListViewModel(IParametersService service, INotificati
         }
     }
 }
-
-/// <summary>Ligne du tableau des champs d'impression : un champ avec son groupe.</summary>
-public sealed record PrintFieldRow(PrintFieldGroup Group, PrintField Field);

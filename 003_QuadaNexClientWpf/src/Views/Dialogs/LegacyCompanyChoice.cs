@@ -5,7 +5,7 @@ using WpfControls = System.Windows.Controls;
 namespace QuadaNex.Client.Wpf.Views.Dialogs;
 
 /// <summary>Sociétés SmartRH incluses dans l'import, avec la case à cocher de l'assistant.</summary>
-public sealed class LegacyCompanyChoice : Mitenia.Sdk.Wpf.Utils.ObservableBase
+public sealed class LegacyCompanyChoice : Smartmill.Sdk.Wpf.Utils.ObservableBase
 {
     /// <summary>
     /// Checked by default, so every company is imported unless it is unticked.

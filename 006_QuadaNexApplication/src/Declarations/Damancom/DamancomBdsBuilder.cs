@@ -40,13 +40,13 @@ public static class DamancomBdsBuilder
     /// </summary>
     private static readonly Dictionary<EmployeeSituation, (string Label, int Code)> Situations = new()
     {
-        [EmployeeSituation.CongeSansSolde] = ("SO", 1), // congé sans solde
-        [EmployeeSituation.Detachement] = ("DE", 2), // détaché
-        [EmployeeSituation.MiseHorsContrat] = ("IT", 3), // hors contrat
-        [EmployeeSituation.IndemniteLicenciement] = ("IL", 4), // indemnisation de licenciement
-        [EmployeeSituation.AccidentTravail] = ("AT", 5), // accident du travail
-        [EmployeeSituation.ServiceMilitaire] = ("MS", 7), // service militaire
-        [EmployeeSituation.AbsenceMaternite] = ("MP", 8), // maternité
+        [EmployeeSituation.Outgoing] = ("SO", 1), // sortant
+        [EmployeeSituation.Deceased] = ("DE", 2), // décédé
+        [EmployeeSituation.Maternity] = ("IT", 3), // congé de maternité
+        [EmployeeSituation.Sickness] = ("IL", 4), // congé de maladie
+        [EmployeeSituation.WorkAccident] = ("AT", 5), // accident du travail
+        [EmployeeSituation.MaintainedWithoutPay] = ("MS", 7), // maintenu sans salaire
+        [EmployeeSituation.OccupationalDisease] = ("MP", 8), // maladie professionnelle
     };
 
     /// <param name="companyAffiliate">The n° d'affiliation of the active

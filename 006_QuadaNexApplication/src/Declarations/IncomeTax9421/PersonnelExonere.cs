@@ -1,4 +1,3 @@
-using QuadaNex.Application.Classes;
 using System;
 using System.Xml.Serialization;
 

@@ -1,4 +1,3 @@
-using QuadaNex.Application.Classes;
 using System.Xml.Serialization;
 
 namespace QuadaNex.Application.Declarations.IncomeTax9421

@@ -1,0 +1,93 @@
+using QuadaNex.Application.Dto;
+using QuadaNex.Application.Ports;
+using QuadaNex.Domain.Entities;
+using QuadaNex.Domain.Enums;
+using QuadaNex.Domain.Exceptions;
+using QuadaNex.Domain.Payroll;
+
+namespace QuadaNex.Application.Commands;
+
+/// <summary>Reprise des bulletins de l'ancien logiciel, repris tels quels.</summary>
+public sealed record ImportLegacyPayslipsCommand(IReadOnlyList<LegacyPayslipRow> Rows);
+
+/// <summary>
+/// Handler de <see cref="ImportLegacyPayslipsCommand"/> : chaque ligne est rattachée au salarié par
+/// son matricule et à la période par son année et son mois ; un bulletin validé devient un bulletin
+/// repris (<see cref="Payslip.FromLegacy"/>), un bulletin non validé un brouillon à calculer.
+/// </summary>
+public sealed class ImportLegacyPayslipsCommandHandler(
+    IPayslipRepository payslips,
+    IEmployeeRepository employees,
+    IExerciceRepository exercices,
+    IPeriodRepository periods,
+    INumberingPolicyRepository policies,
+    ICompanyScopeProvider companyScope) : IHandler<ImportLegacyPayslipsCommand, ImportLegacyPayslipsResultDto>
+{
+    public async Task<ImportLegacyPayslipsResultDto> HandleAsync(ImportLegacyPayslipsCommand command, CancellationToken cancellationToken = default)
+    {
+        var staff = (await employees.ListAsync(false, null, cancellationToken))
+            .ToDictionary(e => e.Number, StringComparer.OrdinalIgnoreCase);
+        var allPeriods = new List<Period>();
+        foreach (var exercice in await exercices.ListAsync(cancellationToken))
+            allPeriods.AddRange(await periods.ListByExerciceAsync(exercice.Id, cancellationToken));
+
+        int created = 0, skipped = 0, drafts = 0;
+        var failures = new List<string>();
+        foreach (var row in command.Rows)
+        {
+            var label = $"{row.EmployeeNumber} {row.Month:00}/{row.Year}";
+            if (!staff.TryGetValue(row.EmployeeNumber.Trim(), out var employee))
+            {
+                failures.Add($"{label} : salarié introuvable.");
+                continue;
+            }
+            var period = allPeriods.FirstOrDefault(p => p.Year == row.Year && p.Month == row.Month);
+            if (period is null)
+            {
+                failures.Add($"{label} : aucune période pour ce mois.");
+                continue;
+            }
+            if (await payslips.ExistsAsync(employee.Id, period.Id, row.Fortnight, cancellationToken))
+            {
+                skipped++;
+                continue;
+            }
+            try
+            {
+                var number = await NumberingSupport.ReserveAsync(policies, companyScope, NumberingType.Payslip, "BP", cancellationToken);
+                var payslip = row.Validated
+                    ? Payslip.FromLegacy(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight,
+                        ResultOf(row), row.Paid, companyScope.CurrentUserId)
+                    : new Payslip(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight);
+                await payslips.SaveAsync(payslip, cancellationToken);
+                created++;
+                if (!row.Validated) drafts++;
+            }
+            catch (DomainException ex)
+            {
+                failures.Add($"{label} : {ex.Message}");
+            }
+        }
+        return new ImportLegacyPayslipsResultDto(created, skipped, failures, drafts);
+    }
+
+    /// <summary>Le résultat tel qu'il était stocké : montants repris, lignes des rubriques et des cotisations.</summary>
+    private static PayrollResult ResultOf(LegacyPayslipRow r)
+    {
+        var earnings = r.EarningItems ?? [];
+        var funds = r.FundItems ?? [];
+        var lines = new List<PayrollLine>
+        {
+            new("CNSS", "CNSS", LineCategory.Contribution, r.CnssCeilinged, 0m, r.CnssEmployee, 0m),
+            new("AMO", "AMO", LineCategory.Contribution, r.CnssBase, 0m, r.AmoEmployee, 0m),
+        };
+        lines.AddRange(earnings.Select(i => new PayrollLine("EARNING:" + i.Label, i.Label, LineCategory.Earning, 0m, 0m, i.Amount, 0m)));
+        lines.AddRange(funds.Select(i => new PayrollLine("FUND:" + i.Label, i.Label, LineCategory.Contribution, 0m, 0m, i.Amount, 0m)));
+        return new PayrollResult(
+            r.PaidDays, r.BaseSalary, r.Overtime, r.Seniority, r.Bonus + r.Indemnity, r.Gross,
+            r.CnssBase, r.CnssCeilinged, r.CnssEmployee, r.AmoEmployee, r.TaxableGross, r.ProfessionalExpenses,
+            r.NetTaxable, r.IncomeTax, r.Css, funds.Sum(i => i.Amount), r.Advance, r.Net - r.Round, r.Round, r.Net,
+            r.EmployerContributions, r.TotalDeductions, lines,
+            new PayrollSnapshot(0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m));
+    }
+}
