@@ -117,7 +117,7 @@ public sealed class QuadaNexDbContext(DbContextOptions<QuadaNexDbContext> option
         modelBuilder.Entity<ProfileEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);
         modelBuilder.Entity<EarningEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);
         modelBuilder.Entity<FundEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);
-        modelBuilder.Entity<EmployeeEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);
+        modelBuilder.Entity<EmployeeEntity>().HasQueryFilter(x => !x.IsDeleted && (!HasCompanyScope || x.CompanyId == ActiveCompanyId));
         modelBuilder.Entity<AbsenceEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);
         modelBuilder.Entity<PublicHolidayEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);
         modelBuilder.Entity<IncomeTaxPaymentEntity>().HasQueryFilter(x => !HasCompanyScope || x.CompanyId == ActiveCompanyId);

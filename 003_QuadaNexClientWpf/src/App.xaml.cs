@@ -338,7 +338,7 @@ public partial class App : System.Windows.Application
         }
 
         // Mises à jour vérifiées en fond.
-        _ = Host.Services.GetRequiredService<UpdateCoordinator>().CheckAsync(quiet: false, owner: mainWindow);
+        _ = Host.Services.GetRequiredService<UpdateCoordinator>().CheckAsync(interactive: false, owner: mainWindow);
 
         // La session est ouverte : son renouvellement est activé.
         Host.Services.GetRequiredService<SessionRenewal>().Enabled = true;

@@ -357,7 +357,7 @@ public sealed class NovaReadTools(NovaGateway gateway)
         CancellationToken cancellationToken = default)
     {
         var (skip, size) = Paging(page, pageSize);
-        // The last filter is left null, so this tool never filters alerts by tag. All and Counts
+        // The last argument (Today) is left null, so alerts are computed as of today. All and Counts
         // are passed through alongside the page, so totals per kind stay visible while Items is
         // filtered and paged.
         var result = await gateway.RunAsync(new GetEmployeeAlertsPageQuery(

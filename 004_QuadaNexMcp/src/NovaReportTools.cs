@@ -153,8 +153,8 @@ public sealed class NovaReportTools
         // The three queries run one after another, each with the same cancellation token. Inactive
         // earnings and funds are left out.
         var profiles = await gateway.RunAsync(new GetProfilesQuery(), cancellationToken);
-        var earnings = await gateway.RunAsync(new GetEarningsQuery(IncludeInactive: false), cancellationToken);
-        var funds = await gateway.RunAsync(new GetFundsQuery(IncludeInactive: false), cancellationToken);
+        var earnings = await gateway.RunAsync(new GetEarningsQuery(ActiveOnly: true), cancellationToken);
+        var funds = await gateway.RunAsync(new GetFundsQuery(ActiveOnly: true), cancellationToken);
 
         return ToolSupport.Serialize(new { profiles, earnings, funds });
     }
@@ -181,12 +181,12 @@ public sealed class NovaReportTools
         // and Missing lists.
         var now = current.Where(p => p.EmployeeId != Guid.Empty)
             .GroupBy(p => p.EmployeeId)
-            .ToDictionary(g => g.Key, g => (g.First().EmployeeNumber, g.First().EmployeeName,
-                g.Sum(p => p.GrossSalary ?? 0), g.Sum(p => p.NetSalary ?? 0)));
+            .ToDictionary(g => g.Key, g => (Number: g.First().EmployeeNumber, Name: g.First().EmployeeName,
+                Gross: g.Sum(p => p.GrossSalary ?? 0), Net: g.Sum(p => p.NetSalary ?? 0)));
         var before = other.Where(p => p.EmployeeId != Guid.Empty)
             .GroupBy(p => p.EmployeeId)
-            .ToDictionary(g => g.Key, g => (g.First().EmployeeNumber, g.First().EmployeeName,
-                g.Sum(p => p.GrossSalary ?? 0), g.Sum(p => p.NetSalary ?? 0)));
+            .ToDictionary(g => g.Key, g => (Number: g.First().EmployeeNumber, Name: g.First().EmployeeName,
+                Gross: g.Sum(p => p.GrossSalary ?? 0), Net: g.Sum(p => p.NetSalary ?? 0)));
 
         var changed = now.Where(x => before.ContainsKey(x.Key))
             .Select(x =>
@@ -225,10 +225,10 @@ public sealed class NovaReportTools
             TotalNet = now.Values.Sum(v => v.Item4),
             OtherTotalNet = before.Values.Sum(v => v.Item4),
             New = now.Where(x => !before.ContainsKey(x.Key))
-                .Select(x => new { x.Value.Item1, x.Value.Item2, x.Value.Item4 })
+                .Select(x => new { x.Value.Number, x.Value.Name, x.Value.Net })
                 .Take(50),
             Missing = before.Where(x => !now.ContainsKey(x.Key))
-                .Select(x => new { x.Value.Item1, x.Value.Item2, x.Value.Item4 })
+                .Select(x => new { x.Value.Number, x.Value.Name, x.Value.Net })
                 .Take(50),
             Biggest = biggest.Take(Math.Clamp(top, 1, 100))
         });

@@ -15,7 +15,10 @@ namespace QuadaNex.Mcp;
 /// Outils qui modifient, enregistrés sauf en lecture seule. Chacun travaille en deux temps : le
 /// premier appel vérifie le droit, lit l'état actuel et décrit ce qui sera fait avec un
 /// <c>confirmToken</c> ; le second, avec ce jeton, exécute la commande mémorisée (voir
-/// <see cref="PendingActions"/>). Valider, payer ou envoyer les bulletins reste hors du contrat.
+/// <see cref="PendingActions"/>). Le droit vérifié avant l'aperçu est celui que
+/// <see cref="PermissionRules"/> donne à la commande : Payroll/Modify pour les bulletins et les
+/// absences, Employees/Modify pour SaveEmployeeCommand. Valider, payer ou envoyer les bulletins
+/// reste hors du contrat.
 /// </summary>
 [McpServerToolType]
 public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
@@ -46,7 +49,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
         var period = ToolSupport.ParseId(periodId, nameof(periodId));
         var number = employeeNumber?.Trim() ?? string.Empty;
         var summary = (await gateway.RunAsync(new GetPayslipsQuery(period, fortnight), cancellationToken))
@@ -102,7 +105,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
         var period = await PeriodAsync(ToolSupport.ParseId(periodId, nameof(periodId)), cancellationToken);
         var ids = employeeIds is { Length: > 0 }
             ? employeeIds.Select(id => ToolSupport.ParseId(id, nameof(employeeIds))).Distinct().ToList()
@@ -147,7 +150,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
         var period = await PeriodAsync(ToolSupport.ParseId(periodId, nameof(periodId)), cancellationToken);
         var ids = payslipIds is { Length: > 0 }
             ? payslipIds.Select(id => ToolSupport.ParseId(id, nameof(payslipIds))).ToHashSet()
@@ -182,7 +185,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
         var command = new SaveAbsenceCommand(
             null,
             ToolSupport.ParseId(employeeId, nameof(employeeId)),
@@ -241,7 +244,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Employees, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Employees, AccessRight.Modify, cancellationToken);
         if (baseSalary <= 0)
             throw new McpException("Le salaire doit être positif.");
 
@@ -284,7 +287,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Employees, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Employees, AccessRight.Modify, cancellationToken);
         var label = tag?.Trim();
         if (string.IsNullOrEmpty(label))
             throw new McpException("tag est obligatoire.");
@@ -359,7 +362,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
         var payslip = await EditablePayslipAsync(ToolSupport.ParseId(payslipId, nameof(payslipId)), cancellationToken);
         var id = ToolSupport.ParseId(earningId, nameof(earningId));
         var earning = (await gateway.RunAsync(new GetEarningsQuery(ActiveOnly: true), cancellationToken))
@@ -399,7 +402,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
         if (!string.IsNullOrWhiteSpace(confirmToken))
             return await pending.ConfirmAsync(tool, confirmToken, cancellationToken);
 
-        await Require(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
+        await gateway.RequireAsync(SecurityModule.Payroll, AccessRight.Modify, cancellationToken);
         var payslip = await EditablePayslipAsync(ToolSupport.ParseId(payslipId, nameof(payslipId)), cancellationToken);
         var id = ToolSupport.ParseId(fundId, nameof(fundId));
         var fund = (await gateway.RunAsync(new GetFundsQuery(ActiveOnly: true), cancellationToken))
@@ -424,13 +427,6 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
             SavePayslip(new SavePayslipCommand(payslip.Id, inputs, payslip.Etag)));
     }
 
-    /// <summary>
-    /// Vérifie avant l'aperçu le droit que <see cref="PermissionRules"/> donne à la commande :
-    /// Payroll/Modify pour les bulletins et les absences, Employees/Modify pour SaveEmployeeCommand.
-    /// </summary>
-    private Task Require(SecurityModule module, AccessRight right, CancellationToken cancellationToken)
-        => gateway.RequireAsync(module, right, cancellationToken);
-
     /// <summary>Mémorise l'action et rend l'aperçu avec son jeton.</summary>
     private string Preview(string tool, string text, object changes, Func<CancellationToken, Task<string>> apply)
     {
@@ -440,8 +436,7 @@ public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
             Preview = text,
             Changes = changes,
             ConfirmToken = token,
-            ExpiresInMinutes = 5,
-            Next = $"Après accord de l'utilisateur, rappeler {tool} avec confirmToken = {token}."
+            ExpiresInMinutes = 5
         });
     }
 

@@ -193,6 +193,18 @@ namespace QuadaNex.Mcp
         }
 
         /// <summary>
+        /// Une requête marquée <see cref="IQuery{TResult}"/> donne elle-même son type de résultat :
+        /// passe à <see cref="RunAsync{TInput, TResult}"/> avec son type à l'exécution, celui sous
+        /// lequel son handler est enregistré.
+        /// </summary>
+        public Task<TResult> RunAsync<TResult>(IQuery<TResult> query, CancellationToken cancellationToken)
+            => (Task<TResult>)RunTyped.MakeGenericMethod(query.GetType(), typeof(TResult))
+                .Invoke(this, [query, cancellationToken])!;
+
+        private static readonly System.Reflection.MethodInfo RunTyped = typeof(NovaGateway).GetMethods()
+            .Single(m => m.Name == nameof(RunAsync) && m.GetGenericArguments().Length == 2);
+
+        /// <summary>
         /// Vérifie le droit AVANT de déléguer : cela dit quel droit manque —
         /// un message à dire plutôt qu'un refus opaque.
         /// </summary>

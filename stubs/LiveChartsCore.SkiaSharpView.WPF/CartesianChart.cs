@@ -40,6 +40,6 @@ public class CartesianChart : Border
     private static void Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var chart = (CartesianChart)d;
-        chart._text.Text = ChartText.Describe(chart.Series, chart.XAxes);
+        chart._text.Text = ChartText.Describe(chart.Series, chart.XAxes, chart.YAxes);
     }
 }

@@ -8,10 +8,13 @@ namespace LiveChartsCore.SkiaSharpView.WPF;
 
 internal static class ChartText
 {
-    /// <summary>Une ligne par série : « Nom : libellé = valeur ; … », libellés pris sur le premier axe X.</summary>
-    public static string Describe(IEnumerable<ISeries>? series, IEnumerable<ICartesianAxis>? xAxes)
+    /// <summary>
+    /// Une ligne par série : « Nom : libellé = valeur ; … », libellés pris sur le premier axe X, ou Y
+    /// pour des barres horizontales.
+    /// </summary>
+    public static string Describe(IEnumerable<ISeries>? series, IEnumerable<ICartesianAxis>? xAxes, IEnumerable<ICartesianAxis>? yAxes)
     {
-        var labels = xAxes?.FirstOrDefault()?.Labels;
+        var labels = xAxes?.FirstOrDefault()?.Labels ?? yAxes?.FirstOrDefault()?.Labels;
         var text = new StringBuilder();
         foreach (var one in series ?? [])
         {

@@ -92,12 +92,12 @@ public static class LegacyMapping
         {
             var reason = source.ReasonId switch
             {
-                0 => (AbsenceType?)AbsenceType.Maladie,
-                2 => AbsenceType.Permission,
-                3 => AbsenceType.CongeSpecial,
-                4 or 7 or 8 => AbsenceType.Autre,
-                5 => AbsenceType.Maternite,
-                6 => AbsenceType.ReposCompensatoire,
+                0 => (AbsenceType?)AbsenceType.Sickness,
+                2 => AbsenceType.Authorized,
+                3 => AbsenceType.Exceptional,
+                4 or 7 or 8 => AbsenceType.Other,
+                5 => AbsenceType.Maternity,
+                6 => AbsenceType.Exceptional,
                 _ => null
             };
             // Reason 1 and any code outside the table map to no type and are skipped, as are
@@ -110,8 +110,8 @@ public static class LegacyMapping
             // A half-day type only applies to a single-day absence; spans of several days are
             // always whole days.
             var half = source.StartDate.Date == source.EndDate.Date
-                ? (source.TypeId switch { 2 => HalfDay.Matin, 3 => HalfDay.ApresMidi, _ => HalfDay.Journee })
-                : HalfDay.Journee;
+                ? (source.TypeId switch { 2 => HalfDay.Morning, 3 => HalfDay.Afternoon, _ => HalfDay.None })
+                : HalfDay.None;
             items.Add((source.EmployeeNumber, reason.Value, source.StartDate.Date, source.EndDate.Date, half,
                 string.IsNullOrWhiteSpace(source.Note) ? null : source.Note!.Trim()));
         }
@@ -145,7 +145,7 @@ public static class LegacyMapping
             // is never entered after its first instalment.
             var encodedOn = source.Date?.Date is { } recordedOn && recordedOn > firstDue ? firstDue : source.Date?.Date ?? firstDue;
             items.Add((source.EmployeeNumber,
-                source.TypeId == 2 ? LoanType.Spot : LoanType.Modere,
+                source.TypeId == 2 ? LoanType.Advance : LoanType.Loan,
                 encodedOn, remainder, Math.Clamp(count, 1, 360), firstDue, source.IsAutomatic,
                 $"Repris de Smart-paie : montant initial {Money(source.Amount):N2} DH, reste dû {remainder:N2} DH."));
         }
@@ -167,7 +167,7 @@ public static class LegacyMapping
                 continue;
             }
             items.Add((source.EmployeeNumber,
-                source.TypeId == 2 ? HomeLoanType.Etat : HomeLoanType.Exterieur,
+                source.TypeId == 2 ? HomeLoanType.Social : HomeLoanType.Standard,
                 Money(source.Amount), Math.Round((decimal)source.Rate, 4), source.Instalments, first.Date,
                 "Repris de Smart-paie."));
         }
@@ -189,15 +189,15 @@ public static class LegacyMapping
             var taxableAmount = Money(source.TaxableStart);
             // An income-taxable item with a taxable starting amount is taxed in part above that
             // amount; with no starting amount it is taxed in full.
-            var taxRegime = !source.IsIncomeTaxable ? TaxRegime.Exonere : taxableAmount > 0 ? TaxRegime.EnPartie : TaxRegime.Plein;
+            var taxRegime = !source.IsIncomeTaxable ? TaxRegime.Exempt : taxableAmount > 0 ? TaxRegime.Partial : TaxRegime.Taxable;
             // avantage en nature d'abord
-            var kind = source.IsBenefitInKind ? EarningKind.AvantageNature : source.TypeId == 2 ? EarningKind.Ohsp : EarningKind.AvecOuSansTravail;
+            var kind = source.IsBenefitInKind ? EarningKind.BenefitInKind : source.TypeId == 2 ? EarningKind.Bonus : EarningKind.Indemnity;
             commands.Add(new SaveEarningCommand(null, UniqueCode(source.Name, codes), source.Name.Trim(), kind,
                 source.PercentOfBase > 0 ? Math.Round((decimal)source.PercentOfBase, 4) : null,
                 0, source.IsProportion,
                 taxRegime,
-                taxRegime == TaxRegime.EnPartie ? taxableAmount : 0,
-                source.IsCnssTaxable && !source.IsCnssExcluded ? TaxRegime.Plein : TaxRegime.Exonere,
+                taxRegime == TaxRegime.Partial ? taxableAmount : 0,
+                source.IsCnssTaxable && !source.IsCnssExcluded ? TaxRegime.Taxable : TaxRegime.Exempt,
                 0,
                 source.IsSeniorityBase,
                 source.AccountingAccount, source.EdiCode, true));
@@ -239,14 +239,14 @@ public static class LegacyMapping
             var days = new List<DayStatus>();
             // Weekly hours per day map as: 0 or less is not worked, under 2 hours is a half day, 2
             // hours or more is a full day.
-            days.AddRange(source.WeekHours.Select(h => h <= 0 ? DayStatus.NonTravaille : h < 2 ? DayStatus.DemiJournee : DayStatus.Travaille));
+            days.AddRange(source.WeekHours.Select(h => h <= 0 ? DayStatus.Off : h < 2 ? DayStatus.HalfDay : DayStatus.FullDay));
             commands.Add(new SaveProfileCommand(null, source.Name.Trim(), false,
                 Math.Clamp((decimal)source.DaysPerMonth, 1, 31),
                 Math.Clamp((decimal)source.HoursPerDay, 0.5m, 24),
                 days,
                 source.SeniorityAuto, source.OvertimeAuto,
-                source.RegularizationTypeId == 1 ? RegularizationMode.Cumul : RegularizationMode.PaieReele,
-                NetRounding.Dirham, null));
+                source.RegularizationTypeId == 1 ? RegularizationMode.Cumulative : RegularizationMode.Annual,
+                NetRounding.Unit, null));
         }
         return commands;
     }
@@ -305,7 +305,7 @@ public static class LegacyMapping
     }
 
     // ----- Référentiels alignés -----
-    public static Sex? Sex(int? id) => id switch { 1 => Domain.Enums.Sex.Homme, 2 => Domain.Enums.Sex.Femme, _ => null };
+    public static Sex? Sex(int? id) => id switch { 1 => Domain.Enums.Sex.Male, 2 => Domain.Enums.Sex.Female, _ => null };
     /// <summary>
     /// These casts rely on the source codes having the same numeric values as the enum members
     /// within the accepted ranges; anything outside gives null.
@@ -315,8 +315,8 @@ public static class LegacyMapping
     public static EmployeeSituation? Situation(int? id) => id is >= 1 and <= 10 ? (EmployeeSituation)id! : null;
     public static PaymentFrequency? Frequency(int? id) => id switch
     {
-        0 => Domain.Enums.PaymentFrequency.Hebdomadaire, 1 => Domain.Enums.PaymentFrequency.BiMensuelle,
-        2 => Domain.Enums.PaymentFrequency.Mensuelle, 3 => Domain.Enums.PaymentFrequency.Horaire,
+        0 => Domain.Enums.PaymentFrequency.Weekly, 1 => Domain.Enums.PaymentFrequency.Fortnightly,
+        2 => Domain.Enums.PaymentFrequency.Monthly, 3 => Domain.Enums.PaymentFrequency.Daily,
         _ => null
     };
     public static PaymentMethod? Payment(string? name, string? account)
@@ -324,10 +324,10 @@ public static class LegacyMapping
         var text = (name ?? string.Empty).ToLowerInvariant();
         // The checks run in order, so a name containing both "vir" and "esp" gives a transfer.
         // With no recognised name, an account number alone implies a transfer.
-        if (text.Contains("vir")) return Domain.Enums.PaymentMethod.Virement;
+        if (text.Contains("vir")) return Domain.Enums.PaymentMethod.Transfer;
         if (text.Contains("ch") && text.Contains("que")) return Domain.Enums.PaymentMethod.Cheque;
-        if (text.Contains("esp")) return Domain.Enums.PaymentMethod.Especes;
-        return string.IsNullOrWhiteSpace(account) ? null : Domain.Enums.PaymentMethod.Virement;
+        if (text.Contains("esp")) return Domain.Enums.PaymentMethod.Cash;
+        return string.IsNullOrWhiteSpace(account) ? null : Domain.Enums.PaymentMethod.Transfer;
     }
 
     /// <summary>Forme juridique ; la codification Smart-paie est alignée sur celle de l'application.</summary>

@@ -40,6 +40,10 @@ public sealed class EmployeeEntity
     public DateTime? TerminationDate { get; set; }
     public int Situation { get; set; }
     /// <summary>
+    /// Set when the employee is deleted; the query filter then hides the row.
+    /// </summary>
+    public bool IsDeleted { get; set; }
+    /// <summary>
     /// Etag is a byte array that sits beside the audit fields and may be null.
     /// </summary>
     public byte[]? Etag { get; set; }

@@ -10,8 +10,7 @@ public sealed class ExerciceBeneficiariesEntity
     public Guid CompanyId { get; set; }
     public Guid ExerciceId { get; set; }
     /// <summary>
-    /// Both JSON columns are non-nullable, so each row needs a value in both even when there are no
-    /// entries.
+    /// Both JSON columns are optional: an empty list is stored as null.
     /// </summary>
     public string PlansJson { get; set; } = null!;
     public string StockOptionsJson { get; set; } = null!;

@@ -69,7 +69,7 @@ public sealed class PayslipEntity
     public decimal EmployerContributions { get; set; }
     public decimal TotalDeductions { get; set; }
     /// <summary>
-    /// SnapshotJson is non-nullable, so every payslip needs a snapshot even before it has a result.
+    /// SnapshotJson stays null until the payslip has a result; the column is optional.
     /// </summary>
     public string SnapshotJson { get; set; } = null!;
     public byte[]? Etag { get; set; }

@@ -11,7 +11,10 @@ public sealed class ReferenceItemEntity
 
     public int Kind { get; set; }
 
-    public string Code { get; set; } = null!;
+    /// <summary>
+    /// Only some kinds carry a code (a municipality does); the others have none.
+    /// </summary>
+    public string? Code { get; set; }
 
     public string Label { get; set; } = null!;
 

@@ -80,7 +80,7 @@ public sealed class EmployeeRepository : IEmployeeRepository
     public async Task<IReadOnlyList<string>> ListTagsAsync(
         CancellationToken cancellationToken = default)
     {
-        // Gather every distinct tag across the tenant's profiles. Tags are stored
+        // Gather every distinct tag across the tenant's employees. Tags are stored
         // as a JSON array in a single column, so the union is done client-side.
         List<string?> rows = await _context.Employees
             .AsNoTracking()
@@ -101,7 +101,7 @@ public sealed class EmployeeRepository : IEmployeeRepository
         return new List<string>(tags);
     }
 
-    public async Task<(IReadOnlyList<Employee> Items, int Total)> PageAsync(
+    public async Task<(IReadOnlyList<Employee> Rows, int Total)> PageAsync(
         bool activeOnly,
         string? text,
         int skip,
@@ -279,7 +279,7 @@ public sealed class EmployeeRepository : IEmployeeRepository
 
     public Task<bool> HasPayslipsAsync(Guid id, CancellationToken cancellationToken = default)
     {
-        // Referential guard: a profile that has been paid cannot
+        // Referential guard: an employee who has been paid cannot
         // be deleted. Checked on the Payslip side and matched by EmployeeId so
         // the guard does not depend on Employee<->Payslip navigation mapping.
         return _context.Payslips.AnyAsync(p => p.EmployeeId == id, cancellationToken);

@@ -71,7 +71,7 @@ public sealed class PayslipRepository : IPayslipRepository
             .Any(e => e.Id == x.EmployeeId && e.TagsJson != null && e.TagsJson.Contains(quoted)));
     }
 
-    public async Task<(IReadOnlyList<Payslip> Items, int Total)> PageByPeriodAsync(Guid periodId, int? fortnight, PayslipStatus? status, string? text, int skip, int take, string? tag = null, CancellationToken cancellationToken = default)
+    public async Task<(IReadOnlyList<Payslip> Rows, int Total)> PageByPeriodAsync(Guid periodId, int? fortnight, PayslipStatus? status, string? text, int skip, int take, string? tag = null, CancellationToken cancellationToken = default)
     {
         IQueryable<PayslipEntity> query = _context.Payslips.AsNoTracking()
             .Where(x => x.CompanyId == _companyScope.CurrentCompanyId && x.PeriodId == periodId);
@@ -167,14 +167,14 @@ public sealed class PayslipRepository : IPayslipRepository
         return new PayslipPeriodSummaryDto(
             Total: rows.Sum(r => r.Count),
             Draft: rows.Where(r => r.Status == (int)PayslipStatus.Draft).Sum(r => r.Count),
-            Producible: rows.Where(r => r.Status == (int)PayslipStatus.Producible).Sum(r => r.Count),
-            Locked: rows.Where(r => r.Status == (int)PayslipStatus.Locked).Sum(r => r.Count),
-            Cancelled: rows.Where(r => r.Status == (int)PayslipStatus.Cancelled).Sum(r => r.Count),
+            Calculated: rows.Where(r => r.Status == (int)PayslipStatus.Calculated).Sum(r => r.Count),
+            Validated: rows.Where(r => r.Status == (int)PayslipStatus.Validated).Sum(r => r.Count),
+            Paid: rows.Where(r => r.Status == (int)PayslipStatus.Paid).Sum(r => r.Count),
             WithResult: rows.Sum(r => r.WithResult),
             Gross: rows.Sum(r => r.Gross),
-            Tax: rows.Sum(r => r.Tax),
+            IncomeTax: rows.Sum(r => r.Tax),
             Net: rows.Sum(r => r.Net),
-            Employer: rows.Sum(r => r.Employer));
+            EmployerContributions: rows.Sum(r => r.Employer));
     }
 
     public Task<bool> ExistsAsync(Guid employeeId, Guid periodId, int fortnight, CancellationToken cancellationToken = default) =>
@@ -254,14 +254,14 @@ public sealed class PayslipRepository : IPayslipRepository
     }
 
     public Task<int> CountEditableAsync(Guid periodId, CancellationToken cancellationToken = default) =>
-        _context.Payslips.AsNoTracking().CountAsync(x => x.PeriodId == periodId && (x.Status == (int)PayslipStatus.Draft || x.Status == (int)PayslipStatus.Producible), cancellationToken);
+        _context.Payslips.AsNoTracking().CountAsync(x => x.PeriodId == periodId && (x.Status == (int)PayslipStatus.Draft || x.Status == (int)PayslipStatus.Calculated), cancellationToken);
 
     /// <summary>
     /// Cumulative situation of an employee as of a given pay cycle. Summed straight from the
     /// persisted payslip rows (so the figures are exactly what was paid), limited to payslips
     /// attached to a period in the same exercise whose position is strictly before
     /// <paramref name="sequence"/>/<paramref name="fortnight"/>, that have a result and whose
-    /// status is Locked or Cancelled.
+    /// status is Validated or Paid.
     /// <para>
     /// The professional-expense base is summed on <c>ExpenseBase</c> when it is set, and on the
     /// taxable gross otherwise.
@@ -302,7 +302,7 @@ public sealed class PayslipRepository : IPayslipRepository
                         && (employeeId == null || x.payslip.EmployeeId == employeeId)
                         && x.period.ExerciceId == exerciceId
                         && x.payslip.HasResult
-                        && (x.payslip.Status == (int)PayslipStatus.Locked || x.payslip.Status == (int)PayslipStatus.Cancelled)
+                        && (x.payslip.Status == (int)PayslipStatus.Validated || x.payslip.Status == (int)PayslipStatus.Paid)
                         && (x.period.Sequence < sequence
                             || (x.period.Sequence == sequence && x.payslip.Fortnight < fortnight)));
 
@@ -338,7 +338,7 @@ public sealed class PayslipRepository : IPayslipRepository
     /// Exercise-to-date figures straight from the persisted payslip rows (so the totals are exactly
     /// what was paid): same exercise, a position strictly before
     /// <paramref name="sequence"/>/<paramref name="fortnight"/>, a result (<c>HasResult</c>)
-    /// and a Locked or Cancelled status.
+    /// and a Validated or Paid status.
     /// </summary>
     public async Task<PayslipTotalsDto> GetExerciceTotalsAsync(
         Guid employeeId,
@@ -358,7 +358,7 @@ public sealed class PayslipRepository : IPayslipRepository
                         && x.payslip.EmployeeId == employeeId
                         && x.period.ExerciceId == exerciceId
                         && x.payslip.HasResult
-                        && (x.payslip.Status == (int)PayslipStatus.Locked || x.payslip.Status == (int)PayslipStatus.Cancelled)
+                        && (x.payslip.Status == (int)PayslipStatus.Validated || x.payslip.Status == (int)PayslipStatus.Paid)
                         && (x.period.Sequence < sequence
                             || (x.period.Sequence == sequence && x.payslip.Fortnight < fortnight)));
 
@@ -398,15 +398,15 @@ public sealed class PayslipRepository : IPayslipRepository
     }
 
     /// <summary>
-    /// Every pay period in which the employee has a payslip of the current company with a Locked or
-    /// Cancelled status. Identifiers are distinct.
+    /// Every pay period in which the employee has a payslip of the current company with a Validated or
+    /// Paid status. Identifiers are distinct.
     /// </summary>
     public async Task<IReadOnlyList<Guid>> ListValidatedPeriodIdsAsync(Guid employeeId, CancellationToken cancellationToken = default)
     {
         // Distinct collapses several validated payslips (e.g. both fortnights) in one period into
         // a single id.
         var ids = await _context.Payslips.AsNoTracking()
-            .Where(p => p.EmployeeId == employeeId && p.CompanyId == _companyScope.CurrentCompanyId && (p.Status == (int)PayslipStatus.Locked || p.Status == (int)PayslipStatus.Cancelled))
+            .Where(p => p.EmployeeId == employeeId && p.CompanyId == _companyScope.CurrentCompanyId && (p.Status == (int)PayslipStatus.Validated || p.Status == (int)PayslipStatus.Paid))
             .Select(p => p.PeriodId)
             .Distinct()
             .ToListAsync(cancellationToken).ConfigureAwait(false);

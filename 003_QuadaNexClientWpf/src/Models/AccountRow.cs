@@ -20,14 +20,14 @@ public sealed class AccountRow : EditableRow
     /// Depends on the enum order: every key from NetToPayPayable onward is treated as a credit
     /// liability, and every key before it as a debit charge.
     /// </summary>
-    public string Nature => (int)Key >= (int)AccountKey.NetToPayPayable
+    public string Nature => (int)Key >= (int)AccountKey.NetPay
         ? "Dette (crédit)"
         : "Charge (débit)";
 
     public string Account
     {
         get => _account;
-        set => Set(ref _account, value ?? string.Empty, track: true, propertyName: nameof(Account));
+        set => Set(ref _account, value ?? string.Empty, markDirty: true, propertyName: nameof(Account));
     }
 
     /// <summary>

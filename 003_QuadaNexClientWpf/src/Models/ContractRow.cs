@@ -9,7 +9,7 @@ namespace QuadaNex.Client.Wpf.Models;
 public sealed class ContractRow
 {
     public Guid Id { get; set; }
-    public ContractType Type { get; set; } = ContractType.CDI;
+    public ContractType Type { get; set; } = ContractType.Permanent;
     public DateTime? StartDate { get; set; } = DateTime.Today;
     public DateTime? EndDate { get; set; }
     public Guid ProfileId { get; set; }
@@ -19,6 +19,9 @@ public sealed class ContractRow
     public string Regime { get; set; } = "DEFAULT";
 
     public bool HourlyPay { get; set; }
+
+    /// <summary>Le motif posé par la sortie du salarié, gardé tel quel.</summary>
+    public string? TerminationReason { get; set; }
 
     /// <summary>
     /// Copies every field of the stored contract. The row keeps no dirty flag, so it carries no
@@ -34,6 +37,7 @@ public sealed class ContractRow
         Frequency = c.Frequency,
         Regime = c.Regime,
         HourlyPay = c.HourlyPay,
+        TerminationReason = c.TerminationReason,
     };
 
     /// <summary>
@@ -48,6 +52,6 @@ public sealed class ContractRow
         ProfileId,
         Frequency,
         string.IsNullOrWhiteSpace(Regime) ? "DEFAULT" : Regime.Trim(),
-        ContractName: null,
+        TerminationReason,
         HourlyPay);
 }

@@ -17,7 +17,7 @@ public sealed class EarningRow : EditableRow
     /// A new element starts as a perceived earning and active. Every other flag starts false and
     /// every cap starts at zero.
     /// </summary>
-    private EarningKind _kind = EarningKind.Perceived;
+    private EarningKind _kind = EarningKind.Indemnity;
     /// <summary>
     /// Null and zero are distinct values here. Null is kept as null all the way to the command.
     /// </summary>

@@ -9,7 +9,7 @@ public sealed record HomeLoanItem(HomeLoanDto Dto)
 
     public string Initials => Models.Initials.Of(Dto.EmployeeName);
 
-    public string TypeLabel => Dto.Type == HomeLoanType.SocialHousing ? "Logement social" : "Standard";
+    public string TypeLabel => Dto.Type == HomeLoanType.Social ? "Logement social" : "Standard";
 
     public string Lender => Dto.Lender;
 

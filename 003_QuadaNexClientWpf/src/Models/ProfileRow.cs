@@ -19,8 +19,8 @@ public sealed class ProfileRow : EditableRow
     private decimal _hoursPerDay = 7.34m;
     private bool _seniorityAuto = true;
     private bool _overtimeAuto = true;
-    private RegularizationMode _regularization = RegularizationMode.OnPay;
-    private NetRounding _rounding = NetRounding.Round;
+    private RegularizationMode _regularization = RegularizationMode.Cumulative;
+    private NetRounding _rounding = NetRounding.Unit;
     /// <summary>
     /// Stored as empty rather than null, so the grid binds to a string. ToCommand turns empty or
     /// blank back into null.

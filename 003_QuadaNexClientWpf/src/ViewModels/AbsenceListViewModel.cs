@@ -145,7 +145,7 @@ public sealed class AbsenceEditorViewModel : EditorViewModel
 
     public string PayText => Type switch
     {
-        Domain.Enums.AbsenceType.AbsencePayee or Domain.Enums.AbsenceType.JoursFeries
+        Domain.Enums.AbsenceType.PaidLeave or Domain.Enums.AbsenceType.Exceptional
             => "Absence payée : le salaire n'est pas réduit.",
         _ => "Absence non payée : ses jours ouvrés sont retirés du salaire de la période.",
     };
@@ -164,6 +164,6 @@ public sealed class AbsenceEditorViewModel : EditorViewModel
     protected override Task SaveCoreAsync() => _service.SaveAsync(
         new QuadaNex.Application.Commands.SaveAbsenceCommand(
             _id, EmployeeId!.Value, Type, StartDate!.Value, EndDate!.Value,
-            IsSingleDay ? HalfDay : Domain.Enums.HalfDay.JourneeComplete,
+            IsSingleDay ? HalfDay : Domain.Enums.HalfDay.None,
             string.IsNullOrWhiteSpace(Note) ? null : Note.Trim()));
 }

@@ -113,7 +113,7 @@ public sealed class AccountManagementViewModel : INotifyPropertyChanged
         ClearSearchCommand = new RelayCommand(_ => SearchText = string.Empty);
         // Right shortcuts apply only to companies the user is allowed in. The parameter must be a
         // CompanyPermissionRow; the can-execute check guards the cast.
-        GrantAllRightsCommand = new RelayCommand(row => ((CompanyPermissionRow)row!).ApplyRights(AccessRight.Full), row => !_busy && row is CompanyPermissionRow c && c.Allowed);
+        GrantAllRightsCommand = new RelayCommand(row => ((CompanyPermissionRow)row!).ApplyRights(ModulePermissionRow.FullAccess), row => !_busy && row is CompanyPermissionRow c && c.Allowed);
         GrantReadOnlyCommand = new RelayCommand(row => ((CompanyPermissionRow)row!).ApplyRights(AccessRight.Read), row => !_busy && row is CompanyPermissionRow c && c.Allowed);
         ClearRightsCommand = new RelayCommand(row => ((CompanyPermissionRow)row!).ApplyRights(AccessRight.None), row => !_busy && row is CompanyPermissionRow c && c.Allowed);
     }

@@ -16,7 +16,7 @@ public sealed record AlertRow(EmployeeAlertDto Alert)
     public string Message => Alert.Message;
     public string Level => Alert.Level switch
     {
-        AlertLevel.Urgent => "Urgent",
+        AlertLevel.Danger => "Urgent",
         AlertLevel.Warning => "À surveiller",
         _ => "Information",
     };
@@ -172,10 +172,10 @@ public sealed class AlertListViewModel : ObservableBase
     public static string KindLabel(EmployeeAlertKind kind) => kind switch
     {
         EmployeeAlertKind.Retirement => "Retraite",
-        EmployeeAlertKind.Smig => "SMIG",
-        EmployeeAlertKind.MissingMandatoryInfo => "Informations obligatoires",
+        EmployeeAlertKind.MinimumWage => "SMIG",
+        EmployeeAlertKind.MissingInformation => "Informations obligatoires",
         EmployeeAlertKind.MaternityReturn => "Reprise de maternité",
-        EmployeeAlertKind.ContractEnd => "Fin de contrat ANAPEC",
+        EmployeeAlertKind.AnapecContractEnd => "Fin de contrat ANAPEC",
         _ => "RIB",
     };
 

@@ -90,25 +90,25 @@ public class AppViewModel : ViewModelBase
         OpenCommand = new(OpenMenu, CanOpenMenu);
         StatementCommand = new(
             async kind => await RunStatementAsync((string)kind!),
-            _ => !Busy.IsBusy && _access.Can(SecurityModule.Payslips, AccessRight.Perform));
+            _ => !Busy.IsBusy && _access.Can(SecurityModule.Payroll, AccessRight.Read));
         IncomeTaxDeclarationCommand = new(_ => ShowIncomeTaxDeclaration(), _ =>
-            _access.Can(SecurityModule.IncomeTax, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Declarations, AccessRight.Read) && _workspace.CurrentCompany is not null);
         IncomeTaxPaymentsCommand = new(_ => ShowIncomeTaxPayments(), _ =>
-            _access.Can(SecurityModule.IncomeTax, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Declarations, AccessRight.Read) && _workspace.CurrentCompany is not null);
         BeneficiariesCommand = new(_ => ShowBeneficiaries(), _ =>
-            _access.Can(SecurityModule.IncomeTax, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Declarations, AccessRight.Read) && _workspace.CurrentCompany is not null);
         CimrCommand = new(_ => ShowCimr(), _ =>
-            _access.Can(SecurityModule.IncomeTax, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Declarations, AccessRight.Read) && _workspace.CurrentCompany is not null);
         DamancomCommand = new(_ => ShowDamancom(), _ =>
-            _access.Can(SecurityModule.IncomeTax, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Declarations, AccessRight.Read) && _workspace.CurrentCompany is not null);
         LegacyMigrationCommand = new(_ => ShowLegacyMigration(), _ =>
             _access.IsAdmin && _workspace.CurrentCompany is not null);
         AccountingJournalCommand = new(_ => ShowAccountingJournal(), _ =>
-            _access.Can(SecurityModule.Payslips, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Declarations, AccessRight.Read) && _workspace.CurrentCompany is not null);
         SalarySimulationCommand = new(_ => ShowSalarySimulation(), _ =>
-            _access.Can(SecurityModule.Employees, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Employees, AccessRight.Read) && _workspace.CurrentCompany is not null);
         LeaveBalancesCommand = new(_ => ShowLeaveBalances(), _ =>
-            _access.Can(SecurityModule.LeaveManagement, AccessRight.Perform) && _workspace.CurrentCompany is not null);
+            _access.Can(SecurityModule.Payroll, AccessRight.Read) && _workspace.CurrentCompany is not null);
         MailSettingsCommand = new(_ => _serviceProvider.GetRequiredService<IMailCoordinator>().EditSettings(Owner));
         McpSettingsCommand = new(_ => ShowMcpSettings());
         CompanyProfileCommand = new(_ => ShowCompanyProfile(), _ => _access.IsAdmin && _workspace.CurrentCompany is not null);
@@ -340,10 +340,10 @@ public class AppViewModel : ViewModelBase
     {
         "Logs" or "About" or "Updates" or "License" or "Connection" or "Password" => true,
         "Restore" or "BackUp" => _access.IsAdmin && _serviceProvider.GetService<IDatabaseBackupService>() is not null,
-        "Alerts" or "Employees" => _access.Can(SecurityModule.Employees, AccessRight.Perform),
-        "Loans" or "Payslips" or "Absences" or "HomeLoans" => _access.Can(SecurityModule.LeaveManagement, AccessRight.Perform),
-        "Parameters" or "Exercices" => _access.Can(SecurityModule.Parameters, AccessRight.Perform),
-        "DashboardCharts" => _access.Can(SecurityModule.Payslips, AccessRight.Perform),
+        "Alerts" or "Employees" => _access.Can(SecurityModule.Employees, AccessRight.Read),
+        "Loans" or "Payslips" or "Absences" or "HomeLoans" => _access.Can(SecurityModule.Payroll, AccessRight.Read),
+        "Parameters" or "Exercices" => _access.Can(SecurityModule.Parameters, AccessRight.Read),
+        "DashboardCharts" => _access.Can(SecurityModule.Declarations, AccessRight.Read),
         _ => _access.IsAdmin,
     };
 
@@ -1295,7 +1295,7 @@ public class AppViewModel : ViewModelBase
                 && (l.ValidTo == null || l.ValidTo >= DateTime.Today));
             // A warning appears only when the set in force is still Preliminary. No matching set
             // means no warning.
-            LegalWarning = effective is { Status: ParameterStatus.Preliminary }
+            LegalWarning = effective is { Status: ParameterStatus.Draft }
                 ? $"Les paramètres légaux « {effective.Label} » (barème de l'IR, CNSS, AMO, frais professionnels…) " +
                   "n'ont pas encore été validés par un expert-comptable. Les bulletins le mentionnent tant que ce n'est pas fait."
                 : null;

@@ -312,7 +312,7 @@ public sealed class CompanyCardViewModel : ObservableBase, ICardViewModel
                     City.Trim(),
                     NullIfEmpty(ZipCode),
                     _company.Address?.Country ?? "Maroc",
-                    _company.Address?.Type ?? AddressType.Headquarters,
+                    _company.Address?.Type ?? AddressType.HeadOffice,
                     MunicipalityId);
             IReadOnlyList<CompanyBankAccount> accounts = [.. Accounts.Select(a => a.ToAccount())];
             var payroll = new CompanyPayrollInfo(

@@ -48,8 +48,7 @@ public sealed class CompanyPermissionRow : INotifyPropertyChanged
     /// rights gives, for example, "Droits personnalisés · 3 / 8 modules".
     /// </summary>
     public string RightsSummary => !Allowed ? "Aucun accès"
-        : Modules.All(m => m.Rights == (AccessRight.Read | AccessRight.Write
-            | AccessRight.Validate | AccessRight.Print)) ? "Tous les droits"
+        : Modules.All(m => m.Rights == ModulePermissionRow.FullAccess) ? "Tous les droits"
         : Modules.All(m => m.Rights == AccessRight.Read) ? "Lecture seule"
         : Modules.All(m => m.Rights == AccessRight.None) ? "Aucun droit"
         : $"Droits personnalisés · {Modules.Count(m => m.Rights != AccessRight.None)} / " +

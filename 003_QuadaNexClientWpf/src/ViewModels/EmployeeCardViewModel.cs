@@ -50,18 +50,18 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
         _exercices = exercices;
         _payslips = payslips;
 
-        var canModify = _access.Can(SecurityModule.Salaries, AccessRight.Modify);
+        var canModify = _access.Can(SecurityModule.Employees, AccessRight.Modify);
         // Modify rights are read once, when the card is built. Delete and loan rights are checked
         // each time the command is queried.
         SaveCommand = new RelayCommand(_ => _ = SaveAsync(), _ => canModify && !_isBusy);
         DeleteCommand = new RelayCommand(_ => _ = DeleteAsync(), _ => _id is not null
-                                                                      && _access.Can(SecurityModule.Salaries, AccessRight.Delete) && !_isBusy);
+                                                                      && _access.Can(SecurityModule.Employees, AccessRight.Delete) && !_isBusy);
         TerminateCommand = new RelayCommand(_ => _ = TerminateAsync(), _ => canModify && _id is not null
                                                                                        && IsActive && !_isBusy);
         CloseCommand = new RelayCommand(_ => CloseRequested?.Invoke(this, EventArgs.Empty));
         SimulateCommand = new RelayCommand(_ => Simulate(), _ => !_isBusy);
         LoansCommand = new RelayCommand(_ => OpenLoans(), _ => _id is not null
-                                                              && _access.Can(SecurityModule.Loans, AccessRight.Read));
+                                                              && _access.Can(SecurityModule.Payroll, AccessRight.Read));
         WorkCertificateCommand = new RelayCommand(_ => _ = PrintCertificateAsync(
                                                   employee => CertificatePrinting.PreviewWorkAsync(_prints, employee)), _ => _id is not null && !_isBusy);
         SalaryCertificateCommand = new RelayCommand(_ => _ = PrintCertificateAsync(
@@ -165,7 +165,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
             family?.Dependants ?? 0,
             HireDate,
             salary?.BaseSalary ?? 0,
-            ApplyTransport: true,
+            CanApply: true,
             HourlyPay: contract?.HourlyPay ?? false);
 
         var simulation = new SalarySimulationViewModel(_employees, _parameters, seed, _prints);
@@ -486,7 +486,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
         }
     }
 
-    private EmployeeSituation _situation = EmployeeSituation.Active;
+    private EmployeeSituation _situation = EmployeeSituation.Working;
 
     public EmployeeSituation Situation
     {
@@ -841,7 +841,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
             // la fiche, jamais une contrainte — la saisie libre reste de mise.
             var items = await _parameters.GetReferenceItemsAsync();
             Sync(Departments, items.Where(i => i.Kind == ReferenceKind.Department).Select(i => i.Label), Department);
-            Sync(JobTitles, items.Where(i => i.Kind == ReferenceKind.JobTitle).Select(i => i.Label), JobTitle);
+            Sync(JobTitles, items.Where(i => i.Kind == ReferenceKind.JobFunction).Select(i => i.Label), JobTitle);
             Sync(Cities, items.Where(i => i.Kind == ReferenceKind.City).Select(i => i.Label), City);
             Sync(Banks, items.Where(i => i.Kind == ReferenceKind.Bank).Select(i => i.Label), BankName);
 
@@ -984,7 +984,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
         var address = string.IsNullOrWhiteSpace(AddressLine) && string.IsNullOrWhiteSpace(City) && MunicipalityId is null
             ? null
             : new Address(Guid.NewGuid(), "Domicile", AddressLine.Trim(), null, City.Trim(), ZipCode.Trim(),
-                "Maroc", AddressType.Mailing, MunicipalityId);
+                "Maroc", AddressType.Home, MunicipalityId);
 
         // A bank account is sent only for payment by transfer, and only with an account number.
         BankAccount? bank = IsTransfer && !string.IsNullOrWhiteSpace(AccountNumber)
@@ -1003,7 +1003,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
             CnssNumber: NullIfEmpty(CnssNumber),
             PprNumber: NullIfEmpty(PprNumber),
             TaxId: NullIfEmpty(TaxId),
-            EmployeeIdentifier: null,
+            ResidencePermit: null,
             Address: address,
             Phone: NullIfEmpty(Phone),
             Email: NullIfEmpty(Email),

@@ -145,17 +145,17 @@ public sealed class EmployeeListViewModel : ObservableBase
         RefreshCommand = new RelayCommand(async _ => await LoadAsync());
         PreviousPageCommand = new RelayCommand(async _ => await GoToPageAsync(_pageIndex - 1), _ => _pageIndex > 0 && !_isLoading);
         NextPageCommand = new RelayCommand(async _ => await GoToPageAsync(_pageIndex + 1), _ => _pageIndex + 1 < PageCount && !_isLoading);
-        NewCommand = new RelayCommand(_ => _openCard(null, Refresh), _ => _access.Can(SecurityModule.Employes, AccessRight.Creer));
+        NewCommand = new RelayCommand(_ => _openCard(null, Refresh), _ => _access.Can(SecurityModule.Employees, AccessRight.Modify));
         // The single-row commands are enabled only when exactly one row is focused and no more
         // than one is checked.
         OpenCommand = new RelayCommand(_ => { if (Selected is { } e) { _openCard(e, Refresh); } }, _ => Selected is not null && SelectedItems.Count <= 1);
         WorkCertificateCommand = new RelayCommand(async _ => await PrintCertificateAsync(employee => QuadaNex.Client.Wpf.Services.Printing.CertificatePrinting.PreviewWorkAsync(_prints, employee)), _ => Selected is not null && SelectedItems.Count <= 1);
         SalaryCertificateCommand = new RelayCommand(async _ => await PrintCertificateAsync(employee => QuadaNex.Client.Wpf.Services.Printing.CertificatePrinting.PreviewSalaryAsync(_prints, employee, _exercices, _payslips, _service)), _ => Selected is not null && SelectedItems.Count <= 1);
-        LoansCommand = new RelayCommand(_ => OpenLoans(), _ => Selected is not null && SelectedItems.Count <= 1 && _access.Can(SecurityModule.Prets, AccessRight.Consulter));
+        LoansCommand = new RelayCommand(_ => OpenLoans(), _ => Selected is not null && SelectedItems.Count <= 1 && _access.Can(SecurityModule.Payroll, AccessRight.Read));
         // Delete works on Targets(): the checked rows if there are any, otherwise the focused row.
-        DeleteCommand = new RelayCommand(async _ => await DeleteAsync(), _ => Targets().Count > 0 && _access.Can(SecurityModule.Employes, AccessRight.Supprimer));
+        DeleteCommand = new RelayCommand(async _ => await DeleteAsync(), _ => Targets().Count > 0 && _access.Can(SecurityModule.Employees, AccessRight.Delete));
         ExportTemplateCommand = new RelayCommand(_ => ExportTemplate());
-        ImportCommand = new RelayCommand(async _ => await ImportAsync(), _ => !_isImporting && _access.Can(SecurityModule.Employes, AccessRight.Creer));
+        ImportCommand = new RelayCommand(async _ => await ImportAsync(), _ => !_isImporting && _access.Can(SecurityModule.Employees, AccessRight.Modify));
         _ = LoadAsync();
     }
 

@@ -62,28 +62,28 @@ public sealed class ExerciceListViewModel : ObservableBase
 
         NewCommand = new RelayCommand(
             async _ => { await NewAsync(); },
-            _ => !_isBusy && access.Can(SecurityModule.Exercice, AccessRight.Insert));
+            _ => !_isBusy && access.Can(SecurityModule.Parameters, AccessRight.Modify));
 
         CloseCommand = new RelayCommand(
             async _ => { await CloseAsync(); },
             _ => !_isBusy && (SelectedItem?.IsOpen ?? false)
-                 && access.Can(SecurityModule.Exercice, AccessRight.Update));
+                 && access.Can(SecurityModule.Parameters, AccessRight.Validate));
 
         ReopenCommand = new RelayCommand(
             async _ => { await ReopenAsync(); },
             _ => !_isBusy && (SelectedItem?.IsOpen == false)
-                 && access.Can(SecurityModule.Exercice, AccessRight.Update));
+                 && access.Can(SecurityModule.Parameters, AccessRight.Validate));
 
         ClosePeriodCommand = new RelayCommand(
             async _ => { await ChangePeriodAsync(PeriodAction.Close); },
             _ => !_isBusy && (SelectedPeriod?.IsOpen ?? false)
-                 && access.Can(SecurityModule.Periode, AccessRight.Update));
+                 && access.Can(SecurityModule.Payroll, AccessRight.Validate));
 
         ReopenPeriodCommand = new RelayCommand(
             async _ => { await ChangePeriodAsync(PeriodAction.Reopen); },
             _ => !_isBusy && (SelectedPeriod?.IsOpen == false)
                  && (SelectedItem?.IsOpen ?? false)
-                 && access.Can(SecurityModule.Periode, AccessRight.Update));
+                 && access.Can(SecurityModule.Payroll, AccessRight.Validate));
 
         // This load is fire-and-forget. Its errors are shown through the notifications inside
         // LoadAsync, never thrown to the caller.

@@ -424,11 +424,11 @@ public sealed class HomeDashboard : ObservableBase
     /// </summary>
     private static string StaffAlertTitle(EmployeeAlertKind kind, int count) => kind switch
     {
-        EmployeeAlertKind.RetirementDue => $"{count} départ(s) à la retraite (60 ans)",
-        EmployeeAlertKind.BelowSmig => $"{count} salaire(s) inférieur(s) au SMIG",
-        EmployeeAlertKind.MissingData => $"{count} fiche(s) salarié incomplète(s)",
-        EmployeeAlertKind.EndingMaternity => $"{count} reprise(s) de congé de maternité",
-        EmployeeAlertKind.ExpiringContract => $"{count} contrat(s) ANAPEC à échéance",
+        EmployeeAlertKind.Retirement => $"{count} départ(s) à la retraite (60 ans)",
+        EmployeeAlertKind.MinimumWage => $"{count} salaire(s) inférieur(s) au SMIG",
+        EmployeeAlertKind.MissingInformation => $"{count} fiche(s) salarié incomplète(s)",
+        EmployeeAlertKind.MaternityReturn => $"{count} reprise(s) de congé de maternité",
+        EmployeeAlertKind.AnapecContractEnd => $"{count} contrat(s) ANAPEC à échéance",
         _ => $"{count} RIB à corriger (24 chiffres)",
     };
 

@@ -17,7 +17,7 @@ public sealed class HomeLoanEditorViewModel : EditorViewModel
 {
     private readonly IHomeLoanService _service;
     private readonly HomeLoanDto? _loan;
-    private HomeLoanType _type = HomeLoanType.Principal;
+    private HomeLoanType _type = HomeLoanType.Standard;
     private decimal _principal;
     private decimal _annualRate;
     /// <summary>

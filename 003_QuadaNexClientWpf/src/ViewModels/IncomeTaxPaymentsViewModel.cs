@@ -16,7 +16,7 @@ public sealed class IncomeTaxPaymentRow : ObservableBase
     private decimal _principal;
     private decimal _penalty;
     private decimal _surcharge;
-    private PaymentMethod _method = PaymentMethod.Virement;
+    private PaymentMethod _method = PaymentMethod.Transfer;
     private string _receiptNumber = string.Empty;
 
     public IncomeTaxPaymentRow(IncomeTaxPaymentDto dto)
@@ -32,7 +32,7 @@ public sealed class IncomeTaxPaymentRow : ObservableBase
         _principal = dto.Principal;
         _penalty = dto.Penalty;
         _surcharge = dto.Surcharge;
-        _method = dto.Method;
+        _method = dto.Method ?? _method;
         _receiptNumber = dto.ReceiptNumber ?? string.Empty;
     }
 
@@ -50,6 +50,9 @@ public sealed class IncomeTaxPaymentRow : ObservableBase
     public PaymentMethod Method { get => _method; set => Edit(ref _method, value); }
     public string ReceiptNumber { get => _receiptNumber; set => Edit(ref _receiptNumber, value ?? string.Empty); }
     public decimal Total => Principal + Penalty + Surcharge;
+
+    /// <summary>Un versement est enregistré pour le mois : un montant et une date (la règle de <see cref="Status"/>).</summary>
+    public bool HasPayment => Total > 0 && PaymentDate is not null;
 
     /// <summary>État du mois vis-à-vis du reçu : écart mis en évidence quand le versement diffère de la retenue.</summary>
     public string Status

@@ -72,11 +72,11 @@ public sealed class PayslipCardViewModel : ObservableBase, ICardViewModel
             _ => canModify && IsEditable && !_isBusy);
         ValidateCommand = new RelayCommand(_ => _ = ChangeStatusAsync(PayslipAction.Validate),
             _ => canValidate && _payslip?.Status == PayslipStatus.Calculated && !_isBusy);
-        BackCommand = new RelayCommand(_ => _ = ChangeStatusAsync(PayslipAction.Edit),
+        BackCommand = new RelayCommand(_ => _ = ChangeStatusAsync(PayslipAction.BackToCalculated),
             _ => canValidate && _payslip?.Status == PayslipStatus.Validated && !_isBusy);
         PaidCommand = new RelayCommand(_ => _ = ChangeStatusAsync(PayslipAction.MarkPaid),
             _ => canValidate && _payslip?.Status == PayslipStatus.Validated && !_isBusy);
-        UnpaidCommand = new RelayCommand(_ => _ = ChangeStatusAsync(PayslipAction.MarkUnpaid),
+        UnpaidCommand = new RelayCommand(_ => _ = ChangeStatusAsync(PayslipAction.UndoPaid),
             _ => canValidate && _payslip?.Status == PayslipStatus.Paid && !_isBusy);
         DeleteCommand = new RelayCommand(_ => _ = DeleteAsync(),
             _ => access.Can(SecurityModule.Payroll, AccessRight.Delete) && IsEditable && !_isBusy);

@@ -75,9 +75,9 @@ public sealed partial class PayslipListViewModel : ObservableBase
       PreviousPageCommand = new RelayCommand(async _ => await GoToPageAsync(_pageIndex - 1), _ => _pageIndex > 0 && !_isLoading);
       NextPageCommand = new RelayCommand(async _ => await GoToPageAsync(_pageIndex + 1), _ => _pageIndex + 1 < PageCount && !_isLoading);
       CreateCommand = new RelayCommand(async _ => await CreateAsync(),
-         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Paie, AccessRight.Modifier));
+         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Payroll, AccessRight.Modify));
       CreateOneCommand = new RelayCommand(async _ => await CreateOneAsync(),
-         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Paie, AccessRight.Modifier));
+         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Payroll, AccessRight.Modify));
       OpenCommand = new RelayCommand(_ =>
       {
          if (Selected is not null)
@@ -87,19 +87,19 @@ public sealed partial class PayslipListViewModel : ObservableBase
          }
       }, _ => Selected is not null && SelectedItems.Count <= 1);
       ValidateCommand = new RelayCommand(async _ => await ValidateAsync(),
-         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Paie, AccessRight.Valider));
+         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Payroll, AccessRight.Validate));
       // The command parameter is the action's enum name as a string. CanExecute also needs at
       // least one target in the matching source status.
       StatusCommand = new RelayCommand(
          async action => await ChangeStatusOfSelectionAsync(Enum.Parse<PayslipAction>((string)action!)),
-         action => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Paie, AccessRight.Valider)
+         action => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Payroll, AccessRight.Validate)
             && ActionTargets(action).Any());
       CalculateSelectedCommand = new RelayCommand(
          async _ => await CalculateAsync(selectedOnly: true),
-         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Paie, AccessRight.Modifier)
+         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Payroll, AccessRight.Modify)
             && SelectedItems.Any(i => i.Status is PayslipStatus.Draft or PayslipStatus.Calculated));
       CalculateAllCommand = new RelayCommand(async _ => await CalculateAsync(selectedOnly: false),
-         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Paie, AccessRight.Modifier)
+         _ => !Blocked && Period?.IsOpen == true && access.Can(SecurityModule.Payroll, AccessRight.Modify)
             && Summary.Draft + Summary.Calculated > 0);
       PrintCommand = new RelayCommand(async _ => await PrintAsync(),
          _ => !Blocked && Selected?.NetSalary is not null && SelectedItems.Count <= 1);
@@ -116,13 +116,13 @@ public sealed partial class PayslipListViewModel : ObservableBase
       ExportVariablesTemplateCommand = new RelayCommand(async _ => await ExportVariablesTemplateAsync(),
          _ => !Blocked && Period is not null);
       ImportVariablesCommand = new RelayCommand(async _ => await ImportVariablesAsync(), _ => !Blocked && Period?.IsOpen == true
-         && access.Can(SecurityModule.Paie, AccessRight.Modifier));
+         && access.Can(SecurityModule.Payroll, AccessRight.Modify));
       DeleteCommand = new RelayCommand(async _ => await DeleteAsync(), _ => !Blocked && Period?.IsOpen == true
-         && Deletable().Count > 0 && access.Can(SecurityModule.Paie, AccessRight.Supprimer));
-      ClosePeriodCommand = new RelayCommand(async _ => await ChangePeriodAsync(PeriodAction.Cloturer), _ => !Blocked && Period?.IsOpen == true
-         && access.Can(SecurityModule.Paie, AccessRight.Valider));
-      ReopenPeriodCommand = new RelayCommand(async _ => await ChangePeriodAsync(PeriodAction.RouvrirPeriode), _ => !Blocked && Period?.IsOpen == false
-         && access.Can(SecurityModule.Paie, AccessRight.Valider));
+         && Deletable().Count > 0 && access.Can(SecurityModule.Payroll, AccessRight.Delete));
+      ClosePeriodCommand = new RelayCommand(async _ => await ChangePeriodAsync(PeriodAction.Close), _ => !Blocked && Period?.IsOpen == true
+         && access.Can(SecurityModule.Payroll, AccessRight.Validate));
+      ReopenPeriodCommand = new RelayCommand(async _ => await ChangePeriodAsync(PeriodAction.Reopen), _ => !Blocked && Period?.IsOpen == false
+         && access.Can(SecurityModule.Payroll, AccessRight.Validate));
 
       // The task is kept, not discarded, so RunStatementAsync can await it. Load failures are
       // reported inside LoadPeriodsAsync, so awaiting this task does not throw.
@@ -518,7 +518,7 @@ public sealed partial class PayslipListViewModel : ObservableBase
          // report 0 created, which is why a total of 0 is reported as "already has a payslip".
          foreach (var quinzaine in new[] { 0, 1, 2 })
          {
-            done.Add(await _payslips.CreateAsync(period.Id, employeeId, quinzaine, choice.CopyPrevious));
+            done.Add(await _payslips.CreateAsync(period.Id, [employeeId], quinzaine, choice.CopyPrevious));
          }
 
          var created = done.Sum(r => r.Created);
@@ -671,7 +671,7 @@ public sealed partial class PayslipListViewModel : ObservableBase
             {
                // The Etag read just above is passed along, so a payslip changed elsewhere since
                // that read is expected to be rejected and appear in the failure list.
-               await _payslips.ChangeStatusAsync(payslip.Id, PayslipAction.Valider, payslip.Etag);
+               await _payslips.ChangeStatusAsync(payslip.Id, PayslipAction.Validate, payslip.Etag);
             }
             catch (Exception ex)
             {
@@ -1032,7 +1032,7 @@ public sealed partial class PayslipListViewModel : ObservableBase
          // Only active employees are listed, ordered by number ignoring case, as (number, full
          // name) pairs for the template rows.
          IEnumerable<(string Number, string Name)> staff =
-            (await _employees.GetEmployeesAsync(onlyActive: true)).OrderBy(e => e.Number, StringComparer.OrdinalIgnoreCase)
+            (await _employees.GetEmployeesAsync(activeOnly: true)).OrderBy(e => e.Number, StringComparer.OrdinalIgnoreCase)
                .Select(e => (e.Number, e.FullName));
          // Les primes actives saisies au bulletin ; celles exprimées en pourcentage de la base
          // ne sont pas saisies : elles ne sont pas offertes ici.
@@ -1162,8 +1162,8 @@ public sealed partial class PayslipListViewModel : ObservableBase
       // on Paid payslips.
       var from = parsed switch
       {
-         PayslipAction.Valider => PayslipStatus.Calculated,
-         PayslipAction.SignalerEcart or PayslipAction.AnnulerValidation => PayslipStatus.Validated,
+         PayslipAction.Validate => PayslipStatus.Calculated,
+         PayslipAction.MarkPaid or PayslipAction.BackToCalculated => PayslipStatus.Validated,
          _ => PayslipStatus.Paid
       };
       return Targets().Where(i => i.Status == from);
@@ -1182,13 +1182,13 @@ public sealed partial class PayslipListViewModel : ObservableBase
       }
       var label = action switch
       {
-         PayslipAction.Valider => "Valider",
-         PayslipAction.AnnulerValidation => "Remettre à « calculé »",
+         PayslipAction.Validate => "Valider",
+         PayslipAction.BackToCalculated => "Remettre à « calculé »",
          _ => string.Empty
       };
       // Only Valider and AnnulerValidation ask for confirmation. Any other action gets an empty
       // label and runs without a question.
-      if (label.Length > 0 && Confirm?.Invoke($"{label} {targets.Count} bulletin(s) ?{(action == PayslipAction.Valider ? " Un bulletin validé n'est plus modifiable." : string.Empty)}", ListTitle) != true)
+      if (label.Length > 0 && Confirm?.Invoke($"{label} {targets.Count} bulletin(s) ?{(action == PayslipAction.Validate ? " Un bulletin validé n'est plus modifiable." : string.Empty)}", ListTitle) != true)
       {
          return;
       }
@@ -1234,8 +1234,8 @@ public sealed partial class PayslipListViewModel : ObservableBase
             Periods[index] = changed;
          }
          Period = changed;
-         _notifications.Success(action == PeriodAction.Cloturer ? changed.Label + " clôturé." : changed.Label + " rouvert.", ListTitle);
-      }, action == PeriodAction.Cloturer ? "La période n'a pas pu être clôturée" : "La période n'a pas pu être rouverte", "Traitement des bulletins…");
+         _notifications.Success(action == PeriodAction.Close ? changed.Label + " clôturé." : changed.Label + " rouvert.", ListTitle);
+      }, action == PeriodAction.Close ? "La période n'a pas pu être clôturée" : "La période n'a pas pu être rouverte", "Traitement des bulletins…");
    }
 
    /// <summary>

@@ -66,7 +66,7 @@ public abstract class RecordListViewModel<TItem> : ObservableBase
 
         // The write right is read only once, when the list is built, so a change of rights needs a
         // new list to show in the commands.
-        bool canModify = access.Can(SecurityModule.Payroll, AccessRight.Write);
+        bool canModify = access.Can(SecurityModule.Payroll, AccessRight.Modify);
 
         RefreshCommand = new RelayCommand(async _ => await LoadAsync(), _ => !_isBusy);
         NewCommand = new RelayCommand(async _ => await EditAsync(null), _ => !_isBusy && canModify);

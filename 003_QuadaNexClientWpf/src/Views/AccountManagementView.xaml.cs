@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using QuadaNex.Client.Wpf.Coordinators;
 using QuadaNex.Client.Wpf.ViewModels;
 
 namespace QuadaNex.Client.Wpf.Views;
@@ -16,12 +15,9 @@ public partial class AccountManagementView
 
 	private async void Initialize(object sender, RoutedEventArgs e)
 	{
-		// Delays the startup update check so the window can finish appearing first.
-		await Task.Delay(1500);
-
-		// Errors are swallowed because a failed update check must not affect the view; a view with
-		// no window skips the check.
-		try { await Window.GetWindow(this)?.FindResource<UpdateCoordinator>().CheckStartupAsync()!; }
-		catch (Exception) { }
+		// Loaded revient à chaque retour sur l'onglet : les dossiers et les comptes ne se chargent
+		// qu'une fois. InitializeAsync signale lui-même ses erreurs.
+		Loaded -= Initialize;
+		await ((AccountManagementViewModel)DataContext).InitializeAsync();
 	}
 }

@@ -51,7 +51,7 @@ public partial class LicenseWindow : Window
         Modules.ItemsSource = _coordinator.GetModules()
             .Select(module => new
             {
-                Name = module.Name,
+                Name = module.Label,
                 Marker = module.Enabled ? "✓" : "✗",
                 Color = module.Enabled ? Enabled : Disabled,
                 Note = module.Enabled ? string.Empty : "non inclus dans la licence",

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using QuadaNex.Application.Security;
 using QuadaNex.Client.Wpf.Services;
-using Mode = QuadaNex.Client.Wpf.Services.ConnectionMode;
 
 namespace QuadaNex.Client.Wpf.Views;
 

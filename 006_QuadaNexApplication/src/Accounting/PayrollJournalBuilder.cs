@@ -57,9 +57,11 @@ public static class PayrollJournalBuilder
                         Add(accounts.GetValueOrDefault(AccountKey.LeavePayout), Label(AccountKey.LeavePayout), debit: line.EmployeeAmount);
                         break;
                     case "SEVERANCE":
+                    case "SEVERANCE_TAXABLE":
                         Add(accounts.GetValueOrDefault(AccountKey.Severance), Label(AccountKey.Severance), debit: line.EmployeeAmount);
                         break;
                     case "DAMAGES":
+                    case "DAMAGES_TAXABLE":
                         Add(accounts.GetValueOrDefault(AccountKey.Damages), Label(AccountKey.Damages), debit: line.EmployeeAmount);
                         break;
                     // The employer share is an expense. The amount owed to the body is both shares

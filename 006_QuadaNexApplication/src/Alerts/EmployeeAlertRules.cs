@@ -20,12 +20,13 @@ public static class EmployeeAlertRules
     public const int BankAccountDigits = 24;
 
     /// <summary>
-    /// French and the two contract lists are never assigned here, so they are null unless set
-    /// elsewhere; every date and amount in the messages uses French.
+    /// Every date and amount in the messages uses French. The ANAPEC contracts have an end date to
+    /// watch; the SMIG check applies to the salaried contracts.
     /// </summary>
-    private static readonly CultureInfo French;
-    private static readonly ContractType[] AnapecContracts;
-    private static readonly ContractType[] MinimumWageContracts;
+    private static readonly CultureInfo French = CultureInfo.GetCultureInfo("fr-FR");
+    private static readonly ContractType[] AnapecContracts = [ContractType.AnapecI, ContractType.AnapecII, ContractType.AnapecIII];
+    private static readonly ContractType[] MinimumWageContracts =
+        [ContractType.Permanent, ContractType.Occasional, ContractType.Tahfiz, ContractType.Idmaj, ContractType.IncomeTaxExempt];
 
     /// <summary>
     /// Alerts come out grouped by employee in employee-number order (case-insensitive), each

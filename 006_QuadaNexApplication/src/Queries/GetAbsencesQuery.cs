@@ -1,3 +1,5 @@
+using QuadaNex.Application.Dto;
+
 namespace QuadaNex.Application.Queries;
 
 /// <summary>
@@ -6,4 +8,4 @@ namespace QuadaNex.Application.Queries;
 public sealed record GetAbsencesQuery(
     Guid? EmployeeId = null,
     DateTime? From = null,
-    DateTime? To = null);
+    DateTime? To = null) : IQuery<IReadOnlyList<AbsenceDto>>;

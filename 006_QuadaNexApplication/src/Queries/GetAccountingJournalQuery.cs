@@ -8,7 +8,7 @@ namespace QuadaNex.Application.Queries;
 
 /// <summary>Journal de paie d'une période (bulletins validés), avec les écritures calculées.</summary>
 /// <param name="Tag">Étiquette d'analyse. Indiqué, le journal est tenu pour ses porteurs ; laissé vide, pour toute l'entreprise.</param>
-public sealed record GetAccountingJournalQuery(Guid PeriodId, string? Tag = null);
+public sealed record GetAccountingJournalQuery(Guid PeriodId, string? Tag = null) : IQuery<AccountingJournalDto>;
 
 public sealed class GetAccountingJournalQueryHandler : IHandler<GetAccountingJournalQuery, AccountingJournalDto>
 {

@@ -9,7 +9,7 @@ namespace QuadaNex.Application.Queries;
 /// L'aperçu de la déclaration CIMR d'un trimestre (PER-14) : la masse
 /// salariale des bulletins émis sur le trimestre, par salarié affilié.
 /// </summary>
-public sealed record GetCimrDeclarationQuery(int Year, int Quarter);
+public sealed record GetCimrDeclarationQuery(int Year, int Quarter) : IQuery<CimrDeclarationDto>;
 
 public sealed class GetCimrDeclarationQueryHandler(
     IExerciceRepository exercices,

@@ -4,7 +4,7 @@ using QuadaNex.Application.Ports;
 namespace QuadaNex.Application.Queries;
 
 /// <summary>Liste les gains (primes, indemnités, forfaits).</summary>
-public sealed record GetEarningsQuery(bool ActiveOnly = false);
+public sealed record GetEarningsQuery(bool ActiveOnly = false) : IQuery<IReadOnlyList<EarningDto>>;
 
 /// <summary>Handler de <see cref="GetEarningsQuery"/>.</summary>
 public sealed class GetEarningsQueryHandler : IHandler<GetEarningsQuery, IReadOnlyList<EarningDto>>

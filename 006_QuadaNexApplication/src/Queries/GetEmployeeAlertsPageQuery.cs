@@ -15,7 +15,7 @@ public sealed record GetEmployeeAlertsPageQuery(
     string? Text = null,
     int Skip = 0,
     int Take = 50,
-    DateTime? Today = null);
+    DateTime? Today = null) : IQuery<EmployeeAlertPageDto>;
 
 /// <summary>
 /// Calcule la boîte à actions filtrée, les comptes par type de la boîte

@@ -6,7 +6,7 @@ namespace QuadaNex.Application.Queries;
 /// <summary>
 /// One employee by id.
 /// </summary>
-public sealed record GetEmployeeQuery(Guid Id);
+public sealed record GetEmployeeQuery(Guid Id) : IQuery<EmployeeDto>;
 
 /// <summary>
 /// The employee's detail, or <c>null</c> when no employee has that id.

@@ -6,7 +6,7 @@ namespace QuadaNex.Application.Queries;
 /// <summary>
 /// Every known employee tag.
 /// </summary>
-public sealed record GetEmployeeTagsQuery;
+public sealed record GetEmployeeTagsQuery : IQuery<IReadOnlyList<string>>;
 
 /// <summary>
 /// The tag catalogue merged with the tags actually carried by employees: blanks

@@ -11,7 +11,7 @@ public sealed record GetEmployeesPageQuery(
     bool ActiveOnly = false,
     int Skip = 0,
     int Take = 50,
-    string? Tag = null);
+    string? Tag = null) : IQuery<PagedResult<EmployeeSummaryDto>>;
 
 /// <summary>
 /// The requested page with the total match count. A negative skip reads from the

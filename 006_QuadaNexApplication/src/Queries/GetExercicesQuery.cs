@@ -6,7 +6,7 @@ namespace QuadaNex.Application.Queries;
 /// <summary>
 /// Lists every payroll exercice.
 /// </summary>
-public sealed record GetExercicesQuery;
+public sealed record GetExercicesQuery : IQuery<IReadOnlyList<ExerciceDto>>;
 
 /// <summary>
 /// Lists every exercice in the repository's order, exactly as persisted.

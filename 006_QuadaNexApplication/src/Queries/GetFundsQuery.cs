@@ -1,6 +1,8 @@
+using QuadaNex.Application.Dto;
+
 namespace QuadaNex.Application.Queries;
 
 /// <summary>
 /// Lists the funds — optionally only the active ones.
 /// </summary>
-public sealed record GetFundsQuery(bool ActiveOnly = false);
+public sealed record GetFundsQuery(bool ActiveOnly = false) : IQuery<IReadOnlyList<FundDto>>;

@@ -10,7 +10,7 @@ namespace QuadaNex.Application.Queries;
 
 /// <summary>Reads paid-leave balances for an exercice, mirroring the payroll processing's own leave accounting (the processing
 /// stores no balance, so a balance is the previous exercice's balance plus the exercice's acquisitions less taken leave).</summary>
-public sealed record GetLeaveBalancesQuery(Guid ExerciceId);
+public sealed record GetLeaveBalancesQuery(Guid ExerciceId) : IQuery<IReadOnlyList<LeaveBalanceDto>>;
 
 /// <summary>Handles <see cref="GetLeaveBalancesQuery"/>: every active employee's leave position for the exercice.</summary>
 public sealed class GetLeaveBalancesQueryHandler : IHandler<GetLeaveBalancesQuery, IReadOnlyList<LeaveBalanceDto>>

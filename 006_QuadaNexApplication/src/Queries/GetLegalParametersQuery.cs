@@ -4,7 +4,7 @@ using QuadaNex.Application.Ports;
 namespace QuadaNex.Application.Queries;
 
 /// <summary>Reads the legal-parameter versions (salary bareme, rates, thresholds, effective dates).</summary>
-public sealed record GetLegalParametersQuery;
+public sealed record GetLegalParametersQuery : IQuery<IReadOnlyList<LegalParametersDto>>;
 
 /// <summary>Handles <see cref="GetLegalParametersQuery"/>.</summary>
 public sealed class GetLegalParametersQueryHandler : IHandler<GetLegalParametersQuery, IReadOnlyList<LegalParametersDto>>

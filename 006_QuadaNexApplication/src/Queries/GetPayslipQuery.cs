@@ -4,7 +4,7 @@ using QuadaNex.Domain.Exceptions;
 
 namespace QuadaNex.Application.Queries;
 
-public sealed record GetPayslipQuery(Guid Id);
+public sealed record GetPayslipQuery(Guid Id) : IQuery<PayslipDto>;
 
 /// <summary>Returns the detail of a payslip (with its computation result), or <c>null</c> if it does not exist.</summary>
 public sealed class GetPayslipQueryHandler(IPayslipRepository payslips, IEmployeeRepository employees, IPeriodRepository periods)

@@ -13,7 +13,7 @@ public sealed record GetPayslipsPageQuery(
     int Skip = 0,
     int Take = 50,
     string? Tag = null
-);
+) : IQuery<PayslipPageDto>;
 
 /// <summary>
 /// Paginated listing of the payslips of a period (with filters by fortnight, status, search text

@@ -4,7 +4,7 @@ using QuadaNex.Application.Ports;
 namespace QuadaNex.Application.Queries;
 
 /// <summary>Lists the periods of an exercice, or those of the open exercice.</summary>
-public sealed record GetPeriodsQuery(Guid? ExerciceId = null);
+public sealed record GetPeriodsQuery(Guid? ExerciceId = null) : IQuery<IReadOnlyList<PeriodDto>>;
 
 /// <summary>Handles <see cref="GetPeriodsQuery"/>.</summary>
 public sealed class GetPeriodsQueryHandler : IHandler<GetPeriodsQuery, IReadOnlyList<PeriodDto>>

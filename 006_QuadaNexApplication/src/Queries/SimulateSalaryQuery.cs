@@ -23,7 +23,7 @@ public sealed record SimulateSalaryQuery(
     DateTime? HireDate,
     IReadOnlyList<SimulatedEarning> Earnings,
     IReadOnlyList<Guid> FundIds,
-    bool HourlyPay = false);
+    bool HourlyPay = false) : IQuery<SalarySimulationDto>;
 
 /// <summary>
 /// Read-only handler: nothing is stored, only repositories are read.

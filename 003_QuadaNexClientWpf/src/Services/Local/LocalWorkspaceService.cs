@@ -50,10 +50,20 @@ internal sealed class LocalWorkspaceService(IHandlerInvoker invoker, ICompanySco
         var company = await HandleAsync<CreateCompanyCommand, CompanyDto>(
             new CreateCompanyCommand(
                 request.Name.Trim(),
-                ice: NullIfEmpty(request.IceNumber),
-                cnss: NullIfEmpty(request.CnssNumber),
-                phone: NullIfEmpty(request.Phone),
-                email: NullIfEmpty(request.Email)),
+                LegalStatus: null,
+                IceNumber: NullIfEmpty(request.IceNumber),
+                RcNumber: null,
+                IfNumber: null,
+                TpNumber: null,
+                CnssNumber: NullIfEmpty(request.CnssNumber),
+                Capital: null,
+                BankAccount: null,
+                Mobile: null,
+                Phone: NullIfEmpty(request.Phone),
+                Fax: null,
+                Email: NullIfEmpty(request.Email),
+                LogoPath: null,
+                Address: null),
             cancellationToken);
 
         // Le scope doit viser la société nouvellement créée pour que l'exercice soit rattaché à celle-ci.
@@ -86,7 +96,8 @@ internal sealed class LocalWorkspaceService(IHandlerInvoker invoker, ICompanySco
     public async Task<CompanyDto> CreateEmptyAsync(string name, CancellationToken cancellationToken = default)
     {
         var company = await HandleAsync<CreateCompanyCommand, CompanyDto>(
-            new CreateCompanyCommand(name.Trim()), cancellationToken);
+            new CreateCompanyCommand(name.Trim(), null, null, null, null, null, null, null, null, null, null, null, null, null, null),
+            cancellationToken);
         scopeSelector.Select(company.Id);
         CurrentCompany = company;
         CurrentCompanyChanged?.Invoke(this, EventArgs.Empty);

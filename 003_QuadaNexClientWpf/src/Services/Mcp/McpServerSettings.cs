@@ -9,10 +9,10 @@ namespace QuadaNex.Client.Wpf.Services.Mcp;
 /// </summary>
 public sealed record McpServerSettings(
     string ExecutablePath,
-    string ConnectionString,
+    string? ConnectionString,
     string UserName,
-    string Password,
-    string Company,
+    string? Password,
+    string? Company,
     bool ReadOnly)
 {
     /// <summary>
@@ -33,7 +33,7 @@ public sealed record McpServerSettings(
 
         // Blank or whitespace values are dropped and the rest trimmed, so an empty field never
         // overrides the server's configuration.
-        void Add(string name, string value)
+        void Add(string name, string? value)
         {
             if (!string.IsNullOrWhiteSpace(value))
                 variables.Add(new KeyValuePair<string, string>(name, value.Trim()));

@@ -66,18 +66,18 @@ internal static partial class CertificatePrinting
             .OrderBy(f => f.EffectiveFrom).LastOrDefault();
 
         QuadaNex.Application.Dto.SalarySimulationDto simulation = await employees.SimulateSalaryAsync(new QuadaNex.Application.Queries.SimulateSalaryQuery(
-            Reference: DateTime.Today,
-            BaseSalary: baseSalary,
-            Human: false,
-            Type: contract.Type,
+            Date: DateTime.Today,
+            Amount: baseSalary,
+            AmountIsNet: false,
+            Contract: contract.Type,
             Frequency: contract.Frequency,
-            Regime: contract.Regime,
-            Profile: contract.ProfileId == Guid.Empty ? null : contract.ProfileId,
+            Regime: contract.Regime ?? string.Empty,
+            ProfileId: contract.ProfileId == Guid.Empty ? null : contract.ProfileId,
             Dependants: family?.Dependants ?? 0,
             HireDate: employee.HireDate,
             Earnings: [],
-            ExemptEarnings: [],
-            OverTimeRoundDown: false));
+            FundIds: [],
+            HourlyPay: contract.HourlyPay));
         return new SalaryFigures(simulation.Result.GrossSalary, simulation.Result.NetSalary,
             PeriodLabel: string.Empty, IsEstimate: true);
     }

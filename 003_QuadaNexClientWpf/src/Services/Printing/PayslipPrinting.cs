@@ -28,7 +28,7 @@ internal static class PayslipPrinting
             return;
         }
         await prints.PreviewAsync(title, data,
-            new MailDraft(employee.Email, Subject(payslip), Body(employee, payslip)), allowSending: true, templates);
+            new MailDraft(employee.Email, Subject(payslip), Body(employee, payslip), []), sendNow: false, templates);
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ internal static class PayslipPrinting
                     string pdf = Path.Combine(folder, "Bulletin-" + payslip.Number + ".pdf");
                     await prints.ExportPdfAsync(Title(payslip), data, pdf,
                         PrintTemplates.PayslipTemplates(payslip.ProfileId is { } id ? models.GetValueOrDefault(id) : null));
-                    await mail.SendAsync(new OutgoingMail([employee.Email], [], Subject(payslip), Body(employee, payslip), [pdf]));
+                    await mail.SendAsync(new OutgoingMail([employee.Email], [], Subject(payslip), Body(employee, payslip), [pdf], CopyToSender: false));
                     sent++;
                 }
                 catch (Exception exception)

@@ -121,14 +121,13 @@ internal static class PrintData
             ["Numero"] = payslip.Number,
             ["Periode"] = payslip.PeriodLabel,
             ["Statut"] = Texts.Label(payslip.Status),
-            ["EstBrouillon"] = payslip.Status is PayslipStatus.Draft or PayslipStatus.Preview,
+            ["EstBrouillon"] = payslip.Status is PayslipStatus.Draft or PayslipStatus.Calculated,
             ["JoursPayes"] = result.PaidDays,
             ["ParametresAValider"] = payslip.LegalParametersStatus == ParameterStatus.Draft
         };
 
         // Le modèle dessine un cadre fixe : on le complète de lignes blanches.
         var lignes = result.Lines
-            .Where(l => l.Category != LineCategory.Total)
             .Select(Line)
             .ToList();
         // Padding only ever adds rows. With more than PayslipRows lines nothing is cut, and the
@@ -212,7 +211,7 @@ internal static class PrintData
         {
             ["Periode"] = periodLabel,
             ["NombreBulletins"] = settled.Count,
-            ["EstBrouillon"] = settled.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Preview)
+            ["EstBrouillon"] = settled.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Calculated)
         };
 
         data["Salaries"] = settled.Select(p => new Dictionary<string, object?>
@@ -255,7 +254,7 @@ internal static class PrintData
         {
             ["Periode"] = periodLabel,
             ["NombreBulletins"] = settled.Count,
-            ["EstBrouillon"] = settled.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Preview)
+            ["EstBrouillon"] = settled.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Calculated)
         };
 
         data["Salaries"] = settled.Select(p => new Dictionary<string, object?>
@@ -311,16 +310,16 @@ internal static class PrintData
         {
             ["Periode"] = periodLabel,
             ["NombreBulletins"] = settled.Count,
-            ["EstBrouillon"] = settled.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Preview)
+            ["EstBrouillon"] = settled.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Calculated)
         };
 
         var lignes = new List<Dictionary<string, object?>>();
         foreach (var p in settled)
         {
             var premiere = true;
-            // The book leaves out information lines, while the payslip leaves out total lines
-            // instead. A line's category therefore decides where it appears.
-            foreach (var line in p.Result!.Lines.Where(l => l.Category != LineCategory.PieceOfInformation))
+            // The book leaves out information lines, which the payslip prints. A line's category
+            // therefore decides where it appears.
+            foreach (var line in p.Result!.Lines.Where(l => l.Category != LineCategory.Information))
             {
                 var row = Line(line);
                 // The number and name show only on an employee's first rubric row. The rows after
@@ -419,7 +418,7 @@ internal static class PrintData
         {
             ["Periode"] = periodLabel,
             ["NombreBulletins"] = rows.Count,
-            ["EstBrouillon"] = payslips.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Preview)
+            ["EstBrouillon"] = payslips.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Calculated)
         };
 
         data["Salaries"] = rows;
@@ -452,10 +451,10 @@ internal static class PrintData
         IReadOnlyList<PayslipDto> payslips,
         IReadOnlyDictionary<Guid, EmployeeDto> employees)
     {
-        // Payslips that are cancelled or have a net of zero or less never reach the order. Both
-        // the transfer count and "PayesAutrement" are taken from this filtered list.
+        // Payslips with a net of zero or less never reach the order. Both the transfer count and
+        // "PayesAutrement" are taken from this filtered list.
         var settled = payslips
-            .Where(p => p.Status != PayslipStatus.Cancelled && p.Result!.NetSalary > 0)
+            .Where(p => p.Result!.NetSalary > 0)
             .OrderBy(p => p.EmployeeNumber, StringComparer.OrdinalIgnoreCase)
             .ToList();
 
@@ -468,7 +467,7 @@ internal static class PrintData
             ["Periode"] = periodLabel,
             ["NombreVirements"] = virements.Count,
             ["PayesAutrement"] = settled.Count - virements.Count,
-            ["EstBrouillon"] = virements.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Preview),
+            ["EstBrouillon"] = virements.Any(p => p.Status is PayslipStatus.Draft or PayslipStatus.Calculated),
             ["SansRib"] = virements.Count(p => employees.GetValueOrDefault(p.EmployeeId)?.BankAccount is null)
         };
 
@@ -508,10 +507,10 @@ internal static class PrintData
 
     internal static Dictionary<string, object?> Line(PayrollLine line)
     {
-        // Un gain ou des heures supplémentaires tombent dans la colonne Gain ; le reste,
+        // Un gain (heures supplémentaires comprises) tombe dans la colonne Gain ; le reste,
         // hors lignes d'information, dans la colonne Retenue.
-        var earning = line.Category is LineCategory.Earning or LineCategory.Overtime;
-        var information = line.Category == LineCategory.PieceOfInformation;
+        var earning = line.Category is LineCategory.Earning;
+        var information = line.Category == LineCategory.Information;
         return new Dictionary<string, object?>
         {
             ["Libelle"] = line.Label,
@@ -548,7 +547,7 @@ internal static class PrintData
     /// </summary>
     private static string? Identifier(CompanyDto company, string sign)
     {
-        return Identifier(company.OtherIdentifiers, sign);
+        return Identifier(company.Payroll?.OtherIdentifiers ?? [], sign);
     }
 
     private static string? Identifier(IEnumerable<OtherIdentifier> others, string sign)

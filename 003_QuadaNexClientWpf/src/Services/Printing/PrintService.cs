@@ -1,7 +1,6 @@
 using System.IO;
 using System.Windows;
 using Microsoft.Extensions.Configuration;
-using Smartmill.Sdk.Core.Services;
 using Smartmill.Sdk.Reporting;
 using Smartmill.Sdk.Reporting.Html;
 using Smartmill.Sdk.Reporting.Templates;

@@ -94,9 +94,9 @@ internal static class StatementAggregator
             Lines = lines,
         };
 
-        // Statut du relevé : généré dès qu'un bulletin est en brouillon ou généré, sinon le plus petit statut.
-        var status = slips.Any(s => s.Status is PayslipStatus.Draft or PayslipStatus.Generated)
-            ? PayslipStatus.Generated
+        // Statut du relevé : calculé dès qu'un bulletin est en brouillon ou calculé, sinon le plus petit statut.
+        var status = slips.Any(s => s.Status is PayslipStatus.Draft or PayslipStatus.Calculated)
+            ? PayslipStatus.Calculated
             : slips.Min(s => s.Status);
 
         // Identity fields are replaced, so the row shows the group, not the first payslip.

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using QuadaNex.Client.Wpf.Services.Navigation;
+using Dto = QuadaNex.Application.Dto;
 
 namespace QuadaNex.Client.Wpf.Services.Printing;
 

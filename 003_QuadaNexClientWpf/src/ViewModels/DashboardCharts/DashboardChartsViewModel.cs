@@ -4,7 +4,6 @@ using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using QuadaNex.Application.Dto;
 using QuadaNex.Client.Wpf.Services.Interfaces;
-using Smartmill.Sdk.Wpf.Mvvm;
 using Smartmill.Sdk.Wpf.Utils;
 
 namespace QuadaNex.Client.Wpf.ViewModels.DashboardCharts;

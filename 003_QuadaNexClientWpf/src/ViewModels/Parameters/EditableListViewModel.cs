@@ -54,7 +54,7 @@ public abstract class EditableListViewModel<TRow> : IEditableListPage, IParamete
     public ObservableCollection<TRow> Rows { get; } = [];
 
     /// <summary>True when the user may change the parameters.</summary>
-    public bool CanModify => _access.Can(SecurityModule.Parameters, AccessRight.Update);
+    public bool CanModify => _access.Can(SecurityModule.Parameters, AccessRight.Modify);
 
     /// <inheritdoc />
     public bool IsReadOnly => !CanModify;

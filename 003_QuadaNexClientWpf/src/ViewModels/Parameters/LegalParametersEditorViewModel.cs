@@ -179,26 +179,28 @@ public sealed class LegalParametersEditorViewModel : ObservableBase
         try
         {
             // Copie du contenu d'origine, remplie depuis les écrans : tranches, frais pros, ancienneté, SMIG, CSS.
-            var content = _source.Content with { };
-            content.IncomeTaxScale = [.. Scale
-                .OrderBy(b => b.UpTo ?? decimal.MaxValue)
-                .Select(b => new IncomeTaxBracket(b.UpTo, b.Rate, b.Deduction))];
-            content.FamilyDeduction = new FamilyDeductionRule(FamilyAmount, FamilyMax);
-            content.ProfessionalExpenses = [.. Expenses
-                .Select(r => new ProfessionalExpenseRule(
-                    string.IsNullOrWhiteSpace(r.Regime) ? "DEFAULT" : r.Regime.Trim().ToUpperInvariant(),
-                    r.UpToAnnualGross, r.Rate, r.AnnualCap))];
-            content.Social = new SocialRates(
-                MonthlyCeiling, ShortTermEmployee, LongTermEmployee, JobLossEmployee,
-                ShortTermEmployer, LongTermEmployer, JobLossEmployer, FamilyAllowances, Training,
-                AmoEmployee, AmoEmployer, AmoSolidarity);
-            content.Css = HasCss ? new CssRule(CssThreshold, CssRate) : null;
-            // A zero or negative hourly rate drops the SMIG rule entirely, so the monthly hours
-            // alone are never saved.
-            content.Smig = SmigHourlyRate > decimal.Zero ? new SmigRule(SmigHourlyRate, SmigMonthlyHours) : null;
-            content.Seniority = [.. Seniority
-                .OrderBy(b => b.OverYears)
-                .Select(b => new SeniorityBracket(b.OverYears, b.Rate))];
+            var content = _source.Content with
+            {
+                IncomeTaxScale = [.. Scale
+                    .OrderBy(b => b.UpTo ?? decimal.MaxValue)
+                    .Select(b => new IncomeTaxBracket(b.UpTo, b.Rate, b.Deduction))],
+                FamilyDeduction = new FamilyDeductionRule(FamilyAmount, FamilyMax),
+                ProfessionalExpenses = [.. Expenses
+                    .Select(r => new ProfessionalExpenseRule(
+                        string.IsNullOrWhiteSpace(r.Regime) ? "DEFAULT" : r.Regime.Trim().ToUpperInvariant(),
+                        r.UpToAnnualGross, r.Rate, r.AnnualCap))],
+                Social = new SocialRates(
+                    MonthlyCeiling, ShortTermEmployee, LongTermEmployee, JobLossEmployee,
+                    ShortTermEmployer, LongTermEmployer, JobLossEmployer, FamilyAllowances, Training,
+                    AmoEmployee, AmoEmployer, AmoSolidarity),
+                Css = HasCss ? new CssRule(CssThreshold, CssRate) : null,
+                // A zero or negative hourly rate drops the SMIG rule entirely, so the monthly hours
+                // alone are never saved.
+                Smig = SmigHourlyRate > decimal.Zero ? new SmigRule(SmigHourlyRate, SmigMonthlyHours) : null,
+                Seniority = [.. Seniority
+                    .OrderBy(b => b.OverYears)
+                    .Select(b => new SeniorityBracket(b.OverYears, b.Rate))],
+            };
 
             // Nouveau jeu : le jeu précédent s'arrête la veille s'il est sans fin ou s'il chevauche.
             if (_previous is { } previous

@@ -85,11 +85,11 @@ public sealed class LegalParametersViewModel : IParameterPage, INotifyPropertyCh
 
         EditCommand = new RelayCommand(_ => Edit(false),
             _ => !_isBusy && Selected is not null
-                 && access.Can(SecurityModule.Parameters, AccessRight.Save));
+                 && access.Can(SecurityModule.Parameters, AccessRight.Modify));
 
         NewSetCommand = new RelayCommand(_ => Edit(true),
             _ => !_isBusy && Selected is not null
-                 && access.Can(SecurityModule.Parameters, AccessRight.Save));
+                 && access.Can(SecurityModule.Parameters, AccessRight.Modify));
 
         ValidateCommand = new RelayCommand(async _ => await ValidateAsync(),
             _ => !_isBusy

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using QuadaNex.Client.Wpf.Services.Ui;
 
 namespace QuadaNex.Client.Wpf.Views.Controls;
 
