@@ -300,7 +300,7 @@ public static class LegacyMapping
     public static IReadOnlyList<string> NotTakenOver(LegacyData data)
     {
         var messages = new List<string>();
-        messages.Add("Les bulletins non validés de Smart-paie ne sont repris en brouillon (avance, indemnités et organismes saisis) : à calculer dans Nova ; leurs chiffres ne sont pas repris.");
+        messages.Add("Les bulletins non validés de Smart-paie ne sont repris qu'en brouillon (avance, indemnités et organismes saisis) : à calculer dans Nova ; leurs chiffres ne sont pas repris.");
         return messages;
     }
 

@@ -15,13 +15,17 @@ public sealed class SqlServerDatabaseMaintenance(QuadaNexDbContext context) : ID
     public bool IsSupported => context.Database.IsSqlServer();
 
     /// <summary>
-    /// Un dossier local, quel que soit le fournisseur ; il n'est pas créé ici.
+    /// Un dossier local, quel que soit le fournisseur ; il n'est pas créé ici. Avec SQL Server, le
+    /// dossier commun du poste, où le service SQL Server peut aussi écrire ; sinon celui de
+    /// l'utilisateur.
     /// </summary>
     public string DefaultFolder
     {
         get
         {
-            var root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            var root = Environment.GetFolderPath(IsSupported
+                ? Environment.SpecialFolder.CommonApplicationData
+                : Environment.SpecialFolder.LocalApplicationData);
             return Path.Combine(string.IsNullOrEmpty(root) ? Path.GetTempPath() : root, "QuadaNex", "Sauvegardes");
         }
     }

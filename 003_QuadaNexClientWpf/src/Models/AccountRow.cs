@@ -17,7 +17,7 @@ public sealed class AccountRow : EditableRow
     public string Label { get; init; } = string.Empty;
 
     /// <summary>
-    /// Depends on the enum order: every key from NetToPayPayable onward is treated as a credit
+    /// Depends on the enum order: every key from NetPay onward is treated as a credit
     /// liability, and every key before it as a debit charge.
     /// </summary>
     public string Nature => (int)Key >= (int)AccountKey.NetPay

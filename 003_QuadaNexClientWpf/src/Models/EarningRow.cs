@@ -14,7 +14,7 @@ public sealed class EarningRow : EditableRow
     private string _code = string.Empty;
     private string _label = string.Empty;
     /// <summary>
-    /// A new element starts as a perceived earning and active. Every other flag starts false and
+    /// A new element starts as an indemnity and active. Every other flag starts false and
     /// every cap starts at zero.
     /// </summary>
     private EarningKind _kind = EarningKind.Indemnity;

@@ -12,30 +12,30 @@ public static class Texts
     /// </summary>
     public static string Label(ContractType value) => value switch
     {
-        ContractType.Cdi => "Permanent",
-        ContractType.Stagiaire => "Stagiaire",
-        ContractType.Occasionnel => "Occasionnel",
-        ContractType.Exonere => "Exonéré",
-        ContractType.Anapec1 => "Anapec I",
-        ContractType.Anapec2 => "Anapec II",
-        ContractType.Anapec3 => "Anapec III",
+        ContractType.Permanent => "Permanent",
+        ContractType.Intern => "Stagiaire",
+        ContractType.Occasional => "Occasionnel",
+        ContractType.Exempt => "Exonéré",
+        ContractType.AnapecI => "Anapec I",
+        ContractType.AnapecII => "Anapec II",
+        ContractType.AnapecIII => "Anapec III",
         ContractType.Tahfiz => "Tahfiz",
         ContractType.Idmaj => "Idmaj",
-        ContractType.ExonereIr => "Exonéré d'IR",
-        ContractType.EnseignantVacataire => "Enseignant vacataire",
-        ContractType.Doctorant => "Doctorant",
+        ContractType.IncomeTaxExempt => "Exonéré d'IR",
+        ContractType.TemporaryTeacher => "Enseignant vacataire",
+        ContractType.PhdStudent => "Doctorant",
         _ => value.ToString(),
     };
 
     /// <summary>
-    /// Any value not matched here, including Mensuel and undefined casts, falls back to "Mensuel";
+    /// Any value not matched here, including Monthly and undefined casts, falls back to "Mensuel";
     /// adding a new frequency without a case would silently show it as monthly.
     /// </summary>
     public static string Label(PaymentFrequency value) => value switch
     {
-        PaymentFrequency.Journalier => "Journalier",
-        PaymentFrequency.Hebdomadaire => "Hebdomadaire",
-        PaymentFrequency.Quinzaine => "Quinzaine",
+        PaymentFrequency.Daily => "Journalier",
+        PaymentFrequency.Weekly => "Hebdomadaire",
+        PaymentFrequency.Fortnightly => "Quinzaine",
         _ => "Mensuel",
     };
 
@@ -45,28 +45,27 @@ public static class Texts
     /// </summary>
     public static string Label(PaymentMethod value) => value switch
     {
-        PaymentMethod.Especes => "Espèces",
+        PaymentMethod.Cash => "Espèces",
         PaymentMethod.Cheque => "Chèque",
         _ => "Virement",
     };
 
     public static string Label(MaritalStatus value) => value switch
     {
-        MaritalStatus.Celibataire => "Célibataire",
-        MaritalStatus.Marie => "Marié(e)",
-        MaritalStatus.Divorce => "Divorcé(e)",
+        MaritalStatus.Single => "Célibataire",
+        MaritalStatus.Married => "Marié(e)",
+        MaritalStatus.Divorced => "Divorcé(e)",
         _ => "Veuf(ve)",
     };
 
     /// <summary>
-    /// SarlAu is labelled as an individual enterprise while SarlUnipersonnelle carries the
-    /// single-partner SARL label; keep the mapping aligned with the stored value, not the member
-    /// name.
+    /// SoleProprietorship is labelled as an individual enterprise while SingleMemberSarl carries
+    /// the single-partner SARL label.
     /// </summary>
     public static string Label(LegalStatus value) => value switch
     {
-        LegalStatus.SarlAu => "Entreprise individuelle",
-        LegalStatus.SarlUnipersonnelle => "SARL à associé unique",
+        LegalStatus.SoleProprietorship => "Entreprise individuelle",
+        LegalStatus.SingleMemberSarl => "SARL à associé unique",
         LegalStatus.Sarl => "SARL",
         LegalStatus.Gie => "GIE",
         LegalStatus.Snc => "SNC",
@@ -76,90 +75,90 @@ public static class Texts
     };
 
     /// <summary>
-    /// Every value other than Homme, including undefined casts, is labelled "Femme".
+    /// Every value other than Male, including undefined casts, is labelled "Femme".
     /// </summary>
-    public static string Label(Sex value) => value == Sex.Homme ? "Homme" : "Femme";
+    public static string Label(Sex value) => value == Sex.Male ? "Homme" : "Femme";
 
     /// <summary>
-    /// Any value without a case, including the active state, reads "Actif"; ActionMotif is
-    /// deliberately shown as "Autre", not by its name.
+    /// Any value without a case, including the active state (Working), reads "Actif"; Other is
+    /// shown as "Autre".
     /// </summary>
     public static string Label(EmployeeSituation value) => value switch
     {
-        EmployeeSituation.Entrant => "Entrant",
-        EmployeeSituation.Sortant => "Sortant",
-        EmployeeSituation.Decede => "Décédé",
-        EmployeeSituation.ConMaternite => "Congé de maternité",
-        EmployeeSituation.ConMaladie => "Congé de maladie",
-        EmployeeSituation.AccidentTravail => "Accident de travail",
-        EmployeeSituation.MaladieProfessionnelle => "Maladie professionnelle",
-        EmployeeSituation.MaintenuSs => "Maintenu sans salaire",
-        EmployeeSituation.ActionMotif => "Autre",
+        EmployeeSituation.Incoming => "Entrant",
+        EmployeeSituation.Outgoing => "Sortant",
+        EmployeeSituation.Deceased => "Décédé",
+        EmployeeSituation.Maternity => "Congé de maternité",
+        EmployeeSituation.Sickness => "Congé de maladie",
+        EmployeeSituation.WorkAccident => "Accident de travail",
+        EmployeeSituation.OccupationalDisease => "Maladie professionnelle",
+        EmployeeSituation.MaintainedWithoutPay => "Maintenu sans salaire",
+        EmployeeSituation.Other => "Autre",
         _ => "Actif",
     };
 
     /// <summary>Libellé d'un statut de bulletin.</summary>
     public static string Label(PayslipStatus value) => value switch
     {
-        PayslipStatus.Brouillon => "Brouillon",
-        PayslipStatus.Calcule => "Calculé",
-        PayslipStatus.Valide => "Validé",
+        PayslipStatus.Draft => "Brouillon",
+        PayslipStatus.Calculated => "Calculé",
+        PayslipStatus.Validated => "Validé",
         _ => "Payé",
     };
 
     /// <summary>Nature d'un élément de rémunération (paramétré).</summary>
     public static string Label(EarningKind value) => value switch
     {
-        EarningKind.Indemnite => "Indemnité",
-        EarningKind.Prime => "Prime",
+        EarningKind.Indemnity => "Indemnité",
+        EarningKind.Bonus => "Prime",
         _ => "Avantage en nature",
     };
 
     /// <summary>Régime fiscal d'un élément imposable.</summary>
     public static string Label(TaxRegime value) => value switch
     {
-        TaxRegime.Imposable => "Imposable",
-        TaxRegime.Exonere => "Exonéré",
+        TaxRegime.Taxable => "Imposable",
+        TaxRegime.Exempt => "Exonéré",
         _ => "Partiel (plafond)",
     };
 
     /// <summary>Statut d'une journée de la liste de présence.</summary>
     public static string Label(DayStatus value) => value switch
     {
-        DayStatus.Absent => "Non travaillé",
-        DayStatus.MiJournee => "Demi-journée",
+        DayStatus.Off => "Non travaillé",
+        DayStatus.HalfDay => "Demi-journée",
         _ => "Journée",
     };
 
     /// <summary>Mode de régularisation du taux IR (configurable).</summary>
-    public static string Label(RegularizationMode value) => value == RegularizationMode.Annuelle
+    public static string Label(RegularizationMode value) => value == RegularizationMode.Annual
         ? "Annuelle (décembre)"
         : "Mensuelle (cumul)";
 
     /// <summary>Arrondi du net à payer.</summary>
     public static string Label(NetRounding value) => value switch
     {
-        NetRounding.Aucun => "Pas d'arrondi",
-        NetRounding.Cinq => "0,05 DH",
-        NetRounding.Dix => "0,10 DH",
-        NetRounding.Vingt => "0,20 DH",
-        NetRounding.Cinquante => "0,50 DH",
-        NetRounding.Cent => "1 DH",
+        NetRounding.None => "Pas d'arrondi",
+        NetRounding.Cents5 => "0,05 DH",
+        NetRounding.Cents10 => "0,10 DH",
+        NetRounding.Cents20 => "0,20 DH",
+        NetRounding.Cents50 => "0,50 DH",
+        NetRounding.Unit => "1 DH",
         _ => "5 DH",
     };
 
     /// <summary>
-    /// Only CongeExceptionnel states "(payé)" in its label; unmatched values read "Autre".
+    /// Only Exceptional states "(payé)" in its label; unmatched values read "Autre".
     /// </summary>
     public static string Label(AbsenceType value) => value switch
     {
-        AbsenceType.CongePaye => "Congé payé",
-        AbsenceType.CongeSansSolde => "Congé sans solde",
-        AbsenceType.Maladie => "Maladie",
-        AbsenceType.Maternite => "Maternité",
-        AbsenceType.AccidentTravail => "Accident de travail",
-        AbsenceType.CongeExceptionnel => "Congé exceptionnel (payé)",
-        AbsenceType.AbsenceAutorisee => "Absence autorisée",
+        AbsenceType.PaidLeave => "Congé payé",
+        AbsenceType.UnpaidLeave => "Congé sans solde",
+        AbsenceType.Sickness => "Maladie",
+        AbsenceType.Maternity => "Maternité",
+        AbsenceType.WorkAccident => "Accident de travail",
+        AbsenceType.Exceptional => "Congé exceptionnel (payé)",
+        AbsenceType.Authorized => "Absence autorisée",
         _ => "Autre",
     };
 
@@ -168,37 +167,37 @@ public static class Texts
     /// </summary>
     public static string Label(HalfDay value) => value switch
     {
-        HalfDay.Matin => "Matin",
-        HalfDay.ApresMidi => "Après-midi",
+        HalfDay.Morning => "Matin",
+        HalfDay.Afternoon => "Après-midi",
         _ => "Journée entière",
     };
 
     /// <summary>
-    /// Only LogementSocial gets the capital-and-interest label; every other value is shown as the
+    /// Only Social gets the capital-and-interest label; every other value is shown as the
     /// standard interest-only deduction.
     /// </summary>
-    public static string Label(HomeLoanType value) => value == HomeLoanType.LogementSocial
+    public static string Label(HomeLoanType value) => value == HomeLoanType.Social
         ? "Logement social (capital et intérêts)"
         : "Standard (intérêts déductibles)";
 
     /// <summary>
-    /// Anything other than Pret is labelled "Avance".
+    /// Anything other than Loan is labelled "Avance".
     /// </summary>
-    public static string Label(LoanType value) => value == LoanType.Pret ? "Prêt" : "Avance";
+    public static string Label(LoanType value) => value == LoanType.Loan ? "Prêt" : "Avance";
 
     /// <summary>
-    /// Only Actif reads "Validé"; every other status reads "À valider".
+    /// Only Validated reads "Validé"; every other status reads "À valider".
     /// </summary>
-    public static string Label(ParameterStatus value) => value == ParameterStatus.Actif ? "Validé" : "À valider";
+    public static string Label(ParameterStatus value) => value == ParameterStatus.Validated ? "Validé" : "À valider";
 
     /// <summary>Catégorie d'une ligne de bulletin.</summary>
     public static string Label(LineCategory value) => value switch
     {
-        LineCategory.Gain => "Gain",
-        LineCategory.Cotisation => "Cotisation",
-        LineCategory.Impot => "Impôt",
-        LineCategory.Retenue => "Retenue",
-        LineCategory.Patronal => "Patronal",
+        LineCategory.Earning => "Gain",
+        LineCategory.Contribution => "Cotisation",
+        LineCategory.Tax => "Impôt",
+        LineCategory.Deduction => "Retenue",
+        LineCategory.Employer => "Patronal",
         LineCategory.Information => "Information",
         _ => "Ajustement",
     };

@@ -1157,9 +1157,9 @@ public sealed partial class PayslipListViewModel : ObservableBase
       {
          return [];
       }
-      // Each action applies only to payslips in one source status. Valider needs Calculated.
-      // SignalerEcart and AnnulerValidation need Validated. Every other action is taken as acting
-      // on Paid payslips.
+      // Each action applies only to payslips in one source status. Validate needs Calculated.
+      // MarkPaid and BackToCalculated need Validated. Every other action (UndoPaid) is taken as
+      // acting on Paid payslips.
       var from = parsed switch
       {
          PayslipAction.Validate => PayslipStatus.Calculated,
@@ -1186,7 +1186,7 @@ public sealed partial class PayslipListViewModel : ObservableBase
          PayslipAction.BackToCalculated => "Remettre à « calculé »",
          _ => string.Empty
       };
-      // Only Valider and AnnulerValidation ask for confirmation. Any other action gets an empty
+      // Only Validate and BackToCalculated ask for confirmation. Any other action gets an empty
       // label and runs without a question.
       if (label.Length > 0 && Confirm?.Invoke($"{label} {targets.Count} bulletin(s) ?{(action == PayslipAction.Validate ? " Un bulletin validé n'est plus modifiable." : string.Empty)}", ListTitle) != true)
       {

@@ -4,6 +4,7 @@ using QuadaNex.Domain.Entities;
 using QuadaNex.Domain.Enums;
 using QuadaNex.Domain.Exceptions;
 using QuadaNex.Domain.Payroll;
+using QuadaNex.Domain.ValueObjects;
 
 namespace QuadaNex.Application.Commands;
 
@@ -13,13 +14,16 @@ public sealed record ImportLegacyPayslipsCommand(IReadOnlyList<LegacyPayslipRow>
 /// <summary>
 /// Handler de <see cref="ImportLegacyPayslipsCommand"/> : chaque ligne est rattachée au salarié par
 /// son matricule et à la période par son année et son mois ; un bulletin validé devient un bulletin
-/// repris (<see cref="Payslip.FromLegacy"/>), un bulletin non validé un brouillon à calculer.
+/// repris (<see cref="Payslip.FromLegacy"/>), un bulletin non validé un brouillon à calculer, avec son
+/// avance et les montants de ses rubriques et organismes retrouvés par leur libellé.
 /// </summary>
 public sealed class ImportLegacyPayslipsCommandHandler(
     IPayslipRepository payslips,
     IEmployeeRepository employees,
     IExerciceRepository exercices,
     IPeriodRepository periods,
+    IEarningRepository earnings,
+    IFundRepository funds,
     INumberingPolicyRepository policies,
     ICompanyScopeProvider companyScope) : IHandler<ImportLegacyPayslipsCommand, ImportLegacyPayslipsResultDto>
 {
@@ -30,6 +34,10 @@ public sealed class ImportLegacyPayslipsCommandHandler(
         var allPeriods = new List<Period>();
         foreach (var exercice in await exercices.ListAsync(cancellationToken))
             allPeriods.AddRange(await periods.ListByExerciceAsync(exercice.Id, cancellationToken));
+        var earningIds = (await earnings.ListAsync(false, cancellationToken))
+            .GroupBy(e => e.Label, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First().Id, StringComparer.OrdinalIgnoreCase);
+        var fundIds = (await funds.ListAsync(false, cancellationToken))
+            .GroupBy(f => f.Label, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First().Id, StringComparer.OrdinalIgnoreCase);
 
         int created = 0, skipped = 0, drafts = 0;
         var failures = new List<string>();
@@ -58,7 +66,15 @@ public sealed class ImportLegacyPayslipsCommandHandler(
                 var payslip = row.Validated
                     ? Payslip.FromLegacy(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight,
                         ResultOf(row), row.Paid, companyScope.CurrentUserId)
-                    : new Payslip(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight);
+                    : new Payslip(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight,
+                        PayslipInputs.Empty with
+                        {
+                            Advance = row.Advance,
+                            Earnings = (row.EarningItems ?? []).Where(i => earningIds.ContainsKey(i.Label))
+                                .Select(i => new EarningEntry(earningIds[i.Label], i.Amount)).ToList(),
+                            Funds = (row.FundItems ?? []).Where(i => fundIds.ContainsKey(i.Label))
+                                .Select(i => new FundEntry(fundIds[i.Label], i.Amount, 0m)).ToList(),
+                        });
                 await payslips.SaveAsync(payslip, cancellationToken);
                 created++;
                 if (!row.Validated) drafts++;

@@ -81,7 +81,7 @@ public static class McpServerProbe
             });
             var call = await ReceiveAsync(process, 3, timeout.Token);
             if (call["isError"] is JsonValue flag && flag.TryGetValue<bool>(out var failed) && failed)
-                return (false, "Le serveur MCP démarre, mais le compte n'a pas accès au dossier : " + Content(call));
+                return (false, "Le serveur MCP répond, mais la lecture du dossier sous ce compte échoue : " + Content(call));
 
             var name = server["serverInfo"]?["name"]?.ToString() ?? "QuadaNex.Mcp";
             return (true, $"Connexion réussie : {name} répond, le compte « {settings.UserName} » ouvre le dossier, "

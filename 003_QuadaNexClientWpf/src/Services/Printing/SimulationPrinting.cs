@@ -70,7 +70,7 @@ internal static class SimulationPrinting
                 ["Profil"] = string.IsNullOrWhiteSpace(profileName) ? "—" : profileName,
                 ["PersonnesACharge"] = dependants,
                 ["Parametres"] = simulation.LegalParametersLabel,
-                ["ParametresAValider"] = simulation.LegalParametersStatus != ParameterStatus.Active,
+                ["ParametresAValider"] = simulation.LegalParametersStatus != ParameterStatus.Validated,
                 ["Rubriques"] = earningsLabel,
             },
             ["Etapes"] = steps,

@@ -295,7 +295,7 @@ public static class EmployeeSheet
         return t switch
         {
             "mensuelle" or "mois" => PaymentFrequency.Monthly,
-            "quinzaine" or "bimensuel" or "quinzomadaire" => PaymentFrequency.Biweekly,
+            "quinzaine" or "bimensuel" or "quinzomadaire" => PaymentFrequency.Fortnightly,
             "hebdo" or "semaine" => PaymentFrequency.Weekly,
             "jour" or "journaliere" => PaymentFrequency.Daily,
             _ => null,
@@ -312,9 +312,9 @@ public static class EmployeeSheet
 
     private static PaymentMethod? ParsePayment(string text) => Normalize(text) switch
     {
-        "virement" or "vir" or "sir" or "banque" => PaymentMethod.BankTransfer,
+        "virement" or "vir" or "sir" or "banque" => PaymentMethod.Transfer,
         "espece" or "especes" or "es" or "cash" => PaymentMethod.Cash,
-        "cheque" or "ch" => PaymentMethod.Check,
+        "cheque" or "ch" => PaymentMethod.Cheque,
         _ => null,
     };
 

@@ -31,7 +31,7 @@ public sealed record DashboardKpi(
         // A zero change, or a KPI with no stated direction, is never coloured favourable or
         // unfavourable.
         var trend = pct == 0m || higherIsBetter is null ? KpiTrend.Neutral
-            : (pct > 0m) == higherIsBetter.Value ? KpiTrend.Favorable : KpiTrend.Unfavorable;
+            : (pct > 0m) == higherIsBetter.Value ? KpiTrend.Good : KpiTrend.Bad;
         return new DashboardKpi(label, value, text, trend, detail);
     }
 }

@@ -14,6 +14,13 @@ public partial class Splash : Window
     public static Splash Open()
     {
         var splash = new Splash();
+        // WPF prend la première fenêtre créée pour fenêtre principale ; l'application ne la pose
+        // qu'à l'ouverture de la session.
+        if (System.Windows.Application.Current is { } app && ReferenceEquals(app.MainWindow, splash))
+        {
+            app.MainWindow = null;
+        }
+
         splash.Show();
         return splash;
     }
