@@ -198,6 +198,9 @@ public abstract class RecordListViewModel<TItem> : ObservableBase
 
     private async Task LoadAsync()
     {
+        // Le premier chargement part du constructeur de base : on rend d'abord la main, pour que
+        // le constructeur dérivé ait affecté les services dont LoadItemsAsync se sert.
+        await Task.Yield();
         IsLoading = true;
         try
         {

@@ -34,10 +34,10 @@ public sealed class ImportLegacyPayslipsCommandHandler(
         var allPeriods = new List<Period>();
         foreach (var exercice in await exercices.ListAsync(cancellationToken))
             allPeriods.AddRange(await periods.ListByExerciceAsync(exercice.Id, cancellationToken));
-        var earningIds = (await earnings.ListAsync(false, cancellationToken))
-            .GroupBy(e => e.Label, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First().Id, StringComparer.OrdinalIgnoreCase);
-        var fundIds = (await funds.ListAsync(false, cancellationToken))
-            .GroupBy(f => f.Label, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First().Id, StringComparer.OrdinalIgnoreCase);
+        var earningsByLabel = (await earnings.ListAsync(false, cancellationToken))
+            .GroupBy(e => e.Label, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+        var fundsByLabel = (await funds.ListAsync(false, cancellationToken))
+            .GroupBy(f => f.Label, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
         int created = 0, skipped = 0, drafts = 0;
         var failures = new List<string>();
@@ -65,15 +65,15 @@ public sealed class ImportLegacyPayslipsCommandHandler(
                 var number = await NumberingSupport.ReserveAsync(policies, companyScope, NumberingType.Payslip, "BP", cancellationToken);
                 var payslip = row.Validated
                     ? Payslip.FromLegacy(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight,
-                        ResultOf(row), row.Paid, companyScope.CurrentUserId)
+                        ResultOf(row, earningsByLabel, fundsByLabel), row.Paid, companyScope.CurrentUserId)
                     : new Payslip(companyScope.CurrentCompanyId, number, employee.Id, period.Id, row.Fortnight,
                         PayslipInputs.Empty with
                         {
                             Advance = row.Advance,
-                            Earnings = (row.EarningItems ?? []).Where(i => earningIds.ContainsKey(i.Label))
-                                .Select(i => new EarningEntry(earningIds[i.Label], i.Amount)).ToList(),
-                            Funds = (row.FundItems ?? []).Where(i => fundIds.ContainsKey(i.Label))
-                                .Select(i => new FundEntry(fundIds[i.Label], i.Amount, 0m)).ToList(),
+                            Earnings = (row.EarningItems ?? []).Where(i => earningsByLabel.ContainsKey(i.Label))
+                                .Select(i => new EarningEntry(earningsByLabel[i.Label].Id, i.Amount)).ToList(),
+                            Funds = (row.FundItems ?? []).Where(i => fundsByLabel.ContainsKey(i.Label))
+                                .Select(i => new FundEntry(fundsByLabel[i.Label].Id, i.Amount, 0m)).ToList(),
                         });
                 await payslips.SaveAsync(payslip, cancellationToken);
                 created++;
@@ -87,8 +87,11 @@ public sealed class ImportLegacyPayslipsCommandHandler(
         return new ImportLegacyPayslipsResultDto(created, skipped, failures, drafts);
     }
 
-    /// <summary>Le résultat tel qu'il était stocké : montants repris, lignes des rubriques et des cotisations.</summary>
-    private static PayrollResult ResultOf(LegacyPayslipRow r)
+    /// <summary>
+    /// Le résultat tel qu'il était stocké : montants repris, lignes des rubriques et des cotisations ;
+    /// une ligne porte le code de sa rubrique ou de son fonds (EARNING:code, FUND:code), comme au calcul.
+    /// </summary>
+    private static PayrollResult ResultOf(LegacyPayslipRow r, Dictionary<string, Earning> earningsByLabel, Dictionary<string, Fund> fundsByLabel)
     {
         var earnings = r.EarningItems ?? [];
         var funds = r.FundItems ?? [];
@@ -97,8 +100,8 @@ public sealed class ImportLegacyPayslipsCommandHandler(
             new("CNSS", "CNSS", LineCategory.Contribution, r.CnssCeilinged, 0m, r.CnssEmployee, 0m),
             new("AMO", "AMO", LineCategory.Contribution, r.CnssBase, 0m, r.AmoEmployee, 0m),
         };
-        lines.AddRange(earnings.Select(i => new PayrollLine("EARNING:" + i.Label, i.Label, LineCategory.Earning, 0m, 0m, i.Amount, 0m)));
-        lines.AddRange(funds.Select(i => new PayrollLine("FUND:" + i.Label, i.Label, LineCategory.Contribution, 0m, 0m, i.Amount, 0m)));
+        lines.AddRange(earnings.Select(i => new PayrollLine("EARNING:" + (earningsByLabel.GetValueOrDefault(i.Label)?.Code ?? i.Label), i.Label, LineCategory.Earning, 0m, 0m, i.Amount, 0m)));
+        lines.AddRange(funds.Select(i => new PayrollLine("FUND:" + (fundsByLabel.GetValueOrDefault(i.Label)?.Code ?? i.Label), i.Label, LineCategory.Contribution, 0m, 0m, i.Amount, 0m)));
         return new PayrollResult(
             r.PaidDays, r.BaseSalary, r.Overtime, r.Seniority, r.Bonus + r.Indemnity, r.Gross,
             r.CnssBase, r.CnssCeilinged, r.CnssEmployee, r.AmoEmployee, r.TaxableGross, r.ProfessionalExpenses,

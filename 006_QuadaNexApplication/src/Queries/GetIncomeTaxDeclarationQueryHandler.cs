@@ -151,12 +151,12 @@ public sealed class GetIncomeTaxDeclarationQueryHandler : IHandler<GetIncomeTaxD
                     // the yearly total.
                     decimal amount = earning.IncomeTax switch
                     {
-                        TaxRegime.Taxable => line.EmployeeAmount,
+                        TaxRegime.Exempt => line.EmployeeAmount,
                         TaxRegime.Partial => decimal.Min(line.EmployeeAmount, earning.IncomeTaxExemptCap),
                         _ => decimal.Zero,
                     };
                     // Zero and negative amounts are left out, so an earning appears in the map
-                    // only when it added something taxable.
+                    // only when it added something exempt.
                     if (amount > decimal.Zero)
                     {
                         earningAmounts[earning.Id] = earningAmounts.GetValueOrDefault(earning.Id) + amount;

@@ -102,9 +102,9 @@ public sealed class GetPayrollDashboardQueryHandler : IHandler<GetPayrollDashboa
         {
             var figures = PayrollMonthFigures.Empty(period.Year, period.Month);
             var payslips = await _payslips.ListByPeriodAsync(period.Id, null, cancellationToken);
-            // Only calculated, validated or paid payslips that carry a result are counted; a draft
+            // Only validated or paid payslips that carry a result are counted; every other payslip
             // adds nothing to the totals or the count.
-            foreach (var payslip in payslips.Where(p => p.Status is PayslipStatus.Calculated or PayslipStatus.Validated or PayslipStatus.Paid && p.Result is not null))
+            foreach (var payslip in payslips.Where(p => p.Status is PayslipStatus.Validated or PayslipStatus.Paid && p.Result is not null))
             {
                 var r = payslip.Result!;
                 figures += new PayrollMonthFigures(period.Year, period.Month,
