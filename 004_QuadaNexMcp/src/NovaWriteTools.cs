@@ -24,7 +24,7 @@ namespace QuadaNex.Mcp;
 public sealed class NovaWriteTools(NovaGateway gateway, PendingActions pending)
 {
     private const string TokenHelp =
-        "Jeton de confirmation donné par l'aperçu : à renvoyer seulement après accord de l'utilisateur (les autres paramètres sont alors ignorés)";
+        "Jeton de confirmation donné par l'aperçu : à renvoyer seulement après accord de l'utilisateur, en rappelant l'outil avec les mêmes paramètres et ce jeton";
 
     private static readonly CultureInfo French = CultureInfo.GetCultureInfo("fr-FR");
 

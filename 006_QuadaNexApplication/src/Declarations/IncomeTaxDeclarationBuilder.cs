@@ -101,9 +101,6 @@ public static class IncomeTaxDeclarationBuilder
             }
         }
 
-        // The totals are worked out only after every row is in place, because they read the
-        // finished lists.
-        Total(t);
         // Every month with a payment gets one row, in month order, and a year with no payments
         // yields an empty list rather than a failure. Only the month total goes through R; each
         // detail amount is the payment's value converted to double as it stands.
@@ -113,6 +110,10 @@ public static class IncomeTaxDeclarationBuilder
         // an error instead of a row.
         if (beneficiaries is not null)
             Beneficiaries(t, beneficiaries, staff ?? new Dictionary<Guid, Employee>(), municipalityCodes ?? new Dictionary<Guid, string>(), errors);
+
+        // The totals are worked out only after every row is in place, because they read the
+        // finished lists, the savings plans included.
+        Total(t);
 
         return (t, errors);
     }
@@ -238,8 +239,8 @@ public static class IncomeTaxDeclarationBuilder
     private static string MethodCode(PaymentMethod method) => method switch
     {
         PaymentMethod.Cash => "ES",
-        PaymentMethod.Transfer => "CH",
-        _ => "SIR"
+        PaymentMethod.Transfer => "SIR",
+        _ => "CH"
     };
 
     /// <summary>Serialises the declaration as the UTF-8 XML file the DGI portal accepts.</summary>
@@ -500,6 +501,9 @@ public static class IncomeTaxDeclarationBuilder
         t.totalMtRevenuBrutImposablePE5725 = R(t.listPersonnelExonere5725.Sum(a => a.mtRevenuBrutImposable));
         t.totalMtRetenuesOpereesPE5725 = R(t.listPersonnelExonere5725.Sum(a => a.mtRetenuesOperees));
         t.totalMtRevenuNetImposablePE5725 = R(t.listPersonnelExonere5725.Sum(a => a.mtRevenuNetImposable));
+
+        t.totalmtAbondement = R(t.listBeneficiairesPlanEpargne.Sum(a => a.mtAbondement));
+        t.totalmtAnuuelRevenuSalarial = R(t.listBeneficiairesPlanEpargne.Sum(a => a.mtAnuuelRevenuSalarial));
     }
 
     /// <summary>Flags a row's mandatory employee identity fields — CIN and address.</summary>

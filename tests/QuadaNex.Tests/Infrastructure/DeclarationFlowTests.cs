@@ -49,11 +49,12 @@ public class DeclarationFlowTests
             PaymentMethod.Transfer, "Q-1"));
         var paid = Assert.Single(await host.Run<IReadOnlyList<IncomeTaxPaymentDto>>(new GetIncomeTaxPaymentsQuery(exercice.Id)), p => p.Id is not null);
         Assert.Equal((1, 300m), (paid.Month, paid.Principal));
-        // Un plan d'épargne, aucune stock-option : la liste vide s'enregistre aussi.
+        // Deux plans d'épargne, aucune stock-option : la liste vide s'enregistre aussi.
         await host.Run<ExerciceBeneficiariesDto>(new SaveExerciceBeneficiariesCommand(exercice.Id,
-            [new SavingsPlan(employee.Id, "PE-1", 5, new DateTime(2024, 1, 1), 1000m, 12000m)], []));
+            [new SavingsPlan(employee.Id, "PE-1", 5, new DateTime(2024, 1, 1), 1000m, 12000m),
+             new SavingsPlan(employee.Id, "PE-2", 5, new DateTime(2024, 6, 1), 500.25m, 6000m)], []));
         var beneficiaries = await host.Run<ExerciceBeneficiariesDto>(new GetExerciceBeneficiariesQuery(exercice.Id));
-        Assert.Equal((1, 0), (beneficiaries.Plans.Count, beneficiaries.StockOptions.Count));
+        Assert.Equal((2, 0), (beneficiaries.Plans.Count, beneficiaries.StockOptions.Count));
 
         var declaration = await host.Run<IncomeTaxDeclarationDto>(new GetIncomeTaxDeclarationQuery(exercice.Id));
         Assert.Empty(declaration.Errors);
@@ -61,8 +62,12 @@ public class DeclarationFlowTests
         var xml = XDocument.Parse(declaration.Xml).Root!;
         Assert.Equal("141.01.01", xml.Element("commune")!.Element("code")!.Value);
         Assert.Equal("E1", xml.Element("listPersonnelPermanent")!.Elements().Single().Element("numMatricule")!.Value);
-        Assert.Single(xml.Element("listVersements")!.Elements());
-        Assert.Single(xml.Element("listBeneficiairesPlanEpargne")!.Elements());
+        // Un virement s'écrit SIR (CH est le chèque).
+        var payment = Assert.Single(xml.Element("listVersements")!.Elements());
+        Assert.Equal("SIR", payment.Descendants("refMoyenPaiement").Single().Element("code")!.Value);
+        // L'en-tête additionne les lignes des plans d'épargne.
+        Assert.Equal(2, xml.Element("listBeneficiairesPlanEpargne")!.Elements().Count());
+        Assert.Equal(("1500.25", "18000"), (xml.Element("totalmtAbondement")!.Value, xml.Element("totalmtAnuuelRevenuSalarial")!.Value));
     }
 
     [Fact]
