@@ -169,7 +169,7 @@ public sealed class LegacyMigrationViewModel : ObservableBase
     }
 
     /// <summary>Reprend une société : chaque étape s'appuie sur ce que les précédentes ont créé.</summary>
-    private async Task TakeOverAsync(LegacyData data, bool anonymize)
+    internal async Task TakeOverAsync(LegacyData data, bool anonymize)
     {
         // Le dossier créé devient le dossier courant : tout ce qui suit s'y rattache.
         var created = await _workspace.CreateEmptyAsync(data.Company.Name);

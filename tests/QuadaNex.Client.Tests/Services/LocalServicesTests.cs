@@ -3,24 +3,27 @@ using Microsoft.Extensions.DependencyInjection;
 using QuadaNex.Application;
 using QuadaNex.Application.Commands;
 using QuadaNex.Application.Security;
+using QuadaNex.Client.Wpf;
 using QuadaNex.Client.Wpf.Services;
 using QuadaNex.Client.Wpf.Services.Interfaces;
 using QuadaNex.Client.Wpf.Services.Local;
 using QuadaNex.Domain.Enums;
 using QuadaNex.Domain.ValueObjects;
 using QuadaNex.Infrastructure;
-using QuadaNex.Infrastructure.Security;
 
 namespace QuadaNex.Client.Tests.Services;
 
 /// <summary>
 /// Le mode local : les services du client atteignent les handlers par <see cref="LocalHandlerInvoker"/>,
-/// sur une base en mémoire, câblés comme App.xaml.cs et AddWpfServices le font (sans les vues WPF).
+/// sur une base en mémoire, câblés par l'enregistrement du client comme App.xaml.cs le fait (sans les vues WPF).
 /// </summary>
 public sealed class LocalServicesTests
 {
-    [Fact]
-    public async Task A_company_is_opened_and_its_month_paid_through_the_local_services()
+    /// <summary>
+    /// Les services de BuildHost (App.xaml.cs) en mode local, sans la licence ni les vues, la session
+    /// ouverte sous le compte admin.
+    /// </summary>
+    internal static async Task<ServiceProvider> SignedInAsync()
     {
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["InMemoryDatabase"] = Guid.NewGuid().ToString() })
@@ -29,15 +32,7 @@ public sealed class LocalServicesTests
         services.AddSingleton<IConfiguration>(configuration);
         services.AddQuadaNexInfrastructure(configuration);
         services.AddApplicationServices();
-        services.AddSingleton(sp => new SessionRenewal(sp, sp.GetRequiredService<SecuritySession>(), "test"));
-        services.AddSingleton<IHandlerInvoker, LocalHandlerInvoker>();
-        services.AddScoped<AccountService>();
-        services.AddSingleton<IAccountService, LocalAccountService>();
-        services.AddSingleton<IParametersService, LocalParametersService>();
-        services.AddSingleton<IPayslipService, LocalPayslipService>();
-        services.AddSingleton<IEmployeeService, LocalEmployeeService>();
-        services.AddSingleton<IExerciceService, LocalExerciceService>();
-        services.AddSingleton<IWorkspaceService, LocalWorkspaceService>();
+        services.AddWpfServices(ConnectionSettings.Default);
         var provider = services.BuildServiceProvider();
         await provider.InitializeQuadaNexDatabaseAsync();
 
@@ -45,6 +40,16 @@ public sealed class LocalServicesTests
         var login = await provider.GetRequiredService<IAccountService>().LoginAsync(new LoginRequest("admin", "123456"));
         session.Token = login.Token;
         session.Account = login.Account;
+        return provider;
+    }
+
+    [Fact]
+    public async Task A_company_is_opened_and_its_month_paid_through_the_local_services()
+    {
+        var provider = await SignedInAsync();
+        // Les services locaux que ce test et la reprise n'appellent pas sont enregistrés aussi.
+        foreach (var service in new[] { typeof(IAuditService), typeof(IDeclarationService), typeof(ICompanyBackupService), typeof(IDatabaseBackupService) })
+            provider.GetRequiredService(service);
 
         // Deux dossiers ; le second, créé en dernier, est celui ouvert.
         var workspace = provider.GetRequiredService<IWorkspaceService>();

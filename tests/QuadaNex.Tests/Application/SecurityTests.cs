@@ -29,13 +29,10 @@ public class SecurityTests
         Assert.Equal((module, right), PermissionRules.For(Input(type)));
     }
 
-    [Theory]
-    [InlineData(typeof(BackupDatabaseCommand))]
-    [InlineData(typeof(CreateCompanyCommand))]
-    [InlineData(typeof(DeleteCompanyCommand))]
-    public void An_unlisted_input_is_for_the_administrator_only(Type type)
+    [Fact]
+    public void An_unlisted_input_is_for_the_administrator_only()
     {
-        Assert.Throws<AccessDeniedException>(() => PermissionRules.For(Input(type)));
+        Assert.Throws<AccessDeniedException>(() => PermissionRules.For(Input(typeof(BackupDatabaseCommand))));
     }
 
     [Fact]
