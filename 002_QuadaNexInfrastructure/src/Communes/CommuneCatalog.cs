@@ -71,6 +71,7 @@ public static class CommuneCatalog
             {
                 // Préfixe le plus fréquent, puis le plus long
                 city = Prefixes(name)
+                    .Where(p => prefixes[p] > 1)
                     .OrderByDescending(p => prefixes[p])
                     .ThenByDescending(p => p.Length)
                     .FirstOrDefault() ?? name;
