@@ -56,7 +56,7 @@ public static class LegacyMapping
             // de complément (ordre 0), son rang (1-2) l'identifie parmi ceux du même mois
             p.ExerciceStart.Year + (p.Month < p.ExerciceStart.Month ? 1 : 0),
             p.Month,
-            p.PaymentTypeId == 2 ? Math.Clamp(p.Order, 1, 2) : 0,
+            p.PaymentTypeId == 1 ? Math.Clamp(p.Order, 1, 2) : 0,
             Money(p.PaidDays), Money(p.BaseSalary), Money(p.Seniority), Money(p.Overtime),
             Money(p.Bonus), Money(p.Indemnity), Money(p.Gross),
             Money(p.CnssBase), Money(p.CnssCeilinged), Money(p.CnssEmployee), Money(p.AmoEmployee), Money(p.SocialOrganization),

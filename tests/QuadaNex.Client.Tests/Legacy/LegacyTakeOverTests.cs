@@ -25,8 +25,8 @@ public sealed class LegacyTakeOverTests
         LegacyEmployee Staff(string number, string lastName, double salary) => new(number, "Karim", lastName, null, null, null,
             null, null, null, "Coupeur", "Atelier", new DateTime(1985, 4, 2), new DateTime(2020, 3, 1), null, 1, "BE" + number,
             "111" + number, null, null, null, 1, 1, 0, 0, 2, salary, null, null, "Virement", null);
-        LegacyPayslip Slip(string number, DateTime start, int month, double gross, double net, bool validated = true) => new(
-            number, start, month, 3, 0, 26, gross, 0, 0, 0, 0, gross, gross * 0.9, gross * 0.8, gross * 0.1, 100, 0, 0, 0, 0,
+        LegacyPayslip Slip(string number, DateTime start, int month, double gross, double net, bool validated = true, int type = 3, int order = 0) => new(
+            number, start, month, type, order, 26, gross, 0, 0, 0, 0, gross, gross * 0.9, gross * 0.8, gross * 0.1, 100, 0, 0, 0, 0,
             net, gross - net, gross * 0.2, gross, gross, gross * 0.0448, gross * 0.0226, validated);
         return new LegacyData(company,
             [Staff("E001", "Bennani", 6000), Staff("E002", "Idrissi", 4500), Staff("E003", "Tazi", 5000)],
@@ -38,6 +38,8 @@ public sealed class LegacyTakeOverTests
                 Slip("E001", Start2023, 12, 6000, 5100), Slip("E002", Start2023, 12, 4500, 3950), Slip("E003", Start2023, 12, 5000, 4300),
                 Slip("E001", Start2024, 1, 6000, 5123.45), Slip("E002", Start2024, 1, 4500, 3950.10), Slip("E003", Start2024, 1, 5000, 4300, false),
                 Slip("E001", Start2024, 2, 6000, 5123.45), Slip("E999", Start2024, 1, 3000, 2800),
+                // E002 payé à la quinzaine en février (type 1) : deux bulletins, de rang 1 et 2.
+                Slip("E002", Start2024, 2, 2250, 1975, type: 1, order: 1), Slip("E002", Start2024, 2, 2250, 1975, type: 1, order: 2),
             ],
             // Seul le solde du premier exercice repris compte.
             LeaveOpenings: [new LegacyLeaveOpening("E001", Start2023, 12.5), new LegacyLeaveOpening("E002", Start2024, 4)],
@@ -71,6 +73,8 @@ public sealed class LegacyTakeOverTests
         var paid = await payslips.GetPayslipAsync(slips[0].Id);
         Assert.Equal((6000m, 5123.45m), (paid.Result.GrossSalary, paid.Result.NetSalary));
         Assert.Contains(paid.Result.Lines, l => l.Label == "Prime de panier" && l.EmployeeAmount == 200m);
+        var february = (await exercices.GetPeriodsAsync(years[1].Id)).Single(p => p.Month == 2);
+        Assert.Equal([0, 1, 2], (await payslips.GetPayslipsAsync(february.Id)).Select(p => p.Fortnight).Order());
 
         // Le seul refus est le bulletin d'un salarié inconnu ; prêts et prêt logement sont repris.
         Assert.Equal(["      Échec : E999 01/2024 : salarié introuvable."], migration.Report.Where(l => l.Contains("Échec")));
