@@ -186,7 +186,7 @@ public sealed partial class CompanyArchive(QuadaNexDbContext context) : ICompany
         // --- Les paramètres légaux : le référentiel reste commun ----------------------------
         //
         // Un jeu déjà présent sous le même Guid est gardé tel quel ; un jeu de même code renvoie
-        // sur l'existant ; un jeu dont la période chevauche un jeu existant est ignoré ; les
+        // sur l'existant ; un jeu dont la période chevauche un jeu existant renvoie sur celui-ci ; les
         // autres sont ajoutés.
         var existing = await context.LegalParameters.AsNoTracking().ToListAsync(cancellationToken);
         var addedSets = new List<LegalParametersEntity>();
@@ -203,8 +203,13 @@ public sealed partial class CompanyArchive(QuadaNexDbContext context) : ICompany
                 ids[set.Id] = same.Id;
                 continue;
             }
-            // A set whose period overlaps a known set is neither inserted nor mapped.
-            if (existing.Any(l => Overlaps(l, set))) continue;
+            // A set whose period overlaps a known set is not inserted. Its Id is redirected to
+            // that known set so that payslips point there.
+            if (existing.FirstOrDefault(l => Overlaps(l, set)) is { } overlapping)
+            {
+                ids[set.Id] = overlapping.Id;
+                continue;
+            }
 
             // Added to the known list so that later sets in the same archive are checked against
             // it too.
