@@ -59,6 +59,12 @@ public sealed class EarningRepository : IEarningRepository
         var exists = await context.Earnings.AsNoTracking().AnyAsync(x => x.Id == entity.Id, cancellationToken).ConfigureAwait(false);
         if (exists)
         {
+            var tracked = context.Earnings.Local.FirstOrDefault(x => x.Id == entity.Id);
+            if (tracked is not null)
+            {
+                context.Entry(tracked).State = EntityState.Detached;
+            }
+
             context.Earnings.Update(entity);
         }
         else
