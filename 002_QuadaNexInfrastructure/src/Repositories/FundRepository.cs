@@ -58,6 +58,12 @@ public sealed class FundRepository : IFundRepository
     {
         var entity = fund.ToEntity();
 
+        var tracked = _context.Funds.Local.FirstOrDefault(x => x.Id == entity.Id);
+        if (tracked is not null)
+        {
+            _context.Entry(tracked).State = EntityState.Detached;
+        }
+
         var exists = await _context.Funds.AsNoTracking()
             .AnyAsync(x => x.Id == entity.Id, cancellationToken).ConfigureAwait(false);
         if (exists)
