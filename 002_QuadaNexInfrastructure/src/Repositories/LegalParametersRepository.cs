@@ -59,5 +59,6 @@ public sealed class LegalParametersRepository : ILegalParametersRepository
         }
 
         await _context.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+        _context.Entry(entity).State = EntityState.Detached;
     }
 }
