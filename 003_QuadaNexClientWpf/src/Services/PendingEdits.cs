@@ -18,20 +18,19 @@ public static class PendingEdits
     {
         // Only the focused field is pushed first; a focused DatePicker is looked up through its
         // ancestors because focus sits on an inner part.
-        if (Keyboard.FocusedElement is TextBox textBox)
+        // Un DatePicker se lie sur SelectedDate, pas sur Text : une date tapée au clavier doit
+        // atteindre la propriété liée sans attendre la perte de focus.
+        DatePicker? datePicker = Keyboard.FocusedElement is DependencyObject focusedElement
+            ? FindParent<DatePicker>(focusedElement)
+            : null;
+        if (datePicker is not null
+            && BindingOperations.GetBindingExpression(datePicker, DatePicker.SelectedDateProperty) is { } dateBinding)
+        {
+            dateBinding.UpdateSource();
+        }
+        else if (Keyboard.FocusedElement is TextBox textBox)
         {
             BindingOperations.GetBindingExpression(textBox, TextBox.TextProperty)?.UpdateSource();
-        }
-        else if (Keyboard.FocusedElement is DependencyObject focusedElement)
-        {
-            // Un DatePicker se lie sur SelectedDate, pas sur Text : une date tapée au clavier doit
-            // atteindre la propriété liée sans attendre la perte de focus.
-            DatePicker? datePicker = FindParent<DatePicker>(focusedElement);
-            if (datePicker is not null
-                && BindingOperations.GetBindingExpression(datePicker, DatePicker.SelectedDateProperty) is { } dateBinding)
-            {
-                dateBinding.UpdateSource();
-            }
         }
 
         if (System.Windows.Application.Current is not { } app)
