@@ -24,6 +24,7 @@ public sealed class AccountingJournalViewModel : ObservableBase
     private string _tag = string.Empty;
     private AccountingJournalDto? _journal;
     private string? _message;
+    private int _loadVersion;
 
     public IBusyService Busy { get; } = new BusyService();
     public ObservableCollection<PeriodDto> Periods { get; } = [];
@@ -156,13 +157,16 @@ public sealed class AccountingJournalViewModel : ObservableBase
     private async Task LoadJournalAsync()
     {
         if (Period is not { } period) return;
+        int version = ++_loadVersion;
         using IDisposable working = Busy.Begin("Préparation du journal comptable…");
         Message = null;
         try
         {
             // Lines and Errors are replaced only after the call succeeds, so a failed call leaves
             // the catch block to clear them.
-            _journal = await _payslips.GetAccountingJournalAsync(period.Id, string.IsNullOrWhiteSpace(Tag) ? null : Tag.Trim());
+            var journal = await _payslips.GetAccountingJournalAsync(period.Id, string.IsNullOrWhiteSpace(Tag) ? null : Tag.Trim());
+            if (version != _loadVersion) return;
+            _journal = journal;
             Lines.Clear();
             foreach (AccountingLineDto line in _journal.Lines) Lines.Add(line);
             Errors.Clear();
@@ -173,6 +177,7 @@ public sealed class AccountingJournalViewModel : ObservableBase
         }
         catch (Exception exception)
         {
+            if (version != _loadVersion) return;
             _journal = null;
             Lines.Clear();
             Errors.Clear();
