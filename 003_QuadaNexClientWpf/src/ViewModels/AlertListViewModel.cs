@@ -46,6 +46,7 @@ public sealed class AlertListViewModel : ObservableBase
     private bool _isLoading;
     private bool _loaded;
     private string _searchText = "";
+    private int _loadVersion;
 
     /// <param name="open">
     /// Ouvre le dossier d'un salarié, avec le callback qui recharge la liste.
@@ -189,6 +190,7 @@ public sealed class AlertListViewModel : ObservableBase
 
     private async Task LoadAsync()
     {
+        var version = ++_loadVersion;
         _isLoading = true;
         CommandManager.InvalidateRequerySuggested();
         try
@@ -197,6 +199,10 @@ public sealed class AlertListViewModel : ObservableBase
             var text = string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim();
             var result = await _service.GetAlertsPageAsync(Kind?.Kind, text,
                 _pageIndex * PageSize, PageSize);
+            if (version != _loadVersion)
+            {
+                return;
+            }
             // Page vidée par la disparition d'une alerte : retour sur la
             // dernière page existante.
             if (result.Items.Count == 0 && result.Total > 0 && _pageIndex > 0)
@@ -207,6 +213,10 @@ public sealed class AlertListViewModel : ObservableBase
                 _pageIndex = (result.Total - 1) / PageSize;
                 result = await _service.GetAlertsPageAsync(Kind?.Kind, text,
                     _pageIndex * PageSize, PageSize);
+                if (version != _loadVersion)
+                {
+                    return;
+                }
             }
 
             _total = result.Total;
@@ -251,8 +261,11 @@ public sealed class AlertListViewModel : ObservableBase
         }
         finally
         {
-            _isLoading = false;
-            CommandManager.InvalidateRequerySuggested();
+            if (version == _loadVersion)
+            {
+                _isLoading = false;
+                CommandManager.InvalidateRequerySuggested();
+            }
         }
     }
 }
