@@ -178,7 +178,7 @@ internal static class DashboardChartStyle
             InnerRadius = 70,
             DataLabelsPaint = new SolidColorPaint(SKColors.White),
             DataLabelsSize = 12,
-            DataLabelsPosition = PolarLabelsPosition.ChartCenter,
+            DataLabelsPosition = PolarLabelsPosition.Middle,
             DataLabelsFormatter = point =>
             {
                 // StackedValue.Total is the sum across all slice series sharing the chart, so each
