@@ -1016,7 +1016,7 @@ public sealed partial class EmployeeCardViewModel : ObservableBase, ICardViewMod
             Salaries: Salaries.Select(s => s.ToRevision()).ToList(),
             Families: Families.Select(f => f.ToSituation()).ToList(),
             Etag: _etag,
-            PaymentMethod: null,
+            PaymentMethod: PaymentMethod,
             OtherIdentifiers: Identifiers.Select(i => i.ToIdentifier()).ToList(),
             Cimr: new CimrChange(IsCimrAffiliate
                 ? new CimrAffiliation(NullIfEmpty(CimrMemberNumber), CimrCategory, CimrRate,
