@@ -92,6 +92,7 @@ public sealed class EmployeeListViewModel : ObservableBase
     /// <summary>Restreint la liste aux salariés en activité.</summary>
     public bool ActiveOnly { get => _activeOnly; set { if (!Set(ref _activeOnly, value)) { return; } _pageIndex = 0; _ = LoadAsync(); } }
     private bool _isLoading;
+    private int _loadVersion;
     /// <summary>Vrai le temps du chargement : la liste ne prétend pas être vide pendant qu'elle s'ouvre.</summary>
     public bool IsLoading { get => _isLoading; private set { if (Set(ref _isLoading, value)) { OnPropertyChanged(nameof(EmptyMessage)); } } }
 
@@ -295,7 +296,7 @@ public sealed class EmployeeListViewModel : ObservableBase
             File.WriteAllBytes(path, QuadaNex.Client.Wpf.Services.Spreadsheets.EmployeeSheet.Template());
             _notifications.Success("Gabarit enregistré : " + Path.GetFileName(path), Title);
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             _notifications.Error("Impossible d'écrire le fichier (est-il ouvert dans Excel ?) : " + exception.Message, Title);
         }
@@ -388,6 +389,7 @@ public sealed class EmployeeListViewModel : ObservableBase
     /// </summary>
     private async Task LoadAsync()
     {
+        var version = ++_loadVersion;
         IsLoading = true;
         // Tags are refreshed before the page query, so a tag added or removed in an employee card
         // shows up in the filter on the next reload. A failure here is swallowed and never stops
@@ -401,6 +403,10 @@ public sealed class EmployeeListViewModel : ObservableBase
             string? text = string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim();
             string? tag = string.IsNullOrEmpty(TagFilter) ? null : TagFilter;
             var page = await _service.GetEmployeesPageAsync(text, ActiveOnly, _pageIndex * PageSize, PageSize, tag);
+            if (version != _loadVersion)
+            {
+                return;
+            }
 
             // When a delete empties the last page, the page index is pulled back to the last page
             // that still holds rows and the page is fetched again. With 101 rows and the index at
@@ -410,6 +416,10 @@ public sealed class EmployeeListViewModel : ObservableBase
                 // La dernière page a disparu (suppression) : on revient à la fin de la liste.
                 _pageIndex = (page.Total - 1) / PageSize;
                 page = await _service.GetEmployeesPageAsync(text, ActiveOnly, _pageIndex * PageSize, PageSize, tag);
+                if (version != _loadVersion)
+                {
+                    return;
+                }
             }
 
             _total = page.Total;
@@ -435,7 +445,10 @@ public sealed class EmployeeListViewModel : ObservableBase
         }
         finally
         {
-            IsLoading = false;
+            if (version == _loadVersion)
+            {
+                IsLoading = false;
+            }
         }
     }
 }
