@@ -30,6 +30,9 @@ public sealed class ExerciceBeneficiariesViewModel : ObservableBase
 
     private ExerciceDto? _exercice;
 
+    // The exercise whose grants the rows currently hold.
+    private ExerciceDto? _rowsExercice;
+
     #endregion
 
     #region Properties
@@ -96,7 +99,7 @@ public sealed class ExerciceBeneficiariesViewModel : ObservableBase
         this._declarations = declarations;
         this._notifications = notifications;
 
-        this.SaveCommand = new RelayCommand(async _ => await this.SaveAsync(), _ => this.Exercice is not null);
+        this.SaveCommand = new RelayCommand(async _ => await this.SaveAsync(), _ => this.Exercice is not null && ReferenceEquals(this._rowsExercice, this.Exercice));
 
         // A new row starts with the exercise's first day as its date, or none when no exercise is
         // chosen.
@@ -154,6 +157,12 @@ public sealed class ExerciceBeneficiariesViewModel : ObservableBase
         {
             var value = await this._declarations.GetExerciceBeneficiariesAsync(exercice.Id);
 
+            // Another exercise was chosen meanwhile; its own load fills the rows.
+            if (!ReferenceEquals(exercice, this.Exercice))
+            {
+                return;
+            }
+
             // Rows are cleared only after the read succeeds, so a failure leaves the rows already
             // shown.
             this.Plans.Clear();
@@ -169,6 +178,9 @@ public sealed class ExerciceBeneficiariesViewModel : ObservableBase
             {
                 this.Options.Add(new StockOptionRow(option));
             }
+
+            this._rowsExercice = exercice;
+            CommandManager.InvalidateRequerySuggested();
         }
         catch (Exception error)
         {
@@ -180,7 +192,7 @@ public sealed class ExerciceBeneficiariesViewModel : ObservableBase
     {
         var exercice = this.Exercice;
 
-        if (exercice is null)
+        if (exercice is null || !ReferenceEquals(exercice, this._rowsExercice))
         {
             return;
         }
