@@ -320,9 +320,11 @@ public sealed class ExerciceListViewModel : ObservableBase
     {
         try
         {
-            IReadOnlyList<PeriodDto> periods = SelectedItem is { } selected
+            ExerciceListItem? requested = SelectedItem;
+            IReadOnlyList<PeriodDto> periods = requested is { } selected
                 ? await _service.GetPeriodsAsync(selected.Id)
                 : Array.Empty<PeriodDto>();
+            if (!ReferenceEquals(requested, SelectedItem)) return;
 
             Guid? selectedId = SelectedPeriod?.Id;
             Periods.Clear();
