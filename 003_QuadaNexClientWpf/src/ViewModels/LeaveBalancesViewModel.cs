@@ -15,6 +15,7 @@ public sealed class LeaveBalancesViewModel : ObservableBase
     private ExerciceDto? _exercice;
     private string? _message;
     private bool _isBusy;
+    private int _loadGeneration;
 
     public LeaveBalancesViewModel(IExerciceService exercices, IAbsenceService absences)
     {
@@ -105,12 +106,14 @@ public sealed class LeaveBalancesViewModel : ObservableBase
         // started.
         var exercice = Exercice;
         if (exercice is null) return;
+        var generation = ++_loadGeneration;
         using var working = Busy.Begin("Calcul des soldes de congés…");
         _isBusy = true;
         Message = null;
         try
         {
             var balances = await _absences.GetLeaveBalancesAsync(exercice.Id);
+            if (generation != _loadGeneration) return;
             // Cleared only after the reply, so the previous rows stay visible while the server
             // computes.
             Balances.Clear();
@@ -118,13 +121,14 @@ public sealed class LeaveBalancesViewModel : ObservableBase
         }
         catch (System.Exception ex)
         {
+            if (generation != _loadGeneration) return;
             // Cleared on failure so rows from another year are not shown under this one.
             Balances.Clear();
             Message = "Les soldes n'ont pas pu être calculés : " + ex.GetBaseException().Message;
         }
         finally
         {
-            _isBusy = false;
+            if (generation == _loadGeneration) _isBusy = false;
             // Summary is derived from Balances and raises no change of its own.
             OnPropertyChanged(nameof(Summary));
             // The command guards read _isBusy and Balances.Count, which raise no CanExecuteChanged
