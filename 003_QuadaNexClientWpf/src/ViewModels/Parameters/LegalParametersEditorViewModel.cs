@@ -203,22 +203,33 @@ public sealed class LegalParametersEditorViewModel : ObservableBase
             };
 
             // Nouveau jeu : le jeu précédent s'arrête la veille s'il est sans fin ou s'il chevauche.
+            var cutPrevious = false;
             if (_previous is { } previous
                 && previous.ValidFrom < from.Date
                 && (previous.ValidTo ?? DateTime.MaxValue) >= from.Date)
             {
                 // Runs before the new set is saved, so the two sets never cover the same day. If
-                // the second save fails, the previous set stays cut off the day before the new
-                // start. Example: new start 2025-01-01 gives the previous set an end of
-                // 2024-12-31.
+                // the second save fails, the previous set gets its original end back. Example: new
+                // start 2025-01-01 gives the previous set an end of 2024-12-31.
                 await _save(new SaveLegalParametersCommand(previous.Id, previous.Code, previous.Label,
                     previous.ValidFrom, from.Date.AddDays(-1), previous.Source, null));
+                cutPrevious = true;
             }
 
             // A null id creates a new version. Otherwise the source's id is reused. A blank source
             // text is stored as null.
-            var dto = await _save(new SaveLegalParametersCommand(IsNew ? null : _source.Id,
-                Code, Label, from, ValidTo, string.IsNullOrWhiteSpace(SourceText) ? null : SourceText, content));
+            LegalParametersDto dto;
+            try
+            {
+                dto = await _save(new SaveLegalParametersCommand(IsNew ? null : _source.Id,
+                    Code, Label, from, ValidTo, string.IsNullOrWhiteSpace(SourceText) ? null : SourceText, content));
+            }
+            catch when (cutPrevious)
+            {
+                await _save(new SaveLegalParametersCommand(_previous!.Id, _previous.Code, _previous.Label,
+                    _previous.ValidFrom, _previous.ValidTo, _previous.Source, null));
+                throw;
+            }
             // Raised only after both saves succeed.
             Saved?.Invoke(this, dto);
         }
