@@ -650,7 +650,16 @@ public sealed partial class PayslipListViewModel : ObservableBase
       // Validation reads the whole period again rather than the visible page, so every calculated
       // payslip is included. Each one is sent with its own Etag, and one failure does not stop the
       // others.
-      var all = await LoadAllAsync();
+      IReadOnlyList<PayslipSummaryDto> all;
+      try
+      {
+         all = await LoadAllAsync();
+      }
+      catch (Exception ex)
+      {
+         _notifications.Error("La validation a échoué : " + ex.GetBaseException().Message, ListTitle);
+         return;
+      }
       var calculated = all.Where(i => i.Status == PayslipStatus.Calculated).ToList();
       if (calculated.Count == 0)
       {
@@ -837,7 +846,16 @@ public sealed partial class PayslipListViewModel : ObservableBase
    /// salarié.</summary>
    async Task EmailAllAsync()
    {
-      var all = await LoadAllAsync();
+      IReadOnlyList<PayslipSummaryDto> all;
+      try
+      {
+         all = await LoadAllAsync();
+      }
+      catch (Exception ex)
+      {
+         _notifications.Error("L'envoi des bulletins a échoué : " + ex.GetBaseException().Message, ListTitle);
+         return;
+      }
       var sendable = all.Where(IsSendable).ToList();
       // Only payslips accepted by IsSendable across the whole period are sent. Nothing happens if
       // there are none or if no period is selected.
