@@ -70,7 +70,7 @@ public sealed class SalarySimulationViewModel : ObservableBase
         RemoveEarningCommand = new RelayCommand(
             row => Earnings.Remove((SimulationEarningRow)row!), row => row is SimulationEarningRow);
         // Only raises Applied. Saving the record is left to the window's host.
-        ApplyCommand = new RelayCommand(_ => Applied?.Invoke(this, EventArgs.Empty), _ => CanApply);
+        ApplyCommand = new RelayCommand(_ => Applied?.Invoke(this, EventArgs.Empty), _ => CanApply && HasResult);
         Earnings.CollectionChanged += OnRowsChanged;
         // Options load in the background. The constructor does not wait, and profiles, earnings
         // and funds appear as they arrive.
