@@ -128,6 +128,7 @@ public sealed class StatementRangeViewModel : ObservableBase
     /// <summary>What will actually be produced — the months named out, never a bare range.</summary>
     public string Summary =>
         IsInvalid ? "Le mois de début doit précéder le mois de fin."
+        : Selected.Count == 0 ? "Aucun mois dans la période choisie."
         : Selected.Count == 1 ? Selected[0].Label
         : $"{Selected.Count} mois : {Selected[0].Label} à {Selected[^1].Label}";
 
