@@ -20,6 +20,12 @@ public partial class EmployeePicker : UserControl
     /// </summary>
     private EmployeePickerViewModel? ViewModel => DataContext as EmployeePickerViewModel;
 
+    /// <summary>
+    /// True while the box moves the highlight onto the list, so that selection is not taken as a
+    /// choice.
+    /// </summary>
+    private bool _highlightingFromBox;
+
     private async void Box_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
         if (ViewModel is { } viewModel)
@@ -38,7 +44,9 @@ public partial class EmployeePicker : UserControl
                 // Descendre dans la liste à partir du champ de saisie.
                 if (viewModel.IsOpen && viewModel.Suggestions.Count > 0)
                 {
+                    _highlightingFromBox = true;
                     List.SelectedIndex = 0;
+                    _highlightingFromBox = false;
                     (List.ItemContainerGenerator.ContainerFromIndex(0) as ListBoxItem)?.Focus();
                     e.Handled = true;
                 }
@@ -70,6 +78,8 @@ public partial class EmployeePicker : UserControl
     {
         // Also ignores the null selection raised when the selection is cleared below, so choosing
         // never re-enters itself.
+        if (_highlightingFromBox)
+            return;
         if (List.SelectedItem is not EmployeeSummaryDto employee || ViewModel is not { } viewModel)
             return;
 
