@@ -12,6 +12,8 @@ namespace QuadaNex.Client.Wpf.Views
         public ClientMode SelectedMode { get; private set; }
         public string ApiBaseUrl { get; private set; }
 
+        private readonly string _initialApiBaseUrl;
+
         /// <summary>
         /// Properties start from the current settings so that a cancelled dialog still reports the
         /// values it was opened with.
@@ -20,6 +22,7 @@ namespace QuadaNex.Client.Wpf.Views
         {
             SelectedMode = current.Mode;
             ApiBaseUrl = current.ApiBaseUrl;
+            _initialApiBaseUrl = current.ApiBaseUrl;
 
             InitializeComponent();
 
@@ -69,6 +72,15 @@ namespace QuadaNex.Client.Wpf.Views
                 {
                     return;
                 }
+            }
+            else
+            {
+                ApiBaseUrl = _initialApiBaseUrl;
+            }
+
+            if (!IsVisible)
+            {
+                return;
             }
 
             DialogResult = true;
