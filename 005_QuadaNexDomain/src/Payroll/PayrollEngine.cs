@@ -304,7 +304,7 @@ public static class PayrollEngine
         // Exempt termination payouts are added back here because they are paid out but were never
         // part of gross. Only funds flagged DeductedFromNet reduce the pay, while otherFunds
         // reports every employee fund.
-        var monthlyNet = gross + earnings.Sum(e => e.NetPay) + endingsExempt - cnss - amo - incomeTax - input.Advance - fundsNet;
+        var monthlyNet = gross + earnings.Sum(e => e.NetPay) + endingsExempt - cnss - amo - incomeTax - fundsNet;
 
         // The CSS — only when the legal content carries one, from its monthly net threshold.
         var css = 0m;
@@ -322,6 +322,8 @@ public static class PayrollEngine
 
         if (input.Advance > 0)
             lines.Add(new("ADVANCE", "Avance / prêt", LineCategory.Deduction, 0, 0, input.Advance, 0, false, false));
+
+        monthlyNet -= input.Advance;
 
         // The net pay, rounded up per the profile's rounding.
         var netPay = Money.RoundUp(monthlyNet, profile.Rounding);
@@ -606,7 +608,7 @@ public static class PayrollEngine
         if (input.Advance > 0)
             lines.Add(new("ADVANCE", "Avance / prêt", LineCategory.Deduction, 0, 0, input.Advance, 0, false, false));
 
-        var monthlyNet = gross - tax - input.Advance;
+        var monthlyNet = baseSalary + overtime + earnings.Sum(e => e.NetPay) - tax - input.Advance;
         var netPay = Money.RoundUp(monthlyNet, input.Profile.Rounding);
         var roundingAdjustment = netPay - Money.Round(monthlyNet);
 

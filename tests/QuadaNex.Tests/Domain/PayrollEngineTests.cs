@@ -44,6 +44,36 @@ public class PayrollEngineTests
     }
 
     [Fact]
+    public void An_advance_is_taken_from_the_pay_after_the_css()
+    {
+        var input = MonthlyInput(10000m) with { Legal = LegalDefaults.Scale2025 with { Css = new CssRule(8000m, 1.5m) }, Advance = 1000m };
+
+        var r = PayrollEngine.Calculate(input);
+
+        // La CSS porte sur le net de 8986,97 (seuil 8000 atteint) : 134,80 ; l'avance vient ensuite.
+        Assert.Equal(134.80m, r.Css);
+        Assert.Equal(8986.97m - 134.80m - 1000m, r.NetSalary);
+    }
+
+    [Fact]
+    public void A_flat_rate_benefit_in_kind_is_taxed_but_not_paid_in_cash()
+    {
+        var housing = new EarningInput(Guid.NewGuid(), "LOG", "Logement", EarningKind.BenefitInKind, 500m, null, false,
+            TaxRegime.Taxable, 0, TaxRegime.Taxable, 0, false, InNetPay: true);
+        var input = MonthlyInput(3000m) with
+        {
+            Employee = new EmployeeData(ContractType.Occasional, PaymentFrequency.Monthly, new DateTime(2024, 1, 1), 0),
+            Earnings = [housing],
+        };
+
+        var r = PayrollEngine.Calculate(input);
+
+        // Retenue de 30 % sur 3500 ; seul le salaire de 3000 est versé.
+        Assert.Equal(1050m, r.IncomeTax);
+        Assert.Equal(1950m, r.NetSalary);
+    }
+
+    [Fact]
     public void Simulator_finds_the_smallest_base_reaching_the_net()
     {
         // 9999,99 : AMO 226,00, frais pro 2500,00 (2499,9975 arrondi), net imposable 7005,19,
