@@ -51,6 +51,10 @@ public sealed class SaveAbsenceCommandHandler : IHandler<SaveAbsenceCommand, Abs
         {
             absence = await _absences.GetByIdAsync(id, cancellationToken)
                 ?? throw new DomainException("The absence does not exist.");
+            if (absence.EmployeeId != employee.Id)
+            {
+                throw new DomainException("The absence does not exist.");
+            }
             absence.Update(
                 command.Type, command.StartDate, command.EndDate, command.HalfDay, command.Note);
         }
