@@ -60,8 +60,11 @@ public static class PermissionRules
             or GetPayrollDashboardQuery
             => (SecurityModule.Declarations, AccessRight.Read),
 
-        SaveIncomeTaxPaymentCommand or DeleteIncomeTaxPaymentCommand or SaveExerciceBeneficiariesCommand
+        SaveIncomeTaxPaymentCommand or SaveExerciceBeneficiariesCommand
             => (SecurityModule.Declarations, AccessRight.Modify),
+
+        DeleteIncomeTaxPaymentCommand
+            => (SecurityModule.Declarations, AccessRight.Delete),
 
         // Parameters — profiles, earnings, funds, legal parameters, holidays.
         GetProfilesQuery or GetEarningsQuery or GetFundsQuery or GetLegalParametersQuery

@@ -20,6 +20,7 @@ public class SecurityTests
     [InlineData(typeof(DeletePayslipCommand), SecurityModule.Payroll, AccessRight.Delete)]
     [InlineData(typeof(GetDamancomBdsQuery), SecurityModule.Declarations, AccessRight.Read)]
     [InlineData(typeof(SaveIncomeTaxPaymentCommand), SecurityModule.Declarations, AccessRight.Modify)]
+    [InlineData(typeof(DeleteIncomeTaxPaymentCommand), SecurityModule.Declarations, AccessRight.Delete)]
     [InlineData(typeof(GetEarningsQuery), SecurityModule.Parameters, AccessRight.Read)]
     [InlineData(typeof(ImportMunicipalitiesCommand), SecurityModule.Parameters, AccessRight.Modify)]
     [InlineData(typeof(CloseExerciceCommand), SecurityModule.Parameters, AccessRight.Validate)]
