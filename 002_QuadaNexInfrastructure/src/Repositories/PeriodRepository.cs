@@ -65,9 +65,11 @@ public sealed class PeriodRepository : IPeriodRepository
     /// <inheritdoc />
     public async Task SaveRangeAsync(IEnumerable<Period> periods, CancellationToken cancellationToken = default)
     {
+        var saved = new List<PeriodEntity>();
         foreach (var period in periods)
         {
             var entity = EntityMappers.ToEntity(period);
+            saved.Add(entity);
             // Existence is checked per item against the database, without tracking, so the lookup
             // attaches nothing that would conflict with the Update below.
             var exists = await _context.Periods
@@ -88,5 +90,6 @@ public sealed class PeriodRepository : IPeriodRepository
         // All inserts and updates are written together here; if this call fails, none of the batch
         // is saved by it. An empty sequence writes nothing.
         await _context.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+        foreach (var entity in saved) _context.Entry(entity).State = EntityState.Detached;
     }
 }

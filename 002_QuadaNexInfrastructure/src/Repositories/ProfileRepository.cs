@@ -84,6 +84,7 @@ public sealed class ProfileRepository : IProfileRepository
         }
         // The insert or update is written immediately; each call is its own SaveChanges.
         await _context.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+        _context.Entry(entity).State = EntityState.Detached;
     }
 
     /// <inheritdoc />
