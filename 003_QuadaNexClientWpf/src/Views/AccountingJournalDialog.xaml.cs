@@ -33,7 +33,7 @@ public partial class AccountingJournalDialog
 				else File.WriteAllBytes(dialog.FileName, viewModel.Workbook());
 				notifications.Success($"Exporté : {Path.GetFileName(dialog.FileName)}", viewModel.Title);
 			}
-			catch (IOException exception)
+			catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
 			{
 				notifications.Error("Impossible d'écrire le fichier (est-il ouvert dans Excel ?) : " + exception.Message, viewModel.Title);
 			}

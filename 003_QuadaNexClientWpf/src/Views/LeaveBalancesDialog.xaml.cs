@@ -28,14 +28,14 @@ public partial class LeaveBalancesDialog : Window
                 return;
             }
 
-            // Only IOException is caught, typically a file still open elsewhere; any other failure
-            // propagates out of the handler.
+            // A file still open elsewhere or a folder without write access is reported; any other
+            // failure propagates out of the handler.
             try
             {
                 System.IO.File.WriteAllBytes(dialog.FileName, viewModel.Workbook());
                 notifications.Success("Exporté : " + System.IO.Path.GetFileName(dialog.FileName), viewModel.Title);
             }
-            catch (System.IO.IOException ex)
+            catch (System.Exception ex) when (ex is System.IO.IOException or System.UnauthorizedAccessException)
             {
                 notifications.Error("Impossible d'écrire le fichier (est-il ouvert dans Excel ?) : " + ex.Message, viewModel.Title);
             }
