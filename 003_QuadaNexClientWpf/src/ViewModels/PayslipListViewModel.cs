@@ -40,6 +40,7 @@ public sealed partial class PayslipListViewModel : ObservableBase
    private PayslipPeriodSummaryDto _summary = PayslipPeriodSummaryDto.Empty;
    private PayslipSummaryDto? _selected;
    private bool _isLoading;
+   private int _loadVersion;
    private bool _isBusy;
    private readonly Task _initialLoad;
 
@@ -453,18 +454,27 @@ public sealed partial class PayslipListViewModel : ObservableBase
          return;
       }
 
+      var version = ++_loadVersion;
       IsLoading = true;
       try
       {
          var search = string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim();
          var page = await _payslips.GetPayslipsPageAsync(
             period.Id, FortnightFilter.Value, StatusFilter.Value, search, _pageIndex * PageSize, PageSize, SelectedTag);
+         if (version != _loadVersion)
+         {
+            return;
+         }
          // Une recherche a pu raccourcir la liste sous la page courante : on revient à la dernière.
          if (page.Items.Count == 0 && page.Total > 0 && _pageIndex > 0)
          {
             _pageIndex = (page.Total - 1) / PageSize;
             page = await _payslips.GetPayslipsPageAsync(
                period.Id, FortnightFilter.Value, StatusFilter.Value, search, _pageIndex * PageSize, PageSize, SelectedTag);
+            if (version != _loadVersion)
+            {
+               return;
+            }
          }
 
          _total = page.Total;
@@ -493,7 +503,10 @@ public sealed partial class PayslipListViewModel : ObservableBase
       }
       finally
       {
-         IsLoading = false;
+         if (version == _loadVersion)
+         {
+            IsLoading = false;
+         }
       }
    }
 
