@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using QuadaNex.Application.Dto;
@@ -47,7 +48,7 @@ public sealed class PayslipRepository : IPayslipRepository
         var entities = await query.OrderBy(x => x.Number).ToListAsync(cancellationToken).ConfigureAwait(false);
         var list = new List<Payslip>();
         list.AddRange(entities.Select(x => EntityMappers.ToDomain(x)));
-        return new ReadOnlyCollectionLite<Payslip>(list);
+        return new ReadOnlyCollection<Payslip>(list);
     }
 
     /// <summary>
@@ -131,7 +132,7 @@ public sealed class PayslipRepository : IPayslipRepository
         var ordered = entities.OrderBy(x => ids.IndexOf(x.Id));
         var list = new List<Payslip>();
         list.AddRange(ordered.Select(x => EntityMappers.ToDomain(x)));
-        return (new ReadOnlyCollectionLite<Payslip>(list), total);
+        return (new ReadOnlyCollection<Payslip>(list), total);
     }
 
     public async Task<PayslipPeriodSummaryDto> SummarizeByPeriodAsync(Guid periodId, int? fortnight, string? tag = null, CancellationToken cancellationToken = default)
