@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using QuadaNex.Application.Dto;
 
 namespace QuadaNex.Application.Queries;
@@ -16,7 +17,6 @@ public sealed class GetNumberingPoliciesQueryHandler(
         // Each entity maps to one DTO in repository order, so an empty repository yields an empty
         // list rather than null.
         items.AddRange(policies.Select(NumberingPolicyDto.FromEntity));
-        // Returns ListResult so the handler's declared IReadOnlyList contract is met.
-        return new ListResult<NumberingPolicyDto>(items);
+        return new ReadOnlyCollection<NumberingPolicyDto>(items);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using QuadaNex.Application.Dto;
 using QuadaNex.Application.Ports;
 using QuadaNex.Domain.Entities;
@@ -19,6 +20,6 @@ public sealed class GetLoansQueryHandler(ILoanRepository loans, IEmployeeReposit
         // Sorting newest first happens here, after loading, so repository order does not matter.
         result.AddRange(list.OrderByDescending(l => l.Date)
             .Select(l => LoanDto.FromEntity(l, names.GetValueOrDefault(l.EmployeeId, string.Empty), repaid.GetValueOrDefault(l.Id))));
-        return new ListResult<LoanDto>(result);
+        return new ReadOnlyCollection<LoanDto>(result);
     }
 }

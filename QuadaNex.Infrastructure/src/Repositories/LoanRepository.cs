@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using QuadaNex.Application.Ports;
 using QuadaNex.Domain.Entities;
 using QuadaNex.Domain.ValueObjects;
@@ -35,7 +36,7 @@ public sealed class LoanRepository : ILoanRepository
         var items = await query.OrderBy(x => x.Date).ToListAsync(cancellationToken).ConfigureAwait(false);
         var list = new List<Loan>();
         list.AddRange(items.Select(x => x.ToDomain()));
-        return new BulkPage<Loan>(list);
+        return new ReadOnlyCollection<Loan>(list);
     }
 
     /// <inheritdoc />
