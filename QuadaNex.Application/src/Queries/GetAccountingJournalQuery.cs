@@ -40,10 +40,10 @@ public sealed class GetAccountingJournalQueryHandler : IHandler<GetAccountingJou
         {
             // Ids are made distinct so each employee is fetched once, even with several payslips
             // in the period.
-            var all2 = await employees.ListByIdsAsync(payslipList.Select(p => p.EmployeeId).Distinct(), cancellationToken);
+            var payslipEmployees = await employees.ListByIdsAsync(payslipList.Select(p => p.EmployeeId).Distinct(), cancellationToken);
             // Tags are matched case-insensitively under the current culture. Employees who lack
             // the tag, or who are not returned by the repository, lose their payslips.
-            var carriers = all2.Where(e => e.Tags.Contains(tag, StringComparer.CurrentCultureIgnoreCase)).Select(e => e.Id).ToHashSet();
+            var carriers = payslipEmployees.Where(e => e.Tags.Contains(tag, StringComparer.CurrentCultureIgnoreCase)).Select(e => e.Id).ToHashSet();
             payslipList = payslipList.Where(p => carriers.Contains(p.EmployeeId)).ToList();
         }
 

@@ -135,10 +135,10 @@ public sealed class GetPayslipStatementQueryHandler
                 await LeaveSupport.EarnedAsync(_legal, employee, months, cancellationToken)) + inMonth;
             // Leave taken in the month covers only this period's dates, while the balance uses
             // everything taken from the exercice start to the period end.
-            var taken2 = LeaveSupport.Taken(leave, week, publicHolidays, period.StartDate, period.EndDate);
+            var takenInMonth = LeaveSupport.Taken(leave, week, publicHolidays, period.StartDate, period.EndDate);
             var balancedTo = LeaveSupport.Taken(leave, week, publicHolidays, exercice.StartDate, period.EndDate);
             return new PayslipLeaveDto(
-                carried, inMonth, earnedTotal, taken2, balancedTo,
+                carried, inMonth, earnedTotal, takenInMonth, balancedTo,
                 LeaveCalculator.Balance(carried, earnedTotal, balancedTo));
         }
         // Reached only when the current exercice is not in the listed exercices; the balance is

@@ -41,11 +41,11 @@ public sealed class GetPayslipsPageQueryHandler(
         var take = Math.Clamp(query.Take, 1, MaxPageSize);
         var (items, total) = await payslips.PageByPeriodAsync(query.PeriodId, query.Fortnight, query.Status, query.Text, Math.Max(0, query.Skip), take, query.Tag, cancellationToken);
         var staff = (await employees.ListByIdsAsync(items.Select(p => p.EmployeeId), cancellationToken)).ToDictionary(e => e.Id);
-        var payslips2 = items
+        var summaries = items
             .Where(p => staff.ContainsKey(p.EmployeeId))
             .Select(p => PayslipSummaryDto.FromEntity(p, staff[p.EmployeeId]))
             .ToList();
         var summary = await payslips.SummarizeByPeriodAsync(query.PeriodId, query.Fortnight, query.Tag, cancellationToken);
-        return new PayslipPageDto(payslips2, total, summary);
+        return new PayslipPageDto(summaries, total, summary);
     }
 }

@@ -110,22 +110,22 @@ public static class CimrDeclarationBuilder
 
             // One line for the whole salary, or, when the affiliation is split at the CNSS quarterly ceiling, one line up to the ceiling
             // and one for the part above it in the matching upper category.
-            var lines3 = new List<(int Category, decimal Salary)>();
+            var categorySalaries = new List<(int Category, decimal Salary)>();
             if (registration.SplitAtCnssCeiling && quarterCeiling > 0)
             {
-                lines3.Add((registration.Category, Math.Min(salary, quarterCeiling)));
+                categorySalaries.Add((registration.Category, Math.Min(salary, quarterCeiling)));
                 // Example with a ceiling of 18,000 and a salary of 25,000 in category 5: one line
                 // of 18,000 in category 5 and one of 7,000 in category 95. Category 12 would give
                 // 22 for the part above.
                 if (salary > quarterCeiling)
-                    lines3.Add((registration.Category + (registration.Category < 10 ? 90 : 10), salary - quarterCeiling));
+                    categorySalaries.Add((registration.Category + (registration.Category < 10 ? 90 : 10), salary - quarterCeiling));
             }
             else
             {
-                lines3.Add((registration.Category, salary));
+                categorySalaries.Add((registration.Category, salary));
             }
 
-            foreach (var (category, lineSalary) in lines3)
+            foreach (var (category, lineSalary) in categorySalaries)
             {
                 var line = new StringBuilder(LineLength);
                 line.Append(departedBeforeQuarter ? '7' : '2');
