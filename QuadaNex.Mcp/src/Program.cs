@@ -11,7 +11,7 @@ using QuadaNex.Infrastructure;
 using QuadaNex.Mcp;
 
 // ─────────────────────────────────────────────────────────────────────────────
-//  Serveur MCP (v4.8.0)
+//  Serveur MCP
 //
 //  Expose QuadaNex directement aux agents IA, qui agissent ainsi pour le
 //  compte d'un utilisateur. Le MCP n'a aucun jugement propre : il appelle les

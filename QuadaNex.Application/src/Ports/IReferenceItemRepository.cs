@@ -1,6 +1,6 @@
 namespace QuadaNex.Application.Ports;
 
-/// <summary>Port d'accès persistant au référentiel paramétrable v4.4.</summary>
+/// <summary>Port d'accès persistant au référentiel paramétrable.</summary>
 public interface IReferenceItemRepository
 {
     /// <summary>

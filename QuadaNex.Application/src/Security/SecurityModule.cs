@@ -1,12 +1,12 @@
 namespace QuadaNex.Application.Security;
 
-/// <summary>Modules/écrans de l'application, unité de la matrice de droits v4.1.</summary>
+/// <summary>Modules/écrans de l'application, unité de la matrice de droits.</summary>
 public enum SecurityModule
 {
     Employees = 0, Payroll = 1, Declarations = 2, Reports = 3, Parameters = 4,
 }
 
-/// <summary>Droits sur un module pour un compte ou un rôle, v4.1.</summary>
+/// <summary>Droits sur un module pour un compte ou un rôle.</summary>
 [Flags]
 public enum AccessRight
 {
