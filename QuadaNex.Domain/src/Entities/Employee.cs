@@ -201,12 +201,12 @@ public sealed class Employee : CompanyScopedAggregateRoot
         BankAccount = bankAccount;
 
         // A null situation keeps the current one. Only a value given here replaces it.
-        if (situation is { } value2)
+        if (situation is { } newSituation)
         {
-            if (!Enum.IsDefined(value2))
+            if (!Enum.IsDefined(newSituation))
                 throw new DomainException("The situation is invalid.");
 
-            Situation = value2;
+            Situation = newSituation;
         }
 
         MarkUpdated();
