@@ -37,7 +37,7 @@ internal static class CompanyBackupSupport
         var codeInUse = all.Any(c => c.Id != replaced?.Id
                                      && string.Equals(c.Code, backup.Code, StringComparison.OrdinalIgnoreCase));
         var code = codeInUse
-            ? replaced?.Code ?? await companies.NextCodeAsync("SOC", cancellationToken)
+            ? replaced?.Code ?? await companies.NextCodeAsync(CreateCompanyCommandHandler.CodePrefix, cancellationToken)
             : backup.Code;
 
         return new RestorePlan(targetId, code, replaced);
