@@ -190,9 +190,9 @@ internal static partial class EntityMappers
         e.CreatedBy,
         e.UpdatedBy,
         (QuadaNex.Domain.Enums.PaymentMethod)e.PaymentMethod,
-        (IEnumerable<OtherIdentifier>?)FromJson<List<OtherIdentifier>>(e.OtherIdentifiersJson),
+        FromJson<List<OtherIdentifier>>(e.OtherIdentifiersJson),
         FromJson<CimrAffiliation>(e.CimrJson),
-        (IEnumerable<string>?)FromTagsJson(e.TagsJson),
+        FromTagsJson(e.TagsJson),
         FromJson<LeaveOpening>(e.LeaveOpeningJson));
 
     /// <summary>

@@ -155,7 +155,7 @@ public sealed class TemplateDocumentBuilder
             }
             section.Append(
                 new PageSize { Width = A4Width, Height = A4Height },
-                new PageMargin { Top = Margin, Bottom = Margin, Left = (uint)Margin, Right = (uint)Margin, Header = 567, Footer = 567, Gutter = 0 });
+                new PageMargin { Top = Margin, Bottom = Margin, Left = Margin, Right = Margin, Header = 567, Footer = 567, Gutter = 0 });
 
             var body = new Body(_blocks.Select(b => b.CloneNode(true)));
             body.Append(section);

@@ -44,11 +44,11 @@ public sealed class PrintDataTests
         // lignes blanches jusqu'aux 32 lignes du cadre.
         var lines = (List<Dictionary<string, object?>>)data["Lignes"]!;
         Assert.Equal(32, lines.Count);
-        Assert.Equal((4000m, (object?)null), (lines[0]["Gain"], lines[0]["Retenue"]));
-        Assert.Equal(((object?)null, 179.20m, 4.48m, 400m), (lines[1]["Gain"], lines[1]["Retenue"], lines[1]["Taux"], lines[1]["Patronal"]));
+        Assert.Equal((4000m, null), (lines[0]["Gain"], lines[0]["Retenue"]));
+        Assert.Equal((null, 179.20m, 4.48m, 400m), (lines[1]["Gain"], lines[1]["Retenue"], lines[1]["Taux"], lines[1]["Patronal"]));
         // L'IR nul ne s'imprime pas.
         Assert.Null(lines[3]["Retenue"]);
-        Assert.Equal(((object?)null, 26m), (lines[4]["Retenue"], lines[4]["Information"]));
+        Assert.Equal((null, 26m), (lines[4]["Retenue"], lines[4]["Information"]));
         Assert.Equal("\u00A0", lines[5]["Libelle"]);
 
         var totals = (Dictionary<string, object?>)data["Totaux"]!;

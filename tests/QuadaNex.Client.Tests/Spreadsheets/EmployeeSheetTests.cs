@@ -42,7 +42,7 @@ public sealed class EmployeeSheetTests
         Assert.Equal((new DateTime(2024, 3, 15), 5250.50m, 2, PaymentMethod.Cheque), (sara.HireDate, sara.BaseSalary, sara.Children, sara.Payment));
         var ali = rows[1];
         Assert.Equal((6, "7", Sex.Male), (ali.Line, ali.Number, ali.Sex));
-        Assert.Equal((new DateTime(2023, 2, 1), 4000m, (int?)null), (ali.HireDate, ali.BaseSalary, ali.Children));
+        Assert.Equal((new DateTime(2023, 2, 1), 4000m, null), (ali.HireDate, ali.BaseSalary, ali.Children));
         Assert.Equal(
         [
             "Colonne « Remarque » non reconnue : elle est ignorée.",

@@ -26,13 +26,13 @@ public sealed class PayslipVariablesSheetTests
 
         Assert.Equal(2, rows.Count);
         var sara = rows[0];
-        Assert.Equal(("0042", 2m, (decimal?)null, 4.5m, (decimal?)null, 1m, 500m, (decimal?)null),
+        Assert.Equal(("0042", 2m, null, 4.5m, null, 1m, 500m, null),
             (sara.EmployeeNumber, sara.UnpaidDays, sara.WorkedHolidays, sara.Overtime25, sara.Overtime50, sara.Overtime100, sara.Advance, sara.HoursWorked));
         var bonus = Assert.Single(sara.Earnings!);
-        Assert.Equal(("Prime de rendement", (decimal?)300m), (bonus.Key, bonus.Value));
+        Assert.Equal(("Prime de rendement", 300m), (bonus.Key, bonus.Value));
         // Rien de lisible pour Ali : aucune variable à changer, aucune prime.
         var ali = rows[1];
-        Assert.Equal(("7", (decimal?)null, (decimal?)null), (ali.EmployeeNumber, ali.UnpaidDays, ali.Advance));
+        Assert.Equal(("7", null, null), (ali.EmployeeNumber, ali.UnpaidDays, ali.Advance));
         Assert.Null(ali.Earnings);
         Assert.Equal(
         [

@@ -38,7 +38,7 @@ internal sealed class RemoteHandlerInvoker(HttpClient http, SessionRenewal renew
             HttpStatusCode.Unauthorized => message is null ? new AuthenticationRequiredException() : new AuthenticationRequiredException(message),
             HttpStatusCode.Forbidden => message is null ? new AccessDeniedException() : new AccessDeniedException(message),
             HttpStatusCode.UnprocessableEntity when message is not null => new DomainException(message),
-            _ => (Exception)new HttpRequestException(
+            _ => new HttpRequestException(
                 message ?? $"Le serveur a répondu avec une erreur ({(int)response.StatusCode} {response.ReasonPhrase}).",
                 null, response.StatusCode)
         };
