@@ -40,13 +40,11 @@ public sealed class GetPayslipsQueryHandler : IHandler<GetPayslipsQuery, IReadOn
 
         // Ordering by employee number happens after mapping, so the list order does not depend on
         // the repository's order.
-        var dtos = payslips
+        return payslips
             // A payslip whose employee is gone (deleted since) has no one to show.
             .Where(p => byId.ContainsKey(p.EmployeeId))
             .Select(p => PayslipSummaryDto.FromEntity(p, byId[p.EmployeeId]))
             .OrderBy(p => p.EmployeeNumber)
             .ToList();
-
-        return dtos;
     }
 }

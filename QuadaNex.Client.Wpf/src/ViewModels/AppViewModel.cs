@@ -181,14 +181,12 @@ public class AppViewModel : ViewModelBase
     {
         // Only views the current user may open become candidates. Favourites therefore follow the
         // permissions checked by CanOpenMenu.
-        var candidates = _views
+        return _views
             .Where(view => CanOpenMenu(view.Key))
             .Select(view => new FavoriteShortcut(view.Key, view.Value.Title))
             .DistinctBy(view => view.Title)
             .OrderBy(view => view.Title, StringComparer.CurrentCultureIgnoreCase)
             .ToList();
-
-        return candidates;
     }
 
     private void ApplyNavigation(NavigationPreferences preferences)

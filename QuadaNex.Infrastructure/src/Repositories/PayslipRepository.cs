@@ -406,11 +406,10 @@ public sealed class PayslipRepository : IPayslipRepository
     {
         // Distinct collapses several validated payslips (e.g. both fortnights) in one period into
         // a single id.
-        var ids = await _context.Payslips.AsNoTracking()
+        return await _context.Payslips.AsNoTracking()
             .Where(p => p.EmployeeId == employeeId && p.CompanyId == _companyScope.CurrentCompanyId && (p.Status == (int)PayslipStatus.Validated || p.Status == (int)PayslipStatus.Paid))
             .Select(p => p.PeriodId)
             .Distinct()
             .ToListAsync(cancellationToken).ConfigureAwait(false);
-        return ids;
     }
 }
