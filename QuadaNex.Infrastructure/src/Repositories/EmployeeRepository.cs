@@ -213,8 +213,9 @@ public sealed class EmployeeRepository : IEmployeeRepository
     {
         var entity = EntityMappers.ToEntity(employee);
 
-        // This lookup has no company filter, so an Id that already exists is updated wherever it
-        // sits rather than added again.
+        // This lookup adds no company condition of its own; the context's company query filter
+        // limits it to the current company, so an Id that already exists there is updated rather
+        // than added again.
         Models.EmployeeEntity? existing = await _context.Employees
             .Include(x => x.Contracts)
             .Include(x => x.Salaries)

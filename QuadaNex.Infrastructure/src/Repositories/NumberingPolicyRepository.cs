@@ -24,8 +24,8 @@ public sealed class NumberingPolicyRepository : INumberingPolicyRepository
     /// <inheritdoc/>
     public async Task<NumberingPolicy?> GetByIdAsync(Guid id, CancellationToken cancellationToken = default)
     {
-        // Lookup by id applies no company filter, unlike the other reads, so it returns a policy
-        // from any company.
+        // Lookup by id adds no company condition of its own, unlike the other reads; the context's
+        // company query filter still limits it to the current company.
         var entity = await _context.NumberingPolicies
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.Id == id, cancellationToken);
