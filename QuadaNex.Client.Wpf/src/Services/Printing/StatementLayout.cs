@@ -3,9 +3,9 @@ namespace QuadaNex.Client.Wpf.Services.Printing;
 /// <summary>Le pivot d'un état nominatif.</summary>
 public enum StatementLayout
 {
-    /// <summary>Un relevé par employé, ses mois en lignes.</summary>
+    /// <summary>Un relevé cumulé sur la plage, une ligne par salarié.</summary>
     ByEmployee,
 
-    /// <summary>Un relevé par mois, ses employés en lignes.</summary>
+    /// <summary>Un relevé mois par mois, une ligne par mois.</summary>
     ByMonth,
 }

@@ -62,8 +62,10 @@ public sealed class AccountListViewModel : EditableListViewModel<AccountRow>
         _service.SaveAccountingAccountsAsync(new SaveAccountingAccountsCommand(
             Rows.ToDictionary(r => r.Key, r => r.Account)));
 
-    // Les comptes du journal sont une liste fixe : ni ajout ni suppression.
-    protected override Task<bool> DeleteRowAsync(AccountRow row) => Task.FromResult(false);
+    // Les comptes du journal sont une liste fixe : ni ajout ni suppression. Un refus, et non false,
+    // qui annoncerait un compte désactivé parce que des bulletins l'emploient.
+    protected override Task<bool> DeleteRowAsync(AccountRow row) =>
+        throw new NotSupportedException("Les comptes du journal sont une liste fixe.");
 
     protected override string Describe(AccountRow row) => row.Label;
 
